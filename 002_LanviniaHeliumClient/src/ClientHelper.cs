@@ -309,7 +309,7 @@ namespace Lanvinia.Helium.Client
                     donecheck = true;
                 }
             }
-            if (prefprocdto.State == ProcessState.Error || prefprocdto.State == ProcessState.Cancelled || prefprocdto.State == ProcessState.NotFound)
+            if (prefprocdto.State == ProcessState.Error || prefprocdto.State == ProcessState.Cancelled || prefprocdto.State == ProcessState.Deleted)
             {
                 donecheck = true;
             }
@@ -555,7 +555,7 @@ namespace Lanvinia.Helium.Client
                         p = GetProcessStatus(process.Pid);
                         bgw.ReportProgress(p.ProgressPercentage, p);
                     }
-                    while (!bgw.CancellationPending && (p.State == ProcessState.NotStarted || p.State == ProcessState.Started));
+                    while (!bgw.CancellationPending && (p.State == ProcessState.Created || p.State == ProcessState.Initialized || p.State == ProcessState.Running));
 
                     if (p.State == ProcessState.Error && bgw.CancellationPending)
                     {
@@ -701,7 +701,7 @@ namespace Lanvinia.Helium.Client
                     p = GetProcessStatus(process.Pid);
                     bgw.ReportProgress(p.ProgressPercentage, p);
                 }
-                while (!bgw.CancellationPending && (p.State == ProcessState.NotStarted || p.State == ProcessState.Started));
+                while (!bgw.CancellationPending && (p.State == ProcessState.Created || p.State == ProcessState.Initialized || p.State == ProcessState.Running));
 
                 if (p.State == ProcessState.Error && bgw.CancellationPending)
                 {

@@ -221,7 +221,7 @@ namespace Lanvinia.Helium.Client
             label.Top = 0;
             // Part functions are indented to 30 so they sit under their base function. Others
             // start at 18, to the right of the multiplicity icon placed at x 0.
-            label.Left = function.FunctionType == FunctionType.PartFunction ? 30 : 18;
+            label.Left = function.FunctionType == FunctionType.Partial ? 30 : 18;
             label.Height = 15;
             label.Width = panelWidth;
             label.MaximumSize = new Size(panelWidth, int.MaxValue);
@@ -234,7 +234,7 @@ namespace Lanvinia.Helium.Client
                 label.ContextMenu = menu;
 
             // Add a tool tip associated with the mouse going over the label.
-            toolTip.SetToolTip(label, function.FunctionType == FunctionType.PartFunction ? function.DisplayName : function.ToolTip);
+            toolTip.SetToolTip(label, function.FunctionType == FunctionType.Partial ? function.DisplayName : function.ToolTip);
             // AutomaticDelay applies to the shared tooltip, so every label gets the same delay.
             toolTip.AutomaticDelay = 1000;
 
@@ -242,11 +242,11 @@ namespace Lanvinia.Helium.Client
             label.LinkClicked += new LinkLabelLinkClickedEventHandler(label_LinkClicked);
 
             // Add a picture indicating whether it is one to one or one to many.
-            if (function.FunctionType != FunctionType.PartFunction)
+            if (function.FunctionType != FunctionType.Partial)
             {
                 // Only basic functions and workflows get the one-to-one or one-to-many icon.
                 panel.Controls.Add(
-                    function.Multiplicity == FunctionMultiplicity.One2Many ? MakePictureBox("Lanvinia.Helium.Client.one2many.png")
+                    function.Multiplicity == FunctionMultiplicity.OneToMany ? MakePictureBox("Lanvinia.Helium.Client.one2many.png")
                                         : MakePictureBox("Lanvinia.Helium.Client.one2one.png")
                 );
             }
@@ -273,7 +273,7 @@ namespace Lanvinia.Helium.Client
             else
             {
                 ContextMenu clickMenu = new ContextMenu();
-                if (klickedFunction.FunctionType == FunctionType.Workflow || klickedFunction.FunctionType == FunctionType.PartFunction)
+                if (klickedFunction.FunctionType == FunctionType.Workflow || klickedFunction.FunctionType == FunctionType.Partial)
                 {
                     // The Tag carries the function so that menu_Edit and menu_Delete know their
                     // target.
@@ -339,7 +339,7 @@ namespace Lanvinia.Helium.Client
             }
 
             // Play to the functions delete method.
-            if (clickedFunction.FunctionType == FunctionType.PartFunction)
+            if (clickedFunction.FunctionType == FunctionType.Partial)
             {
                 // Anything that is not a part function is deleted as a workflow. The Delete item
                 // is offered only for those two types.
@@ -534,14 +534,14 @@ namespace Lanvinia.Helium.Client
                 // look up their BaseName. Other types compare equal, and Array.Sort does not keep
                 // their order.
                 return f1.FunctionType == f2.FunctionType ? 0
-                       : f1.FunctionType == FunctionType.BasicFunction ? -1
+                       : f1.FunctionType == FunctionType.Normal ? -1
                        : 1;
             });
 
             foreach (FunctionDto function in functions)
             {
                 // Check whether the given function is a basic function or a workflow
-                bool basicFunction = (function.FunctionType == FunctionType.BasicFunction)
+                bool basicFunction = (function.FunctionType == FunctionType.Normal)
                         || (function.FunctionType == FunctionType.Workflow);
 
                 if (basicFunction)

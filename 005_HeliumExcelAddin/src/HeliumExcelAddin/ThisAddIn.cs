@@ -665,7 +665,7 @@ namespace HeliumExcelAddin
                 {
                     List<HeliumDataDto> allData = new List<HeliumDataDto>();
 
-                    if (dataPlacement == DataPlacement.NewSheet && functionInformation.Function.Multiplicity != FunctionMultiplicity.One)
+                    if (dataPlacement == DataPlacement.NewSheet && functionInformation.Function.Multiplicity != FunctionMultiplicity.OneToOne)
                     {
                         allData.AddRange(inputs);
                     }
@@ -776,14 +776,14 @@ namespace HeliumExcelAddin
                 return DataPlacement.None;
             }
 
-            if (function.Multiplicity == FunctionMultiplicity.One && !ControlKeyDown())
+            if (function.Multiplicity == FunctionMultiplicity.OneToOne && !ControlKeyDown())
             {
                 return DataPlacement.NewSheet;
             }
 
             // prompt for a decision
             DataPlacementDialog decision = new DataPlacementDialog();
-            decision.Placement = function.Multiplicity == FunctionMultiplicity.One ? DataPlacement.NewSheet : DataPlacement.InsertAfterSelection;
+            decision.Placement = function.Multiplicity == FunctionMultiplicity.OneToOne ? DataPlacement.NewSheet : DataPlacement.InsertAfterSelection;
             decision.StartPosition = FormStartPosition.CenterParent;
             if (decision.ShowDialog() == DialogResult.OK)
             {
@@ -1952,7 +1952,7 @@ namespace HeliumExcelAddin
             {
                 if (backgroundProcessSelector.Process.Pid > 0)
                 {
-                    if (backgroundProcessSelector.Process.State == ProcessState.Results)
+                    if (backgroundProcessSelector.Process.State == ProcessState.Finished)
                     {
                         IList<HeliumDataDto> outputs = helper.GetProcessOutputs(backgroundProcessSelector.Process);
                         List<HeliumDataDto> allDataInclInput = new List<HeliumDataDto>();
