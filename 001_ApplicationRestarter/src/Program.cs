@@ -41,7 +41,6 @@ namespace ApplicationRestarter
                 foreach (Process ps in Procs)
                 {
                     ps.Kill();
-                    ps.CloseMainWindow();
                     // Wait for each copy to exit, so the relaunch below does not start while an
                     // old instance still holds the application.
                     ps.WaitForExit();
