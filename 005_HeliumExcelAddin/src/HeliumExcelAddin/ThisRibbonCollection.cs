@@ -4,9 +4,9 @@ namespace HeliumExcelAddin
     [System.Diagnostics.DebuggerNonUserCode]
     internal sealed partial class ThisRibbonCollection : Microsoft.Office.Tools.Ribbon.RibbonCollectionBase
     {
-        internal Ribbon2 Ribbon2
+        internal ThisRibbonCollection(Microsoft.Office.Tools.Ribbon.RibbonFactory factory) :
+                base(factory)
         {
-            get { return this.GetRibbon<Ribbon2>(); }
         }
     }
 }
