@@ -1,7 +1,6 @@
 // Stands in for Office's custom XML parts (Microsoft.Office.Core: CustomXMLParts, CustomXMLPart,
 // CustomXMLPrefixMappings, CustomXMLNode) over System.Xml. As in Office, a namespace the XML
 // declares without a prefix gets one ("ns0", "ns1", ...) for use in XPath.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
