@@ -9,10 +9,6 @@ namespace HeliumAddin {
     using System.Linq;
     using System.Runtime.CompilerServices;
     using Lanvinia.Helium.Client;
-    using Lanvinia.Helium.Client.Forms;
-    using Lanvinia.Helium.Client.Forms.Event_Handlers;
-    using Lanvinia.Helium.Common.Exceptions;
-    using Lanvinia.Helium.Common.Loaders;
     using Lanvinia.Helium.Common.Utilities;
     using Microsoft.VisualStudio.Tools.Applications.Runtime;
     using Office = Microsoft.Office.Core;

@@ -101,8 +101,15 @@ namespace HeliumExcelAddin
         }
 
 
+        /// <summary>
+        /// Runs the function of that name or display name, among those the task pane offers for
+        /// the selection, the way a click on its link does.
+        /// </summary>
         public void TestFunctionClickEvent(string functionName,string dataPlacement)
         {
+            Lanvinia.Helium.Common.FunctionDto function = ClientHelper.Instance.GetMatchingFunctions(((HeliumTaskPaneControl)(Globals.ThisAddIn.HeliumTaskPane.Control)).DataDescriptors)
+                .First(f => f.DisplayName == functionName || f.Name == functionName);
+            Globals.ThisAddIn.TestFunctionClickEvent(function, (ThisAddIn.DataPlacement)Enum.Parse(typeof(ThisAddIn.DataPlacement), dataPlacement));
         }
 
         public void LaunchDebugger()

@@ -1,8 +1,5 @@
 using Lanvinia.Helium.Client;
 using Lanvinia.Helium.Common;
-using HeliumAddinInterfaces.Enum;
-using HeliumAddinInterfaces.Exceptions;
-using HeliumAddinInterfaces.Util;
 using Microsoft.Office.Interop.Excel;
 using System;
 

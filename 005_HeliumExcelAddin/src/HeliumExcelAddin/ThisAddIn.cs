@@ -1197,6 +1197,53 @@ namespace HeliumExcelAddin
             }
         }
 
+        private void SetDataValues(DataPlacement dataPlacement, HeliumDataDto data, Excel.Range selection, Excel.Range[] usedRanges, Excel.Range dataRange, int propertyCount, string typeName)
+        {
+            // a new sheet takes the whole column at once; otherwise each selected area takes the
+            // next of the values, beside it
+            if (dataPlacement == DataPlacement.NewSheet)
+            {
+                SetCellValues(dataRange, GetCellValues(data, 0, propertyCount, typeName));
+                return;
+            }
+            int offset = 0;
+            foreach (Excel.Range usedRange in usedRanges)
+            {
+                int count = Math.Min(usedRange.Rows.Count, propertyCount - offset);
+                if (count <= 0)
+                {
+                    break;
+                }
+                SetCellValues(usedRange.Resize[count, 1], GetCellValues(data, offset, count, typeName));
+                offset += count;
+            }
+        }
+
+        private object[,] GetCellValues(HeliumDataDto data, int offset, int count, string typeName)
+        {
+            // numbers and booleans go in as such, so that Excel can calculate with them
+            object[,] values = new object[count, 1];
+            for (int i = 0; i < count; i++)
+            {
+                string text = data.Data[offset + i];
+                double? number = (typeName == TypeNames.Integer || typeName == TypeNames.Decimal) ? NumberValidator.GetDouble(text) : null;
+                bool flag;
+                if (number != null)
+                {
+                    values[i, 0] = number.Value;
+                }
+                else if (typeName == TypeNames.Boolean && bool.TryParse(text, out flag))
+                {
+                    values[i, 0] = flag;
+                }
+                else
+                {
+                    values[i, 0] = text;
+                }
+            }
+            return values;
+        }
+
         private bool IsOutputEmpty(IList<HeliumDataDto> outputs)
         {
             //WORKAROUND - check if any outputs were all surpressed, if so show information dialog with function display name
@@ -1403,6 +1450,27 @@ namespace HeliumExcelAddin
             return retList;
         }
 
+
+        public string GetCellText(Excel.Range cell)
+        {
+            // a cell that shows an image holds the key of its data in a HELIUMDATA formula
+            string cellKey = this.GetHeliumKey(cell);
+            if (!string.IsNullOrEmpty(cellKey))
+            {
+                return this.GetHeliumDataForKey(cellKey);
+            }
+            return cell.Text as string;
+        }
+
+        private void EnableCell()
+        {
+            // hands the selection, and with it the keyboard, back to the sheet after a run
+            Excel.Range selection = Application.Selection as Excel.Range;
+            if (selection != null)
+            {
+                selection.Select();
+            }
+        }
 
         public void SetCellText(Excel.Range cell, string text)
         {
@@ -1931,6 +1999,27 @@ namespace HeliumExcelAddin
             }
 
         }
+        private void ThisAddIn_Startup(object sender, EventArgs e)
+        {
+            helper = ClientHelper.Instance;
+            bool ready = helper.WaitHeliumReady();
+            NewInstallCheck();
+            plugin = LoadExcelPlugins();
+            maxSelection = helper.Preferences.GetIntProperty("Helium.Excel.MaxSelection", 100000);
+            dataTypingSampleSize = helper.Preferences.GetIntProperty("Helium.Excel.DataTypingSampleSize", 50);
+            EnableHeliumRibbon(ready && SetupChangeTypeMenu());
+
+            Application.SheetSelectionChange += Application_SheetSelectionChange;
+            Application.SheetActivate += Application_SheetActivate;
+            Application.SheetChange += Application_SheetChange;
+            Application.WorkbookActivate += Application_WorkbookActivate;
+            Application.WorkbookDeactivate += Application_WorkbookDeactivate;
+            Application.WorkbookBeforeSave += Workbook_BeforeSave;
+
+            CheckForServerUpdate();
+            Globals.Ribbons.Ribbon2.buttonUpdateAvailable.Visible = HeliumUpdateInstaller.GetCommunityEditionUpdateAvailability();
+        }
+
         private void InternalStartup()
         {
             Startup += new EventHandler(ThisAddIn_Startup);

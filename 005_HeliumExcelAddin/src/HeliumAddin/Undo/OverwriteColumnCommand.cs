@@ -1,6 +1,4 @@
 using HeliumExcelAddin;
-using HeliumExcelAddin.Util;
-using HeliumAddIn;
 using HeliumAddin.Undo;
 using Microsoft.Office.Interop.Excel;
 using System;

@@ -1,4 +1,3 @@
-using HeliumExcelAddin.Util;
 
 using System;
 using System.Collections;

@@ -103,6 +103,21 @@ namespace HeliumExcelAddin.ExcelFrontEnd
             }
         }
 
+        /// <summary>
+        /// Reads the text of the first numberOfRows cells of a column of the active sheet, so an
+        /// overwrite can put them back.
+        /// </summary>
+        private static List<string> getValuesInStrings(int columnNumber, int insertColsCount, int numberOfRows)
+        {
+            Microsoft.Office.Interop.Excel.Worksheet sheet = (Microsoft.Office.Interop.Excel.Worksheet)Globals.ThisAddIn.Application.ActiveSheet;
+            List<string> values = new List<string>();
+            for (int row = 1; row <= numberOfRows; row++)
+            {
+                values.Add(Convert.ToString(((Microsoft.Office.Interop.Excel.Range)sheet.Cells[row, columnNumber]).Value2));
+            }
+            return values;
+        }
+
         public static void ClearUndoStacks()
         {
             ClearUndoStacksImpl();
