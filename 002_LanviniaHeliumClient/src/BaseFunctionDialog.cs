@@ -7,11 +7,12 @@ using Lanvinia.Helium.Common;
 namespace Lanvinia.Helium.Client
 {
     /// <summary>
-    /// Base of every function dialog, those loaded from the server's assemblies included. For a
-    /// function, Data holds one entry per input parameter (entry i for input i), followed for a
-    /// partial function by copies of its saved inputs; Mapping gives for each input the entry that
-    /// fills it. Derived dialogs show a field per input, write the user's values into
-    /// GetParameterData(i) before closing with OK, and build their fields in OnDataSet.
+    /// Base of every function dialog, those loaded from the server's assemblies included. Data holds
+    /// the entries the dialog shows, one field each: for a function run, one per input parameter
+    /// (entry i for input i, which Mapping gives), followed for a partial function by copies of its
+    /// saved inputs; for a partial function edited, one per input it leaves open, then copies of its
+    /// saved inputs; for an output dialog, the outputs. Derived dialogs build their fields in
+    /// OnDataSet and write the user's values into the entries before closing with OK.
     /// </summary>
     public class BaseFunctionDialog : Form, IFunctionDialog
     {
@@ -56,19 +57,12 @@ namespace Lanvinia.Helium.Client
         protected bool EditingPartialFunction { get; private set; }
 
         /// <summary>
-        /// The value of input parameter parameterIndex of the function.
+        /// True when entry index of Data was not for the user to enter: it comes from the caller's
+        /// data, is a saved input of the partial function run, or is an output.
         /// </summary>
-        protected HeliumDataDto GetParameterData(int parameterIndex)
+        protected bool IsSupplied(int index)
         {
-            return data[mapping.Mapping[parameterIndex]];
-        }
-
-        /// <summary>
-        /// True when the caller's data fills input parameter parameterIndex (the user need not).
-        /// </summary>
-        protected bool IsSupplied(int parameterIndex)
-        {
-            return supplied[parameterIndex];
+            return supplied[index];
         }
 
         /// <summary>
@@ -79,9 +73,9 @@ namespace Lanvinia.Helium.Client
         }
 
         /// <summary>
-        /// Prepares the dialog to run function on data: inputs the mapping leaves at -1 take a
-        /// partial function's saved input, else the data last used for the function, else start
-        /// empty. With no function the dialog shows data as output.
+        /// Prepares the dialog to run function on data: inputs the mapping leaves at -1 take the
+        /// data last used for the function, else start empty. With no function the dialog shows
+        /// data as output.
         /// </summary>
         public void SetInputDataAndFunction(IList<HeliumDataDto> data, FunctionDto function, ParameterMappingDto mapping)
         {
@@ -93,7 +87,7 @@ namespace Lanvinia.Helium.Client
             {
                 this.data = data.ToArray();
                 this.mapping = null;
-                supplied = new bool[0];
+                supplied = this.data.Select(d => true).ToArray();
             }
             else
             {
@@ -103,8 +97,8 @@ namespace Lanvinia.Helium.Client
         }
 
         /// <summary>
-        /// Prepares the dialog to edit the saved inputs of a partial function; the other inputs
-        /// start empty, to be filled by the data the function later runs on.
+        /// Prepares the dialog to edit the saved inputs of a partial function; the inputs it leaves
+        /// open start empty.
         /// </summary>
         public void SetPartialInputDataAndFunction(List<HeliumDataDto> inputs, FunctionDto function)
         {
@@ -112,17 +106,16 @@ namespace Lanvinia.Helium.Client
             Function = function;
             EditingPartialFunction = true;
             CloseDialog = false;
-            Prepare(new HeliumDataDto[function.InputParameters.Length]);
+            Prepare(new HeliumDataDto[0]);
             OnDataSet();
         }
 
         /// <summary>
-        /// The value entered for each input parameter, null where the user left it empty.
+        /// The entries as the user left them, null where empty.
         /// </summary>
         public HeliumDataDto[] GetUserEnteredData()
         {
-            return Enumerable.Range(0, Function.InputParameters.Length).Select(GetParameterData)
-                .Select(d => d.Data.Any(s => !string.IsNullOrEmpty(s)) ? d : null).ToArray();
+            return data.Select(d => d.Data.Any(s => !string.IsNullOrEmpty(s)) ? d : null).ToArray();
         }
 
         /// <summary>
@@ -134,7 +127,7 @@ namespace Lanvinia.Helium.Client
             if (!e.Cancel && DialogResult == DialogResult.OK && Function != null && !EditingPartialFunction)
             {
                 ClientHelper.Instance.SaveLastUsedData(Function,
-                    Enumerable.Range(0, Function.InputParameters.Length).Select(i => supplied[i] ? null : GetParameterData(i)).ToArray());
+                    Enumerable.Range(0, Function.InputParameters.Length).Select(i => supplied[i] ? null : data[mapping.Mapping[i]]).ToArray());
             }
         }
 
@@ -144,9 +137,6 @@ namespace Lanvinia.Helium.Client
             {
                 ClientHelper helper = ClientHelper.Instance;
                 int count = Function.InputParameters.Length;
-                int[] map = Enumerable.Range(0, count).ToArray();
-                supplied = values.Select(v => v != null).ToArray();
-
                 HeliumDataDto[] lastUsed = new HeliumDataDto[count];
                 if (!EditingPartialFunction)
                 {
@@ -155,30 +145,19 @@ namespace Lanvinia.Helium.Client
 
                 if (Function.FunctionType == FunctionType.Partial)
                 {
-                    // copies of the saved inputs follow the entries of the inputs; the caller's
-                    // function keeps its own saved inputs
+                    // copies of the saved inputs follow the entries of the open inputs; the
+                    // caller's function keeps its own saved inputs
                     HeliumDataDto[] saved = Function.PartialInputs;
                     helper.MapPartialFunctionData(Function, values);
                     helper.LoadPartialFunctionData(Function, lastUsed);
                     data = Function.PartialInputs;
                     Function.PartialInputs = saved;
-
-                    for (int i = 0, next = count; i < count; i++)
-                    {
-                        if (saved[i] != null)
-                        {
-                            if (!supplied[i])
-                            {
-                                map[i] = next;
-                            }
-                            next++;
-                        }
-                    }
                 }
                 else
                 {
                     data = values.Select((v, i) => v ?? lastUsed[i]).ToArray();
                 }
+                supplied = data.Select((d, i) => i < values.Length ? values[i] != null : !EditingPartialFunction).ToArray();
 
                 for (int i = 0; i < count; i++)
                 {
@@ -187,7 +166,7 @@ namespace Lanvinia.Helium.Client
                         data[i] = helper.CreateHeliumData(Function.InputParameters[i].DataTypes[0].TypeName, Function.InputParameters[i].Name);
                     }
                 }
-                mapping = new ParameterMappingDto { Mapping = map };
+                mapping = new ParameterMappingDto { Mapping = Enumerable.Range(0, count).ToArray() };
             }
             catch (Exception ex)
             {

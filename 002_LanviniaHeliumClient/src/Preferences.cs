@@ -56,7 +56,7 @@ namespace Lanvinia.Helium.Client
   <Client ServiceEndpointUri=""net.pipe://localhost/IHeliumService"" ServiceHostExePath="""" ServiceRetryAttempts=""300""
           UniqueClientIdentifier="""" DeleteProcessWhenOutputsRetrieved=""true"" DiscardCancelledProcessOutputs=""true""
           AutoPagingCount=""2147483647"" EnableHeaderRowInserts=""true"" AllowMultipleColumSelection=""true""
-          ServerUpdateEndpointUri=""http://localhost:8734"" HelpBaseUri=""http://localhost:8734/help""
+          ServerUpdateEndpointUri=""http://localhost:8732/HeliumUpdate"" HelpBaseUri=""http://localhost:8732/HeliumHelp""
           CommunityEditionVersionCheckUrl="""" />
   <Excel MaxSelection=""100000"" DataTypingSampleSize=""50"" InstallerDownloadUrl="""" />
   <Preference CheckForUpdates=""false"" Version="""" UpdateFunction="""" />
