@@ -33,7 +33,7 @@ namespace Lanvinia.Helium.Client
         public string ClientId { get; set; }
         public string UUID { get; set; }
 
-        private IHeliumService service;
+        [ThreadStatic] private static IHeliumService service;
         private ChannelFactory<IHeliumService> factory;
         private string currentUser;
         private Preferences preferences;
@@ -1757,7 +1757,7 @@ namespace Lanvinia.Helium.Client
             }
         }
 
-        internal void DeleteWorkflow(string name)
+        public void DeleteWorkflow(string name)
         {
             try
             {
