@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Configuration;
 using System.IO;
 using System.Security.Policy;
+using System.Security;
 using System.Security.Permissions;
 using System.Net;
 using System.Diagnostics;

@@ -244,7 +244,7 @@ namespace HeliumExcelAddin
                 }
             }
 
-            List<string> rigthWorksheets = MergeSheetHelper.GetWorksheetListForWorkbook(this._spreadsheetWorkbook);
+            IList<string> rigthWorksheets = MergeSheetHelper.GetWorksheetListForWorkbook(this._spreadsheetWorkbook);
             foreach (string worksheet in rigthWorksheets)
             {
                 // The source sheet and any sheet whose name contains "JChemStructure" are not
