@@ -1,6 +1,5 @@
 // Stand-in for the Helium service's generic function dialog plug-in: the dialog the client shows
 // when a function's inputs are not all in the selection (or a partial function is edited).
-using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -63,7 +62,6 @@ namespace Lanvinia.HeliumDialogs
 
             Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Left = 264, Top = y + 8, Width = 75 };
             Button cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Left = 345, Top = y + 8, Width = 75 };
-            ok.Click += ok_Click;
             Controls.Add(ok);
             Controls.Add(cancel);
             AcceptButton = ok;
@@ -72,11 +70,12 @@ namespace Lanvinia.HeliumDialogs
         }
 
         /// <summary>
-        /// Writes each field the user changed into its entry; a text box holding several values separates them with ';'
+        /// On OK, writes each field the user changed into its entry (a text box holding several values separates them with ';'),
+        /// before the base keeps them as the last used data
         /// </summary>
-        private void ok_Click(object sender, EventArgs e)
+        protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            for (int i = 0; i < fields.Count; i++)
+            for (int i = 0; DialogResult == DialogResult.OK && i < fields.Count; i++)
             {
                 string text = fields[i] is ComboBox ? (string)((ComboBox)fields[i]).SelectedItem ?? string.Empty : fields[i].Text;
                 if (!IsSupplied(i) && text != (string)fields[i].Tag)
@@ -84,6 +83,7 @@ namespace Lanvinia.HeliumDialogs
                     Data[i].Data = text.Split(';').Select(s => s.Trim()).ToList();
                 }
             }
+            base.OnFormClosing(e);
         }
     }
 }
