@@ -211,7 +211,8 @@ namespace Lanvinia.Helium.Server
         (run, d) =>
         {
           string[] v = Rows(d).Select(i => At(d[0], i)).ToArray();
-          return new[] { new HeliumDataDto { Name = "Duplicates", DataType = d[0].DataType, Data = v.Select(x => x != string.Empty && v.Count(y => y == x) > 1 ? x : string.Empty).ToList() } };
+          Dictionary<string, int> counts = v.GroupBy(x => x).ToDictionary(g => g.Key, g => g.Count());
+          return new[] { new HeliumDataDto { Name = "Duplicates", DataType = d[0].DataType, Data = v.Select(x => x != string.Empty && counts[x] > 1 ? x : string.Empty).ToList() } };
         });
 
       Add("CarbonChain", "Carbon Chain", "The Smiles of a straight chain of that many carbon atoms (1 to 100)", FunctionMultiplicity.OneToOne,
@@ -247,11 +248,22 @@ namespace Lanvinia.Helium.Server
               composite[m] = true;
             }
           }
+          Dictionary<long, int> primesUpTo = new Dictionary<long, int>();
+          int count = 0;
+          long upTo = 1;
+          foreach (long value in n.Where(x => x >= 0).Distinct().OrderBy(x => x))
+          {
+            while (upTo < value)
+            {
+              count += composite[++upTo] ? 0 : 1;
+            }
+            primesUpTo[value] = count;
+          }
           string[] counts = new string[n.Length];
           Stopwatch clock = Stopwatch.StartNew();
           for (int i = 0; i < n.Length; i++)
           {
-            counts[i] = n[i] < 0 ? string.Empty : Enumerable.Range(2, (int)Math.Max(0, n[i] - 1)).Count(x => !composite[x]).ToString();
+            counts[i] = n[i] < 0 ? string.Empty : primesUpTo[n[i]].ToString();
             long due = 5000L * (i + 1) / n.Length;
             while (clock.ElapsedMilliseconds < due)
             {

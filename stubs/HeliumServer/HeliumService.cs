@@ -713,15 +713,9 @@ namespace Lanvinia.Helium.Server
 
     public void RegisterUniqueUserIdentifier(string uuid, string userattributes) => Console.WriteLine("Registered user {0}: {1}", uuid, userattributes);
 
-    public void LoadPlugins()
-    {
-      // the plug-in file is read from beside the program at each request: nothing to reload
-    }
+    public void LoadPlugins() => Console.WriteLine("LoadPlugins: nothing to reload, the plug-in file beside the program is read at each request");
 
-    public void LoadUserPlugins(string uuid)
-    {
-      // this server has no per-user plug-ins
-    }
+    public void LoadUserPlugins(string uuid) => Console.WriteLine("LoadUserPlugins: this server has no per-user plug-ins");
 
     public string GetPublishedVersion() => Program.Version;
 
@@ -737,10 +731,7 @@ namespace Lanvinia.Helium.Server
 
     public bool PingService() => true;
 
-    public void CheckSystemPreferenceUpdate(string uuid)
-    {
-      // this server keeps no system preferences, so there is never an update to send
-    }
+    public void CheckSystemPreferenceUpdate(string uuid) => Console.WriteLine("CheckSystemPreferenceUpdate: this server keeps no system preferences, so there is no update");
 
     #endregion
   }
