@@ -33,12 +33,13 @@ namespace Lanvinia.HeliumDialogs
             int y = 12;
             for (int i = 0; i < Data.Length; i++)
             {
-                string value = string.Join("; ", Data[i].Data);
+                string value = string.Join("; ", Data[i].Data.Take(IsSupplied(i) ? 5 : int.MaxValue));
                 Controls.Add(new Label { Text = Data[i].Name + " (" + Data[i].DataType.DisplayName + ")", Left = 12, Top = y + 3, Width = 180 });
                 Control field;
                 if (IsSupplied(i))
                 {
-                    field = new TextBox { Text = Data[i].Data.Count > 1 ? Data[i].Data.Count + " values: " + value : value, ReadOnly = true };
+                    // a selection's column may hold many values: the count and the first few
+                    field = new TextBox { Text = Data[i].Data.Count > 5 ? Data[i].Data.Count + " values: " + value + "; ..." : value, ReadOnly = true };
                 }
                 else if (Data[i].DataType.IsEnumeratedType)
                 {
