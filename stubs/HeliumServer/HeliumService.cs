@@ -123,12 +123,17 @@ namespace Lanvinia.Helium.Server
         graphics.DrawRectangle(Pens.Gray, 0, 0, bitmap.Width - 1, bitmap.Height - 1);
         // the largest font, from a quarter of the height down to 6 pixels, that fits the width
         float size = Math.Max(6f, bitmap.Height / 4f);
-        while (size > 6f && graphics.MeasureString(data, new Font(FontFamily.GenericSansSerif, size, GraphicsUnit.Pixel)).Width > bitmap.Width * 0.9f)
+        Font font = new Font(FontFamily.GenericSansSerif, size, GraphicsUnit.Pixel);
+        while (size > 6f && graphics.MeasureString(data, font).Width > bitmap.Width * 0.9f)
         {
-          size--;
+          font.Dispose();
+          font = new Font(FontFamily.GenericSansSerif, --size, GraphicsUnit.Pixel);
         }
-        graphics.DrawString(data, new Font(FontFamily.GenericSansSerif, size, GraphicsUnit.Pixel), Brushes.Black, new RectangleF(0, 0, bitmap.Width, bitmap.Height),
-          new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
+        using (font)
+        {
+          graphics.DrawString(data, font, Brushes.Black, new RectangleF(0, 0, bitmap.Width, bitmap.Height),
+            new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
+        }
         bitmap.Save(stream, ImageFormat.Png);
         return stream.ToArray();
       }
