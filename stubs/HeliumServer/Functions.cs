@@ -69,19 +69,15 @@ namespace Lanvinia.Helium.Server
       { "LengthUnit", Metres.Keys.ToList() }
     };
 
-    public static DataTypeDto Type(string name)
-    {
-      return DataTypes.FirstOrDefault(t => string.Equals(t.TypeName, name, StringComparison.OrdinalIgnoreCase));
-    }
+    public static DataTypeDto Type(string name) =>
+      DataTypes.FirstOrDefault(t => string.Equals(t.TypeName, name, StringComparison.OrdinalIgnoreCase));
 
     public static readonly Dictionary<string, FunctionDto> All = new Dictionary<string, FunctionDto>(StringComparer.OrdinalIgnoreCase);
     public static readonly Dictionary<string, Func<Run, HeliumDataDto[], HeliumDataDto[]>> Bodies =
       new Dictionary<string, Func<Run, HeliumDataDto[], HeliumDataDto[]>>(StringComparer.OrdinalIgnoreCase);
 
-    static ParameterDto Input(string name, params string[] types)
-    {
-      return new ParameterDto { Name = name, DataTypes = types.Select(Type).ToArray() };
-    }
+    static ParameterDto Input(string name, params string[] types) =>
+      new ParameterDto { Name = name, DataTypes = types.Select(Type).ToArray() };
 
     static void Add(string name, string displayName, string toolTip, FunctionMultiplicity multiplicity, ParameterDto[] inputs,
       Func<Run, HeliumDataDto[], HeliumDataDto[]> body, string outputDialog = null)
@@ -94,34 +90,22 @@ namespace Lanvinia.Helium.Server
       Bodies[name] = body;
     }
 
-    static HeliumDataDto Output(string name, string type, IEnumerable<string> data)
-    {
-      return new HeliumDataDto { Name = name, DataType = Type(type), Data = data.ToList() };
-    }
+    static HeliumDataDto Output(string name, string type, IEnumerable<string> data) =>
+      new HeliumDataDto { Name = name, DataType = Type(type), Data = data.ToList() };
 
     /// <summary>
     /// The rows of a run: as many as the longest input; an input of one value serves every row
     /// </summary>
-    static IEnumerable<int> Rows(HeliumDataDto[] inputs)
-    {
-      return Enumerable.Range(0, inputs.Max(d => d.Data.Count));
-    }
+    static IEnumerable<int> Rows(HeliumDataDto[] inputs) =>
+      Enumerable.Range(0, inputs.Max(d => d.Data.Count));
 
-    static string At(HeliumDataDto data, int row)
-    {
-      return data.Data.Count == 1 ? data.Data[0] : row < data.Data.Count ? data.Data[row] ?? string.Empty : string.Empty;
-    }
+    static string At(HeliumDataDto data, int row) =>
+      (data.Data.Count == 1 ? data.Data[0] : row < data.Data.Count ? data.Data[row] : null) ?? string.Empty;
 
-    static double? Number(HeliumDataDto data, int row)
-    {
-      string text = At(data, row);
-      return string.IsNullOrWhiteSpace(text) ? null : NumberValidator.GetDouble(text);
-    }
+    static double? Number(HeliumDataDto data, int row) => NumberValidator.GetDouble(At(data, row));
 
-    static string Text(double? value)
-    {
-      return value == null || double.IsNaN(value.Value) || double.IsInfinity(value.Value) ? string.Empty : value.Value.ToString(CultureInfo.CurrentCulture);
-    }
+    static string Text(double? value) =>
+      value == null || double.IsNaN(value.Value) || double.IsInfinity(value.Value) ? string.Empty : value.Value.ToString(CultureInfo.CurrentCulture);
 
     static string Whole(HeliumDataDto data, int row, Func<long, string> compute)
     {
@@ -129,10 +113,8 @@ namespace Lanvinia.Helium.Server
       return value == null || value != Math.Floor(value.Value) ? string.Empty : compute((long)value.Value);
     }
 
-    static string RowList(IEnumerable<int> rows)
-    {
-      return string.Join(", ", rows.Select(r => (r + 1).ToString()));
-    }
+    static string RowList(IEnumerable<int> rows) =>
+      string.Join(", ", rows.Select(r => (r + 1).ToString()));
 
     static Functions()
     {
