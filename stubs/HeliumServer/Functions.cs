@@ -69,19 +69,15 @@ namespace Lanvinia.Helium.Server
       { "LengthUnit", Metres.Keys.ToList() }
     };
 
-    public static DataTypeDto Type(string name)
-    {
-      return DataTypes.FirstOrDefault(t => string.Equals(t.TypeName, name, StringComparison.OrdinalIgnoreCase));
-    }
+    public static DataTypeDto Type(string name) =>
+      DataTypes.FirstOrDefault(t => string.Equals(t.TypeName, name, StringComparison.OrdinalIgnoreCase));
 
     public static readonly Dictionary<string, FunctionDto> All = new Dictionary<string, FunctionDto>(StringComparer.OrdinalIgnoreCase);
     public static readonly Dictionary<string, Func<Run, HeliumDataDto[], HeliumDataDto[]>> Bodies =
       new Dictionary<string, Func<Run, HeliumDataDto[], HeliumDataDto[]>>(StringComparer.OrdinalIgnoreCase);
 
-    static ParameterDto Input(string name, params string[] types)
-    {
-      return new ParameterDto { Name = name, DataTypes = types.Select(Type).ToArray() };
-    }
+    static ParameterDto Input(string name, params string[] types) =>
+      new ParameterDto { Name = name, DataTypes = types.Select(Type).ToArray() };
 
     static void Add(string name, string displayName, string toolTip, FunctionMultiplicity multiplicity, ParameterDto[] inputs,
       Func<Run, HeliumDataDto[], HeliumDataDto[]> body, string outputDialog = null)
@@ -94,34 +90,22 @@ namespace Lanvinia.Helium.Server
       Bodies[name] = body;
     }
 
-    static HeliumDataDto Output(string name, string type, IEnumerable<string> data)
-    {
-      return new HeliumDataDto { Name = name, DataType = Type(type), Data = data.ToList() };
-    }
+    static HeliumDataDto Output(string name, string type, IEnumerable<string> data) =>
+      new HeliumDataDto { Name = name, DataType = Type(type), Data = data.ToList() };
 
     /// <summary>
     /// The rows of a run: as many as the longest input; an input of one value serves every row
     /// </summary>
-    static IEnumerable<int> Rows(HeliumDataDto[] inputs)
-    {
-      return Enumerable.Range(0, inputs.Max(d => d.Data.Count));
-    }
+    static IEnumerable<int> Rows(HeliumDataDto[] inputs) =>
+      Enumerable.Range(0, inputs.Max(d => d.Data.Count));
 
-    static string At(HeliumDataDto data, int row)
-    {
-      return data.Data.Count == 1 ? data.Data[0] : row < data.Data.Count ? data.Data[row] ?? string.Empty : string.Empty;
-    }
+    static string At(HeliumDataDto data, int row) =>
+      (data.Data.Count == 1 ? data.Data[0] : row < data.Data.Count ? data.Data[row] : null) ?? string.Empty;
 
-    static double? Number(HeliumDataDto data, int row)
-    {
-      string text = At(data, row);
-      return string.IsNullOrWhiteSpace(text) ? null : NumberValidator.GetDouble(text);
-    }
+    static double? Number(HeliumDataDto data, int row) => NumberValidator.GetDouble(At(data, row));
 
-    static string Text(double? value)
-    {
-      return value == null || double.IsNaN(value.Value) || double.IsInfinity(value.Value) ? string.Empty : value.Value.ToString(CultureInfo.CurrentCulture);
-    }
+    static string Text(double? value) =>
+      value == null || double.IsNaN(value.Value) || double.IsInfinity(value.Value) ? string.Empty : value.Value.ToString(CultureInfo.CurrentCulture);
 
     static string Whole(HeliumDataDto data, int row, Func<long, string> compute)
     {
@@ -129,10 +113,8 @@ namespace Lanvinia.Helium.Server
       return value == null || value != Math.Floor(value.Value) ? string.Empty : compute((long)value.Value);
     }
 
-    static string RowList(IEnumerable<int> rows)
-    {
-      return string.Join(", ", rows.Select(r => (r + 1).ToString()));
-    }
+    static string RowList(IEnumerable<int> rows) =>
+      string.Join(", ", rows.Select(r => (r + 1).ToString()));
 
     static Functions()
     {
@@ -211,7 +193,8 @@ namespace Lanvinia.Helium.Server
         (run, d) =>
         {
           string[] v = Rows(d).Select(i => At(d[0], i)).ToArray();
-          return new[] { new HeliumDataDto { Name = "Duplicates", DataType = d[0].DataType, Data = v.Select(x => x != string.Empty && v.Count(y => y == x) > 1 ? x : string.Empty).ToList() } };
+          Dictionary<string, int> counts = v.GroupBy(x => x).ToDictionary(g => g.Key, g => g.Count());
+          return new[] { new HeliumDataDto { Name = "Duplicates", DataType = d[0].DataType, Data = v.Select(x => x != string.Empty && counts[x] > 1 ? x : string.Empty).ToList() } };
         });
 
       Add("CarbonChain", "Carbon Chain", "The Smiles of a straight chain of that many carbon atoms (1 to 100)", FunctionMultiplicity.OneToOne,
@@ -247,11 +230,22 @@ namespace Lanvinia.Helium.Server
               composite[m] = true;
             }
           }
+          Dictionary<long, int> primesUpTo = new Dictionary<long, int>();
+          int count = 0;
+          long upTo = 1;
+          foreach (long value in n.Where(x => x >= 0).Distinct().OrderBy(x => x))
+          {
+            while (upTo < value)
+            {
+              count += composite[++upTo] ? 0 : 1;
+            }
+            primesUpTo[value] = count;
+          }
           string[] counts = new string[n.Length];
           Stopwatch clock = Stopwatch.StartNew();
           for (int i = 0; i < n.Length; i++)
           {
-            counts[i] = n[i] < 0 ? string.Empty : Enumerable.Range(2, (int)Math.Max(0, n[i] - 1)).Count(x => !composite[x]).ToString();
+            counts[i] = n[i] < 0 ? string.Empty : primesUpTo[n[i]].ToString();
             long due = 5000L * (i + 1) / n.Length;
             while (clock.ElapsedMilliseconds < due)
             {

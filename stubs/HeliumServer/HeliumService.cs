@@ -123,12 +123,17 @@ namespace Lanvinia.Helium.Server
         graphics.DrawRectangle(Pens.Gray, 0, 0, bitmap.Width - 1, bitmap.Height - 1);
         // the largest font, from a quarter of the height down to 6 pixels, that fits the width
         float size = Math.Max(6f, bitmap.Height / 4f);
-        while (size > 6f && graphics.MeasureString(data, new Font(FontFamily.GenericSansSerif, size, GraphicsUnit.Pixel)).Width > bitmap.Width * 0.9f)
+        Font font = new Font(FontFamily.GenericSansSerif, size, GraphicsUnit.Pixel);
+        while (size > 6f && graphics.MeasureString(data, font).Width > bitmap.Width * 0.9f)
         {
-          size--;
+          font.Dispose();
+          font = new Font(FontFamily.GenericSansSerif, --size, GraphicsUnit.Pixel);
         }
-        graphics.DrawString(data, new Font(FontFamily.GenericSansSerif, size, GraphicsUnit.Pixel), Brushes.Black, new RectangleF(0, 0, bitmap.Width, bitmap.Height),
-          new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
+        using (font)
+        {
+          graphics.DrawString(data, font, Brushes.Black, new RectangleF(0, 0, bitmap.Width, bitmap.Height),
+            new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center });
+        }
         bitmap.Save(stream, ImageFormat.Png);
         return stream.ToArray();
       }
@@ -713,15 +718,9 @@ namespace Lanvinia.Helium.Server
 
     public void RegisterUniqueUserIdentifier(string uuid, string userattributes) => Console.WriteLine("Registered user {0}: {1}", uuid, userattributes);
 
-    public void LoadPlugins()
-    {
-      // the plug-in file is read from beside the program at each request: nothing to reload
-    }
+    public void LoadPlugins() => Console.WriteLine("LoadPlugins: nothing to reload, the plug-in file beside the program is read at each request");
 
-    public void LoadUserPlugins(string uuid)
-    {
-      // this server has no per-user plug-ins
-    }
+    public void LoadUserPlugins(string uuid) => Console.WriteLine("LoadUserPlugins: this server has no per-user plug-ins");
 
     public string GetPublishedVersion() => Program.Version;
 
@@ -737,10 +736,7 @@ namespace Lanvinia.Helium.Server
 
     public bool PingService() => true;
 
-    public void CheckSystemPreferenceUpdate(string uuid)
-    {
-      // this server keeps no system preferences, so there is never an update to send
-    }
+    public void CheckSystemPreferenceUpdate(string uuid) => Console.WriteLine("CheckSystemPreferenceUpdate: this server keeps no system preferences, so there is no update");
 
     #endregion
   }
