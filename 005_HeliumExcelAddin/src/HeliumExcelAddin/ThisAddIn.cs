@@ -1420,7 +1420,7 @@ namespace HeliumExcelAddin
                     if (!string.IsNullOrEmpty(cellHeader))
                     {
                         DataTypeDto dataTypeFromHeader = helper.GuessTypeFromHeader(cellHeader);
-                        if (dataTypeFromHeader.TypeName != "String")
+                        if (dataTypeFromHeader != null && dataTypeFromHeader.TypeName != "String")
                         {
                             trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Col:{0} typed as '{1}' from header:'{2}'", i, dataTypeFromHeader.TypeName, cellHeader);
                             retList.Add(new DataDescriptorDto { DataType = dataTypeFromHeader, DataLength = rows, HasHeader = data.Row == 1});
