@@ -575,11 +575,11 @@ namespace Lanvinia.Helium.Client
                         errorState = true;
                         if (dlg.InvokeRequired)
                         {
-                            dlg.Invoke(new MethodInvoker(dlg.Dispose));
+                            dlg.Invoke(new MethodInvoker(dlg.Close));
                         }
                         else
                         {
-                            dlg.Dispose();
+                            dlg.Close();
                         }
 
                         if (Preferences.GetBooleanProperty("Helium.Client.DeleteProcessWhenOutputsRetrieved", true))
@@ -631,8 +631,6 @@ namespace Lanvinia.Helium.Client
                     }
                     else
                     {
-                        dlg.Dispose();
-
                         BaseFunctionDialog outputDialog = GetCustomDialogByName(process.FunctionOutputDialogName);
                         if (outputDialog != null)
                         {
