@@ -1502,6 +1502,7 @@ namespace HeliumExcelAddin
         {
             List<HeliumDataDto> dtypes = new List<HeliumDataDto>();
             Dictionary<string, string> cellAtributes = new Dictionary<string, string>();
+            Dictionary<int, HeliumDataDto> columnData = new Dictionary<int, HeliumDataDto>();
             Excel.Worksheet sheet = Globals.ThisAddIn.Application.ActiveSheet as Excel.Worksheet;
             int columns,rows;
             try
@@ -1536,7 +1537,15 @@ namespace HeliumExcelAddin
                                 data2d.Add(GetCellText(range.Cells[rr, c] as Excel.Range));
                             }
 
+                            // the areas of one column are one input, as the panel types them
+                            HeliumDataDto sameColumn;
+                            if (columnData.TryGetValue(range.Column + c - 1, out sameColumn))
+                            {
+                                sameColumn.Data.AddRange(data2d);
+                                continue;
+                            }
                             HeliumDataDto dat = helper.CreateHeliumData(guess.DataType.TypeName, guess.Header, data2d.ToArray());
+                            columnData[range.Column + c - 1] = dat;
 
 
                             dtypes.Add(dat);
