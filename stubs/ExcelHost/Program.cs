@@ -41,6 +41,9 @@ namespace ExcelHost
             ["type"] = a => Sheet.Range[Head(a, out string text)].Value2 = text,
             ["select"] = a => Sheet.Range[a].Select(),
             ["sheet"] = a => ((Excel.Worksheet)excel.ActiveWorkbook.Worksheets[a]).Activate(),
+            ["delete"] = a => ((Excel.Worksheet)excel.ActiveWorkbook.Worksheets[a]).Delete(),
+            ["selection"] = a => Out(Sheet.Name + "!" + ((Excel.Range)excel.Selection).Address[false, false]),
+            ["bold"] = a => Out(Convert.ToString(Sheet.Range[a].Font.Bold, Inv)),
             ["click"] = a => Press(Ribbon(a), a),
             ["menu"] = Menu,
             ["ribbon"] = a => Ribbon(),
@@ -431,7 +434,11 @@ namespace ExcelHost
             return index >= 0 ? all[index] : throw new ArgumentException("no control " + name);
         }
 
-        static IList Items(Control c) => c is ListBox list ? list.Items : c is ComboBox combo ? (IList)combo.Items : null;
+        static IList Items(Control c) => c is ListBox list ? list.Items : c is ComboBox combo ? combo.Items : c is ListView view ? (IList)view.Items : null;
+
+        /// <summary>An item's text; a list view's row gives its columns' texts, joined with spaces.</summary>
+        static string ItemText(Control c, object item) => item is ListViewItem row
+            ? string.Join(" ", row.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text)) : ((ListControl)c).GetItemText(item);
 
         /// <summary>The top-most form's title, a message box's message, then each visible control: type, name (or #n), text and state.</summary>
         static void Dialog()
@@ -451,7 +458,8 @@ namespace ExcelHost
                 Out(c.GetType().Name + "\t" + (string.IsNullOrEmpty(c.Name) ? "#" + (i + 1) : c.Name) + "\t" + OneLine(c.Text)
                     + ((c as CheckBox)?.Checked == true || (c as RadioButton)?.Checked == true ? "\tchecked" : "")
                     + (c.Enabled ? "" : "\tdisabled") + ((c as TextBoxBase)?.ReadOnly == true ? "\tread-only" : "")
-                    + (items == null ? "" : "\titems: " + string.Join("|", items.Cast<object>().Select(o => ((ListControl)c).GetItemText(o)))));
+                    + (items == null ? "" : "\titems: " + string.Join("|", items.Cast<object>().Select(o => ItemText(c, o))))
+                    + (c is DataGridView grid ? "\trows: " + string.Join("|", grid.Rows.Cast<DataGridViewRow>().Select(r => string.Join(",", r.Cells.Cast<DataGridViewCell>().Select(v => v.FormattedValue)))) : ""));
             }
         }
 
@@ -488,8 +496,18 @@ namespace ExcelHost
         {
             Control c = Find(Head(a, out string text));
             IList items = Items(c) ?? throw new ArgumentException(c.Name + " has no items");
-            int index = items.Cast<object>().ToList().FindIndex(o => ((ListControl)c).GetItemText(o) == text);
-            ((ListControl)c).SelectedIndex = index >= 0 ? index : throw new ArgumentException("no item " + text);
+            int index = items.Cast<object>().ToList().FindIndex(o => ItemText(c, o) == text);
+            if (index < 0)
+            {
+                throw new ArgumentException("no item " + text);
+            }
+            if (c is ListView view)
+            {
+                view.SelectedItems.Clear();
+                view.Items[index].Selected = true;
+                return;
+            }
+            ((ListControl)c).SelectedIndex = index;
         }
 
         #endregion
