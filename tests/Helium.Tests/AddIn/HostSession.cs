@@ -25,7 +25,8 @@ namespace Helium.Tests.AddIn
         private readonly List<string> transcript = new List<string>();
         private readonly string data;
 
-        public HostSession()
+        /// <param name="preferences">changes the user's preferences file (its text) before the host starts</param>
+        public HostSession(Func<string, string> preferences = null)
         {
             int servicePort = FreePort(), updatePort = FreePort();
             ServiceUri = "http://localhost:" + servicePort + "/IHeliumService";
@@ -40,7 +41,7 @@ namespace Helium.Tests.AddIn
             string home = Programs.NewFolder();
             data = Path.Combine(home, "data");
             Directory.CreateDirectory(Path.Combine(data, "Lanvinia", "Helium"));
-            File.WriteAllText(PreferenceFile, Preferences.DefaultUserPreferences.Replace("http://localhost:8732/HeliumUpdate", updateUri));
+            File.WriteAllText(PreferenceFile, (preferences ?? (text => text))(Preferences.DefaultUserPreferences.Replace("http://localhost:8732/HeliumUpdate", updateUri)));
             host = Start("ExcelHost.exe", "", home);
             host.OutputDataReceived += (sender, e) => { if (e.Data != null) lines.Add(e.Data); };
             host.BeginOutputReadLine();
