@@ -46,13 +46,15 @@ namespace Helium.Tests.AddIn
                 Assert.Empty(excel.Service().GetFinishedBackgroundProcesses(excel.User));
                 Assert.Equal(new[] { "* Sheet1" }, excel.Do("sheets"));
 
-                // a new sheet holds the inputs beside the outputs
+                // a new sheet holds the inputs beside the outputs, its columns but the String one tagged
                 excel.Send("link Split Date");
                 excel.Until("DataPlacementDialog");
                 excel.Do("press New sheet");
                 excel.Finish("OK");
                 Assert.Equal(new[] { "Date\tYear\tMonth\tDay\tWeekday", "2020-01-15\t2020\t1\t15\tWednesday", "2021-06-30\t2021\t6\t30\tWednesday" },
                     excel.Do("print"));
+                Assert.Equal(new[] { "__he__Date_Date_0\t='Split Date'!R1C1:R3C1", "__he__Integer_Day_3\t='Split Date'!R1C4:R3C4",
+                    "__he__Integer_Month_2\t='Split Date'!R1C3:R3C3", "__he__Integer_Year_1\t='Split Date'!R1C2:R3C2" }, excel.Do("names"));
 
                 // over the next columns; a header naming the type stays the header row, results from row 2
                 excel.Do("sheet Sheet1");
@@ -159,15 +161,17 @@ namespace Helium.Tests.AddIn
         }
 
         [Fact]
-        public void PanelEditsAndDeletesPartialFunctions()
+        public void PanelEditsAndDeletesPartialFunctionsAndDeletesWorkflows()
         {
             using (var excel = new HostSession())
             {
                 IHeliumService service = excel.Service();
                 var places = new HeliumDataDto { Name = "Decimal Places", DataType = service.GetDataTypeByName("Integer"), Data = new List<string> { "2" } };
                 Assert.True(service.SavePartialFunction(excel.User, "Round to 2", "Round", new[] { null, places }));
+                Assert.True(service.SaveWorkflow(excel.User, "Root then round", "SquareRoot|Round"));
                 excel.Show("1.234", "2.345");
                 Assert.Equal(new[] { "Edit", "Delete" }, excel.Do("rlink Round to 2"));
+                Assert.Equal(new[] { "Edit", "Delete" }, excel.Do("rlink Root then round"));
 
                 // Edit runs an edited copy, then removes the copy
                 excel.Send("rlink Round to 2 Edit");
@@ -181,7 +185,11 @@ namespace Helium.Tests.AddIn
                 excel.Do("sheet Sheet1");
                 excel.Do("rlink Round to 2 Delete");
                 Assert.Null(service.GetPartialFunctionByName(excel.User, "Round to 2", "Round"));
-                Assert.DoesNotContain("      Round to 2", excel.Do("pane"));
+                excel.Do("rlink Root then round Delete");
+                Assert.Null(service.GetWorkflowByName(excel.User, "Root then round"));
+                string[] pane = excel.Do("pane");
+                Assert.DoesNotContain("      Round to 2", pane);
+                Assert.DoesNotContain("[1:1] Root then round", pane);
             }
         }
 
