@@ -34,7 +34,10 @@ namespace Lanvinia.Helium.Client
         public string UUID { get; set; }
 
         [ThreadStatic] private static IHeliumService service;
-        private ChannelFactory<IHeliumService> factory;
+        // Under Mono, aborting a channel after a failed call disposes what its factory shares with
+        // every later channel, so each call gets a factory of its own
+        private ChannelFactory<IHeliumService> factory => CreateFactory(endpointUri);
+        private string endpointUri;
         private string currentUser;
         private Preferences preferences;
         private string hostExePath;
@@ -42,6 +45,7 @@ namespace Lanvinia.Helium.Client
         private bool initialised = false;
         private bool recordingWorkflow = false;
         private bool prefUpdated = false;
+        private bool allDataTypesCached = false;
 
         //cached enumeration values
         private readonly Dictionary<string[], DataTypeDto> cachedGuessValues = new Dictionary<string[], DataTypeDto>();
@@ -123,7 +127,7 @@ namespace Lanvinia.Helium.Client
             }
 
             //NET_PIPE is the default communication method, we will get connectivity to the localhost service.
-            factory = CreateFactory(endpointUri);
+            CreateFactory(this.endpointUri = endpointUri);
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
         }
 
@@ -377,7 +381,7 @@ namespace Lanvinia.Helium.Client
                 binding, 
                 new EndpointAddress(endpointUri));
 
-            ChannelFactory<IHeliumService> theFactory = new ChannelFactory<IHeliumService>(pipeEndpoint);
+            ChannelFactory<IHeliumService> theFactory = new ContextFreeChannelFactory(pipeEndpoint);
             foreach (OperationDescription operation in theFactory.Endpoint.Contract.Operations)
             {
                 DataContractSerializerOperationBehavior dataContractBehavior =
@@ -575,11 +579,11 @@ namespace Lanvinia.Helium.Client
                         errorState = true;
                         if (dlg.InvokeRequired)
                         {
-                            dlg.Invoke(new MethodInvoker(dlg.Dispose));
+                            dlg.Invoke(new MethodInvoker(dlg.Close));
                         }
                         else
                         {
-                            dlg.Dispose();
+                            dlg.Close();
                         }
 
                         if (Preferences.GetBooleanProperty("Helium.Client.DeleteProcessWhenOutputsRetrieved", true))
@@ -631,8 +635,6 @@ namespace Lanvinia.Helium.Client
                     }
                     else
                     {
-                        dlg.Dispose();
-
                         BaseFunctionDialog outputDialog = GetCustomDialogByName(process.FunctionOutputDialogName);
                         if (outputDialog != null)
                         {
@@ -1436,7 +1438,7 @@ namespace Lanvinia.Helium.Client
         }
         public DataTypeDto[] GetAllDataTypes()
         {
-            if (cachedDataTypes.Count == 0)
+            if (!allDataTypesCached)
             {
                 try
                 {
@@ -1446,8 +1448,9 @@ namespace Lanvinia.Helium.Client
 
                     foreach(var t in types)
                     {
-                        cachedDataTypes.Add(t.TypeName, t);
+                        cachedDataTypes[t.TypeName] = t;
                     }
+                    allDataTypesCached = true;
                 }
                 catch
                 {
