@@ -12,7 +12,8 @@ namespace Lanvinia.Helium.Client
     /// (entry i for input i, which Mapping gives), followed for a partial function by copies of its
     /// saved inputs; for a partial function edited, one per input it leaves open, then copies of its
     /// saved inputs; for an output dialog, the outputs. Derived dialogs build their fields in
-    /// OnDataSet and write the user's values into the entries before closing with OK.
+    /// OnDataSet and write the user's values into the entries as the form closes with OK (in
+    /// OnFormClosing, before calling the base).
     /// </summary>
     public class BaseFunctionDialog : Form, IFunctionDialog
     {
