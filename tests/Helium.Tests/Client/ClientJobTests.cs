@@ -11,8 +11,15 @@ using Xunit;
 namespace Helium.Tests.Client
 {
     [CollectionDefinition("Client", DisableParallelization = true)]
-    public class ClientCollection
+    public class ClientCollection : ICollectionFixture<ClientCollection.StandInStopper>
     {
+        public class StandInStopper : IDisposable
+        {
+            public void Dispose()
+            {
+                StandIn.Stop();
+            }
+        }
     }
 
     /// <summary>

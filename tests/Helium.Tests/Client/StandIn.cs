@@ -19,6 +19,7 @@ namespace Helium.Tests.Client
     static class StandIn
     {
         private static ClientHelper helper;
+        private static System.Diagnostics.Process server;
 
         public static string UpdateUri { get; private set; }
 
@@ -35,10 +36,9 @@ namespace Helium.Tests.Client
                         Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
                         string serviceUri = "http://localhost:" + FreePort() + "/IHeliumService";
                         UpdateUri = "http://localhost:" + FreePort() + "/HeliumUpdate";
-                        var server = Programs.Start("mono", "HeliumServer.exe " + serviceUri + " " + UpdateUri);
+                        server = Programs.Start("mono", "HeliumServer.exe " + serviceUri + " " + UpdateUri);
                         server.BeginOutputReadLine();
                         server.BeginErrorReadLine();
-                        AppDomain.CurrentDomain.ProcessExit += (s, e) => server.Kill();
                         Environment.SetEnvironmentVariable("HELIUM_ENDPOINT", serviceUri);
 
                         helper = ClientHelper.Instance;
@@ -48,6 +48,14 @@ namespace Helium.Tests.Client
                     return helper;
                 }
             }
+        }
+
+        /// <summary>
+        /// Stops the service stand-in once the "Client" collection has run.
+        /// </summary>
+        public static void Stop()
+        {
+            server?.Kill();
         }
 
         private static int FreePort()
