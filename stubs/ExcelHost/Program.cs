@@ -69,10 +69,8 @@ namespace ExcelHost
         {
             Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
             Application.ThreadException += (sender, e) => Console.Error.WriteLine("exception: " + e.Exception);
-            WindowsFormsSynchronizationContext.AutoInstall = false;
             ui = new Control();
             IntPtr handle = ui.Handle;
-            SynchronizationContext.SetSynchronizationContext(new UiContext());
             ui.BeginInvoke((Action)Start);
             new Thread(Read) { IsBackground = true }.Start();
             Application.Run();
@@ -179,32 +177,6 @@ namespace ExcelHost
         }
 
         static Excel.Worksheet Sheet => (Excel.Worksheet)excel.ActiveSheet;
-
-        /// <summary>
-        /// The UI thread's context in place of WinForms' own, except that continuations of awaits go
-        /// to the thread pool. Mono's HttpWebRequest, under WCF's synchronous calls, awaits on the
-        /// calling thread; with a UI context its continuations wait for the UI thread, which waits for
-        /// the call: the call hangs until its timeout (and the client's channel factory is disposed).
-        /// Nothing of the project awaits; BackgroundWorker events still come to the UI thread.
-        /// </summary>
-        class UiContext : SynchronizationContext
-        {
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                if (d.Method.DeclaringType.Namespace == "System.Threading.Tasks")
-                {
-                    ThreadPool.QueueUserWorkItem(s => d(s), state);
-                }
-                else
-                {
-                    ui.BeginInvoke(d, new[] { state });
-                }
-            }
-
-            public override void Send(SendOrPostCallback d, object state) => ui.Invoke(d, new[] { state });
-
-            public override SynchronizationContext CreateCopy() => this;
-        }
 
         #region Ribbon
 
