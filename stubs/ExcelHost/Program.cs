@@ -40,23 +40,28 @@ namespace ExcelHost
         {
             ["type"] = a => Sheet.Range[Head(a, out string text)].Value2 = text,
             ["select"] = a => Sheet.Range[a].Select(),
+            ["size"] = Size,
             ["sheet"] = a => ((Excel.Worksheet)excel.ActiveWorkbook.Worksheets[a]).Activate(),
+            ["newsheet"] = NewSheet,
             ["click"] = a => Press(Ribbon(a), a),
             ["menu"] = Menu,
             ["ribbon"] = a => Ribbon(),
             ["pane"] = a => Pane(),
+            ["grid"] = a => Grid(),
             ["link"] = a => Click(Link(a), MouseButtons.Left),
             ["rlink"] = RightLink,
             ["call"] = Call,
             ["print"] = Print,
             ["names"] = a => Each(excel.ActiveWorkbook.Names, (Excel.Name n) => n.Name + "\t" + n.RefersToR1C1),
             ["sheets"] = a => Each(excel.ActiveWorkbook.Worksheets, (Excel.Worksheet s) => (s == Sheet ? "* " : "  ") + s.Name),
+            ["xml"] = a => Each(excel.ActiveWorkbook.CustomXMLParts, (Microsoft.Office.Core.CustomXMLPart p) => p.XML),
             ["shapes"] = a => Each(Sheet.Shapes, (Excel.Shape s) => string.Format(Inv, "{0}\t{1},{2},{3},{4}", s.Name, s.Left, s.Top, s.Width, s.Height)),
             ["save"] = a => excel.ActiveWorkbook.Save(),
             ["quit"] = a => Quit(),
             ["dialog"] = a => Dialog(),
             ["press"] = Press,
             ["close"] = a => TopForm().Close(),
+            ["bounds"] = Bounds,
             ["fill"] = Fill,
             ["pick"] = Pick,
         };
@@ -283,6 +288,19 @@ namespace ExcelHost
             }
         }
 
+        /// <summary>The Image Visualiser's grid: the column headers, then each row, a picture as "image WxH".</summary>
+        static void Grid()
+        {
+            CustomTaskPane pane = factory.TaskPanes.FirstOrDefault(p => p.Title == "Image Visualiser" && p.Visible)
+                ?? throw new InvalidOperationException("the Image Visualiser is not shown");
+            DataGridView grid = Controls(pane.Control).OfType<DataGridView>().First();
+            Out(string.Join("\t", grid.Columns.Cast<DataGridViewColumn>().Select(c => c.HeaderText)));
+            foreach (DataGridViewRow row in grid.Rows)
+            {
+                Out(string.Join("\t", row.Cells.Cast<DataGridViewCell>().Select(c => c.FormattedValue is System.Drawing.Image i ? "image " + i.Width + "x" + i.Height : OneLine(Convert.ToString(c.FormattedValue, Inv)))));
+            }
+        }
+
         static LinkLabel Link(string name)
         {
             return Selector().Controls.OfType<Panel>().SelectMany(p => p.Controls.OfType<LinkLabel>()).FirstOrDefault(l => l.Text == name)
@@ -386,6 +404,26 @@ namespace ExcelHost
             return values;
         }
 
+        /// <summary>Sets the width (characters) of the cell's column and the height (points) of its row, as a user drags them.</summary>
+        static void Size(string a)
+        {
+            string[] words = a.Split(' ');
+            Excel.Range cell = Sheet.Range[words[0]];
+            cell.ColumnWidth = double.Parse(words[1], Inv);
+            cell.RowHeight = double.Parse(words[2], Inv);
+        }
+
+        /// <summary>Adds a sheet after the last one (named as given, else Excel's next "SheetN") and activates it.</summary>
+        static void NewSheet(string name)
+        {
+            Excel.Sheets sheets = excel.ActiveWorkbook.Worksheets;
+            Excel.Worksheet sheet = sheets.Add(After: sheets[sheets.Count]);
+            if (name.Length > 0)
+            {
+                sheet.Name = name;
+            }
+        }
+
         /// <summary>From A1 to the used range's last cell, tab-separated: each cell's formula, or its constant as typed.</summary>
         static void Print(string a)
         {
@@ -455,10 +493,10 @@ namespace ExcelHost
             }
         }
 
-        /// <summary>Clicks the button, checks the radio button or clicks the check box with that text on the top-most form.</summary>
+        /// <summary>Clicks the button, checks the radio button or clicks the check box with that text (or name) on the top-most form.</summary>
         static void Press(string text)
         {
-            ButtonBase button = Controls(TopForm()).OfType<ButtonBase>().FirstOrDefault(b => b.Text.Replace("&", "") == text)
+            ButtonBase button = Controls(TopForm()).OfType<ButtonBase>().FirstOrDefault(b => b.Text.Replace("&", "") == text || b.Name == text)
                 ?? throw new ArgumentException("no button " + text);
             if (button is RadioButton radio)
             {
@@ -472,6 +510,13 @@ namespace ExcelHost
             {
                 ((Button)button).PerformClick();
             }
+        }
+
+        /// <summary>Where the control sits: left,top,width,height in its parent, then the parent's client width,height.</summary>
+        static void Bounds(string name)
+        {
+            Control c = Find(name);
+            Out(string.Format(Inv, "{0},{1},{2},{3} in {4},{5}", c.Left, c.Top, c.Width, c.Height, c.Parent.ClientSize.Width, c.Parent.ClientSize.Height));
         }
 
         static void Fill(string a)

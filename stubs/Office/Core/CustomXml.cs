@@ -42,6 +42,9 @@ namespace Microsoft.Office.Core
 
         public CustomXMLPrefixMappings NamespaceManager { get; }
 
+        /// <summary>The part's XML text.</summary>
+        public string XML => document.OuterXml;
+
         /// <summary>The first node the XPath (with the part's prefixes) selects, or null.</summary>
         public CustomXMLNode SelectSingleNode(string XPath)
         {

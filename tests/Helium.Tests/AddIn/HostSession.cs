@@ -23,10 +23,12 @@ namespace Helium.Tests.AddIn
         private readonly Process server, host;
         private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
         private readonly List<string> transcript = new List<string>();
-        private readonly string data;
+        private readonly string data, path;
 
-        public HostSession()
+        /// <summary>preferences: edits the scratch preference file's text; path: a folder put first in the host's PATH.</summary>
+        public HostSession(Func<string, string> preferences = null, string path = null)
         {
+            this.path = path;
             int servicePort = FreePort(), updatePort = FreePort();
             ServiceUri = "http://localhost:" + servicePort + "/IHeliumService";
             string updateUri = "http://localhost:" + updatePort + "/HeliumUpdate";
@@ -40,7 +42,8 @@ namespace Helium.Tests.AddIn
             string home = Programs.NewFolder();
             data = Path.Combine(home, "data");
             Directory.CreateDirectory(Path.Combine(data, "Lanvinia", "Helium"));
-            File.WriteAllText(PreferenceFile, Preferences.DefaultUserPreferences.Replace("http://localhost:8732/HeliumUpdate", updateUri));
+            string text = Preferences.DefaultUserPreferences.Replace("http://localhost:8732/HeliumUpdate", updateUri);
+            File.WriteAllText(PreferenceFile, preferences == null ? text : preferences(text));
             host = Start("ExcelHost.exe", "", home);
             host.OutputDataReceived += (sender, e) => { if (e.Data != null) lines.Add(e.Data); };
             host.BeginOutputReadLine();
@@ -50,7 +53,7 @@ namespace Helium.Tests.AddIn
 
         public string ServiceUri { get; }
 
-        private string PreferenceFile => Path.Combine(data, "Lanvinia", "Helium", "UserPreferences.xml");
+        public string PreferenceFile => Path.Combine(data, "Lanvinia", "Helium", "UserPreferences.xml");
 
         private static int FreePort()
         {
@@ -73,6 +76,10 @@ namespace Helium.Tests.AddIn
                 info.EnvironmentVariables["HOME"] = home;
                 info.EnvironmentVariables["XDG_DATA_HOME"] = Path.Combine(home, "data");
                 info.EnvironmentVariables["HELIUM_ENDPOINT"] = ServiceUri;
+                if (path != null)
+                {
+                    info.EnvironmentVariables["PATH"] = path + Path.PathSeparator + info.EnvironmentVariables["PATH"];
+                }
             }
             return Process.Start(info);
         }
