@@ -129,8 +129,8 @@ namespace HeliumAddin {
                 _listBox.Items.Add(node2.Name);
                 System.Collections.Generic.List<Control> list = new System.Collections.Generic.List<Control>();
                 int left = 12;
-                // bottom is not reset for each section, so each section's rows continue below the
-                // previous section's rows.
+                // The group box shows one section at a time, so each section's rows start at its top.
+                bottom = 30;
                 for (int i = 0; i < node2.Attributes.Count; i++) {
                     System.Windows.Forms.Label label2 = new System.Windows.Forms.Label();
                     label2.SetBounds(left, bottom, 250, 13);
