@@ -7,6 +7,7 @@
 // "error <verb>: <message>".
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Globalization;
@@ -35,6 +36,7 @@ namespace ExcelHost
         static IStartup addIn;
         static RibbonBase[] ribbons;
         static object automation;
+        static readonly ConcurrentQueue<string> pending = new ConcurrentQueue<string>();
 
         static readonly Dictionary<string, Action<string>> commands = new Dictionary<string, Action<string>>
         {
@@ -80,7 +82,10 @@ namespace ExcelHost
             Application.Run();
         }
 
-        /// <summary>Posts each line to the UI thread without waiting for it; the end of the input quits.</summary>
+        /// <summary>
+        /// Posts each line to the UI thread without waiting for it; the end of the input quits. Each post
+        /// runs the oldest line not yet run: Mono does not always run posts from another thread in order.
+        /// </summary>
         static void Read()
         {
             string line;
@@ -89,10 +94,20 @@ namespace ExcelHost
                 string command = line.Trim();
                 if (command.Length > 0)
                 {
-                    ui.BeginInvoke((Action)(() => Run(command)));
+                    Post(command);
                 }
             }
-            ui.BeginInvoke((Action)(() => Run("quit")));
+            Post("quit");
+        }
+
+        static void Post(string command)
+        {
+            pending.Enqueue(command);
+            ui.BeginInvoke((Action)(() =>
+            {
+                pending.TryDequeue(out string next);
+                Run(next);
+            }));
         }
 
         /// <summary>Excel's start: the add-in is loaded (VSTO's order) before the first workbook opens.</summary>
