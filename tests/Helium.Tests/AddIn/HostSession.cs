@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.Xml.Linq;
 using Lanvinia.Helium.Client;
@@ -29,7 +27,7 @@ namespace Helium.Tests.AddIn
         public HostSession(Func<string, string> preferences = null, string path = null)
         {
             this.path = path;
-            int servicePort = FreePort(), updatePort = FreePort();
+            int servicePort = Programs.FreePort(), updatePort = Programs.FreePort();
             ServiceUri = "http://localhost:" + servicePort + "/IHeliumService";
             string updateUri = "http://localhost:" + updatePort + "/HeliumUpdate";
             server = Start("HeliumServer.exe", ServiceUri + " " + updateUri, null);
@@ -54,15 +52,6 @@ namespace Helium.Tests.AddIn
         public string ServiceUri { get; }
 
         public string PreferenceFile => Path.Combine(data, "Lanvinia", "Helium", "UserPreferences.xml");
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         private Process Start(string program, string arguments, string home)
         {

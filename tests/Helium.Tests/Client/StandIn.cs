@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -34,8 +32,8 @@ namespace Helium.Tests.Client
                         string home = Programs.NewFolder();
                         Environment.SetEnvironmentVariable("HOME", home);
                         Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
-                        string serviceUri = "http://localhost:" + FreePort() + "/IHeliumService";
-                        UpdateUri = "http://localhost:" + FreePort() + "/HeliumUpdate";
+                        string serviceUri = "http://localhost:" + Programs.FreePort() + "/IHeliumService";
+                        UpdateUri = "http://localhost:" + Programs.FreePort() + "/HeliumUpdate";
                         server = Programs.Start("mono", "HeliumServer.exe " + serviceUri + " " + UpdateUri);
                         server.BeginOutputReadLine();
                         server.BeginErrorReadLine();
@@ -56,15 +54,6 @@ namespace Helium.Tests.Client
         public static void Stop()
         {
             server?.Kill();
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private static readonly BlockingCollection<Action> uiWork = new BlockingCollection<Action>();
