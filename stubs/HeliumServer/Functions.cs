@@ -4,9 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml.Linq;
 using Lanvinia.Helium.Common;
 
 namespace Lanvinia.Helium.Server
@@ -90,6 +92,11 @@ namespace Lanvinia.Helium.Server
       Bodies[name] = body;
     }
 
+    /// <summary>
+    /// Functions the service runs for the client itself, never offered for a selection
+    /// </summary>
+    public static readonly HashSet<string> ServiceFunctions = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
     static HeliumDataDto Output(string name, string type, IEnumerable<string> data) =>
       new HeliumDataDto { Name = name, DataType = Type(type), Data = data.ToList() };
 
@@ -111,6 +118,24 @@ namespace Lanvinia.Helium.Server
     {
       double? value = Number(data, row);
       return value == null || value != Math.Floor(value.Value) ? string.Empty : compute((long)value.Value);
+    }
+
+    /// <summary>
+    /// Whether version is above than, compared part by part ("1.10" is above "1.9"; a part that is not a number counts 0)
+    /// </summary>
+    static bool Newer(string version, string than)
+    {
+      Func<string, int[]> parts = v => (v ?? string.Empty).Split('.').Select(p => { int n; return int.TryParse(p, out n) ? n : 0; }).ToArray();
+      int[] a = parts(version), b = parts(than);
+      for (int i = 0; i < Math.Max(a.Length, b.Length); i++)
+      {
+        int x = i < a.Length ? a[i] : 0, y = i < b.Length ? b[i] : 0;
+        if (x != y)
+        {
+          return x > y;
+        }
+      }
+      return false;
     }
 
     static string RowList(IEnumerable<int> rows) =>
@@ -208,6 +233,20 @@ namespace Lanvinia.Helium.Server
           Output("Atoms", TypeNames.Integer, Rows(d).Select(i => At(d[0], i) == string.Empty ? string.Empty
             : Regex.Matches(At(d[0], i), @"\[[^\]]*\]|Br|Cl|[BCNOPSFI]|[bcnops]").Count.ToString()))
         });
+
+      // the client's start-up check: the text of the preference file HeliumServer.<type>-preferences.xml
+      // beside the program when its Preference Version is above the given one, else an empty value
+      Add("UpdatePreferences", "Update Preferences", "A newer preference file of the given type, if the service holds one", FunctionMultiplicity.OneToOne,
+        new[] { Input("PreferenceType", TypeNames.String), Input("PreferenceVersion", TypeNames.String) },
+        (run, d) =>
+        {
+          string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "HeliumServer." + At(d[0], 0) + "-preferences.xml");
+          string text = File.Exists(file) ? File.ReadAllText(file) : string.Empty;
+          XElement preference = text == string.Empty ? null : XDocument.Parse(text).Root.Element("Preference");
+          bool newer = preference != null && Newer((string)preference.Attribute("Version"), At(d[1], 0));
+          return new[] { Output("Preferences", TypeNames.String, new[] { newer ? text : string.Empty }) };
+        });
+      ServiceFunctions.Add("UpdatePreferences");
 
       Add("CountPrimes", "Count Primes (slow)", "How many primes there are up to each number (at most 10,000,000); paced to take about 5 seconds so its progress can be watched",
         FunctionMultiplicity.OneToOne,

@@ -262,7 +262,7 @@ namespace Lanvinia.Helium.Server
     public FunctionDto[] GetMatchingFunctions(string uuid, string clientId, params DataDescriptorDto[] dataDescriptors)
     {
       DataDescriptorDto[] data = (dataDescriptors ?? new DataDescriptorDto[0]).Where(d => d != null && d.DataType != null && d.DataType.TypeName != "Null").ToArray();
-      List<FunctionDto> result = Functions.All.Values.Where(f =>
+      List<FunctionDto> result = Functions.All.Values.Where(f => !Functions.ServiceFunctions.Contains(f.Name)).Where(f =>
       {
         int filled = Map(f.InputParameters, data).Count(m => m >= 0);
         return filled > 0 && filled == data.Length;
@@ -280,11 +280,11 @@ namespace Lanvinia.Helium.Server
 
     public FunctionDto[] GetAllFunctions(string uuid, string clientId, bool includeInvisible)
     {
-      // no function served is invisible, so includeInvisible changes nothing
+      // the service functions are the invisible ones
       UserFunctions mine = User(uuid);
       lock (state)
       {
-        return Functions.All.Values.Concat(configFunctions.Values).Concat(mine.Partials.Values)
+        return Functions.All.Values.Where(f => includeInvisible || !Functions.ServiceFunctions.Contains(f.Name)).Concat(configFunctions.Values).Concat(mine.Partials.Values)
           .Concat(mine.Workflows.Select(w => Workflow(uuid, w.Key, w.Value))).ToArray();
       }
     }
@@ -618,6 +618,10 @@ namespace Lanvinia.Helium.Server
           return new HeliumDataDto[0];
         }
         process.Collected |= outputs;
+        if (outputs)
+        {
+          Console.WriteLine("Process {0}: outputs read", pid);
+        }
         return (outputs ? process.Outputs : process.Inputs).Select(d => d == null ? null :
           new HeliumDataDto { Name = d.Name, DataType = d.DataType, Data = d.Data.Skip(offset).Take(count).ToList() }).ToArray();
       }
