@@ -19,7 +19,7 @@ namespace Helium.Tests.AddIn
     sealed class HostSession : IDisposable
     {
         private readonly Process server, host;
-        private readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+        private readonly BlockingCollection<string> lines = new BlockingCollection<string>(), serverLines = new BlockingCollection<string>();
         private readonly List<string> transcript = new List<string>();
         private readonly string data, path;
 
@@ -31,10 +31,9 @@ namespace Helium.Tests.AddIn
             ServiceUri = "http://localhost:" + servicePort + "/IHeliumService";
             string updateUri = "http://localhost:" + updatePort + "/HeliumUpdate";
             server = Start("HeliumServer.exe", ServiceUri + " " + updateUri, null);
-            var ready = new BlockingCollection<string>();
-            server.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("Helium server ready")) ready.Add(e.Data); };
+            server.OutputDataReceived += (sender, e) => { if (e.Data != null) serverLines.Add(e.Data); };
             server.BeginOutputReadLine();
-            Assert.True(ready.TryTake(out _, 30000), "the service stand-in did not start");
+            Assert.True(ServerSaid("Helium server ready"), "the service stand-in did not start");
 
             // a scratch profile whose update address is this session's service stand-in
             string home = Programs.NewFolder();
@@ -115,6 +114,19 @@ namespace Helium.Tests.AddIn
             }
             while (!end(line));
             return line;
+        }
+
+        /// <summary>Whether the service stand-in prints a line starting with text (within 30 seconds).</summary>
+        public bool ServerSaid(string text)
+        {
+            while (serverLines.TryTake(out string line, 30000))
+            {
+                if (line.StartsWith(text))
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>The id the add-in's client registered with the service.</summary>
