@@ -175,6 +175,7 @@ namespace Helium.Tests.AddIn
                 Assert.Contains("HelpBaseUri=\"http://help.example/v2\"", file);
 
                 excel.Do("click btnHelp");
+                Assert.Equal("http://help.example/v2/index.htm", Opened(folder, 2)[1]);
                 excel.Do("click buttonUpdateAvailable");
                 Assert.Equal(new[] { "http://help.example/helium/index.htm", "http://help.example/v2/index.htm", "http://downloads.example/helium.msi" }, Opened(folder, 3));
             }
