@@ -121,7 +121,7 @@ namespace Lanvinia.Helium.Server
     }
 
     /// <summary>
-    /// Whether version is above than, compared part by part ("1.10" is above "1.9"; a part that is not a number counts 0)
+    /// Whether version is above the version than, compared part by part ("1.10" is above "1.9"; a part that is not a number counts 0)
     /// </summary>
     static bool Newer(string version, string than)
     {
