@@ -36,28 +36,36 @@ namespace ApplicationRestarter
             Process[] Procs;
             try
             {
-                Procs = Process.GetProcessesByName(processName);
-
-                foreach (Process ps in Procs)
-                {
-                    ps.Kill();
-                    // Wait for each copy to exit, so the relaunch below does not start while an
-                    // old instance still holds the application.
-                    ps.WaitForExit();
-                }
-
-                // This check runs after the kill loop, so extra arguments still stop running
-                // copies but nothing is relaunched.
+                // Checked before the kill loop, so a call with extra arguments stops nothing.
                 if (args.Length != 1)
                 {
 	                throw new Exception("You must Specify a full path to a valid application to use this program.");
                 }
 
+                Procs = Process.GetProcessesByName(processName);
+
+                foreach (Process ps in Procs)
+                {
+                    try
+                    {
+                        ps.Kill();
+                        // Wait for each copy to exit, so the relaunch below does not start while an
+                        // old instance still holds the application.
+                        ps.WaitForExit();
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // The copy exited after it was listed: nothing is left to stop.
+                    }
+                }
+
                 var filename = args[0];
                 Process.Start(filename);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Console.Error.WriteLine(e.Message);
+                Environment.ExitCode = 1;
             }
         }
     }

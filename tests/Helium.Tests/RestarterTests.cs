@@ -45,24 +45,26 @@ namespace Helium.Tests
         [Fact]
         public void NameRulesDecideWhatIsStoppedAndStarted()
         {
-            // two arguments: the running copy is stopped, nothing is started
+            // two arguments: the usage is printed, the running copy is neither stopped nor started
             string dir = Programs.NewFolder();
             Process running = StartDemo(dir);
-            Programs.Run("mono", "\"" + Restarter + "\" \"" + Path.Combine(dir, "Demo.EXE") + "\" extra");
-            Assert.True(running.WaitForExit(5000));
-            Thread.Sleep(500);
+            string output = Programs.Run("mono", "\"" + Restarter + "\" \"" + Path.Combine(dir, "Demo.EXE") + "\" extra");
+            Assert.Contains("You must Specify a full path to a valid application", output);
+            Assert.False(running.WaitForExit(1000));
             Assert.False(File.Exists(Path.Combine(dir, "started")));
+            running.Kill();
 
-            // a ClickOnce shortcut names the process the same way
+            // a ClickOnce shortcut names the process the same way; a file that cannot be started is reported
             dir = Programs.NewFolder();
             running = StartDemo(dir);
-            Programs.Run("mono", "\"" + Restarter + "\" \"" + Path.Combine(dir, "Demo.appref-ms") + "\" extra");
+            output = Programs.Run("mono", "\"" + Restarter + "\" \"" + Path.Combine(dir, "Demo.appref-ms") + "\"");
             Assert.True(running.WaitForExit(5000));
+            Assert.NotEqual("", output.Trim());
 
             // the extension is matched case-sensitively: demo.exe names no process to stop
             dir = Programs.NewFolder();
             running = StartDemo(dir);
-            Programs.Run("mono", "\"" + Restarter + "\" \"" + Path.Combine(dir, "Demo.exe") + "\" extra");
+            Programs.Run("mono", "\"" + Restarter + "\" \"" + Path.Combine(dir, "Demo.exe") + "\"");
             Assert.False(running.WaitForExit(1000));
             running.Kill();
         }
