@@ -52,6 +52,7 @@ namespace HeliumCustomAction
                 if (excelCurVer != null)
                 {
                     excelRegKey = (string)excelCurVer.GetValue(null);
+                    excelCurVer.Close();
                 }
 
                 string regKey = "SOFTWARE\\Microsoft\\Office\\12.0\\Excel\\Options"; // Default to Office 2007
@@ -94,7 +95,10 @@ namespace HeliumCustomAction
                 // Finding the same /A entry under any OPEN name stops here, so a repeated install
                 // never adds a second entry.
                 if ((string)hkrk.GetValue(name) == "/A \"HeliumExcelFunctions.Functions\"")
+                {
+                    hkrk.Close();
                     return;
+                }
             }
             // The first free name follows the count of existing OPEN values: none gives "OPEN",
             // two existing give "OPEN2". This assumes the existing names run without gaps.
