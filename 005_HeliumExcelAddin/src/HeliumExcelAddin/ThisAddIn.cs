@@ -2084,11 +2084,13 @@ namespace HeliumExcelAddin
                             {
                                 output.Data.RemoveAt(0);
                             }
-                            onlyDataOutput[0].Data.RemoveAt(0);
+                            if (onlyDataOutput.Count > 0)
+                            {
+                                onlyDataOutput[0].Data.RemoveAt(0);
+                            }
                         }
                         allDataInclInput.AddRange(onlyDataOutput);
                         allDataInclInput.AddRange(outputs);
-                        helper.DeleteProcess(backgroundProcessSelector.Process.Pid);
                         if (!IsOutputEmpty(outputs))
                         {
                             try
@@ -2108,6 +2110,7 @@ namespace HeliumExcelAddin
                         }
                         else
                         {
+                            helper.DeleteProcess(backgroundProcessSelector.Process.Pid);
                             ShowInfoDialog(backgroundProcessSelector.Process.FunctionDisplayName);
                         }
                     }

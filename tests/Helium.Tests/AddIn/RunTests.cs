@@ -157,6 +157,19 @@ namespace Helium.Tests.AddIn
                 Assert.Contains("ListView\tlvProcesses\t\titems: 2 Count Primes (slow) Finished", excel.Until("Helium Job Control"));
                 excel.Finish("Get Results", "click");
                 Assert.Equal(new[] { "Prime Count", "216816", "148933" }, excel.Do("print"));
+
+                // results whose first row is empty lose that row
+                var values = new HeliumDataDto { Name = "Values", DataType = service.GetDataTypeByName("Decimal"), Data = new List<string> { "", "4", "9" } };
+                int pid = service.CreateProcess(excel.User, "SquareRoot", "test", new[] { values }).Pid;
+                service.StartProcess(pid);
+                for (int i = 0; i < 300 && service.GetProcessStatus(pid).State == ProcessState.Running; i++)
+                {
+                    System.Threading.Thread.Sleep(200);
+                }
+                excel.Send("click butBackground");
+                excel.Until("Helium Job Control");
+                excel.Finish("Get Results", "click");
+                Assert.Equal(new[] { "Square Root", "2", "3" }, excel.Do("print"));
             }
         }
 
