@@ -2217,11 +2217,11 @@ namespace HeliumExcelAddin
                 {
                     Globals.Ribbons.Ribbon2.buttonUndo.Enabled = false;
                 }
+                Globals.ThisAddIn.Application.ScreenUpdating = true;
+                Globals.ThisAddIn.Application.Calculation = Excel.XlCalculation.xlCalculationAutomatic;
+                Globals.ThisAddIn.Application.EnableEvents = true;
+                Globals.ThisAddIn.Application.StatusBar = "";
             }
-            Globals.ThisAddIn.Application.ScreenUpdating = true;
-            Globals.ThisAddIn.Application.Calculation = Excel.XlCalculation.xlCalculationAutomatic;
-            Globals.ThisAddIn.Application.EnableEvents = true;
-            Globals.ThisAddIn.Application.StatusBar = "";
             this.Application_SheetSelectionChange(Globals.ThisAddIn.Application.ActiveSheet, Globals.ThisAddIn.Application.Selection as Excel.Range);
         }
 

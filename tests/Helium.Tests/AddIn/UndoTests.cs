@@ -35,6 +35,17 @@ namespace Helium.Tests.AddIn
                 excel.Do("delete Square Root 3");
                 Assert.StartsWith("error click: buttonUndo is disabled", excel.Try("click buttonUndo", out _));
                 Assert.Equal(new[] { "  Sheet1", "  Square Root", "  Square Root 1", "* Square Root 2" }, excel.Do("sheets"));
+
+                // an undo that fails (its sheet deleted from another) gives the sheet its events back
+                excel.Do("sheet Sheet1");
+                excel.Fill("B1", "x", "y");
+                excel.Do("select A1:A2");
+                excel.Do("link Square Root");
+                excel.Do("sheet Sheet1");
+                excel.Do("delete Square Root 3");
+                excel.Try("click buttonUndo", out _);
+                excel.Do("select B1:B2");
+                Assert.Equal("Data type: String", excel.Do("pane")[0]);
             }
         }
 
