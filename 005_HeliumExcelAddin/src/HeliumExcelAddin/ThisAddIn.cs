@@ -1526,7 +1526,8 @@ namespace HeliumExcelAddin
                         for (int c = 1; c <= columns; c++)
                         {
                             List<string> data2d = new List<string>();
-                            guess = guesses[c - 1];
+                            // the guesses stop at six columns; a column past them is guessed alone
+                            guess = c <= guesses.Count ? guesses[c - 1] : this.GuessTypeArray(range.Columns[c, missing] as Excel.Range)[0];
                             if (guess.HasHeader && range.Row==1)
                             {
                                 placementOffset = 1;

@@ -86,6 +86,18 @@ namespace Helium.Tests.AddIn
         }
 
         [Fact]
+        public void ColumnsPastTheSixthAreInputsToo()
+        {
+            using (var excel = new HostSession().Show("4", "9"))
+            {
+                excel.Fill("G1", "1", "2");
+                excel.Do("select A1:G2");
+                excel.Do("link Add");
+                Assert.Equal(new[] { "Sum", "5", "11" }, excel.Do("print"));
+            }
+        }
+
+        [Fact]
         public void MissingInputIsAskedForInTheServicesDialog()
         {
             using (var excel = new HostSession().Show("1.234", "2.345"))
