@@ -356,8 +356,9 @@ namespace HeliumExcelAddin
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                trace.TraceEvent(TraceEventType.Error, 0, ex.ToString());
             }
             
         }
@@ -690,7 +691,7 @@ namespace HeliumExcelAddin
                                 dataType = helper.GuessDataTypeForData(new List<string> { headerText });
                                 if (dataType.TypeName != functionInformation.DataDescriptors[0].DataType.TypeName)
                                 {
-                                    bool hasHeaderRows = (outputs.Count > 0 && outputs[0].Data.Count > 0) && address.Contains("1");
+                                    bool hasHeaderRows = (outputs.Count > 0 && outputs[0].Data.Count > 0) && address.EndsWith("$1");
                                     insertHeaderRow = hasHeaderRows ? string.IsNullOrEmpty(outputs[0].Data[0]) : true;
                                 }
                             }
@@ -1040,6 +1041,7 @@ namespace HeliumExcelAddin
             catch (Exception ex)
             {
                 trace.TraceEvent(TraceEventType.Warning, 0, "Unhandled exception in PlaceInExcel: {0}", ex.ToString());
+                MessageBox.Show("Error placing the results of " + process.FunctionDisplayName + " into Excel.  error: " + ex.Message);
             }
             finally
             {
@@ -1073,7 +1075,7 @@ namespace HeliumExcelAddin
             {
                 undoProperties.EntireColumnSelected = true;
             }
-            else if (range.Columns.Count > 16384)
+            else if (range.Columns.Count == 16384)
             {
                 undoProperties.EntireRowSelected = true;
             }
@@ -1186,7 +1188,7 @@ namespace HeliumExcelAddin
                     string cellVal = saRet[i, 0].ToString();
                     if (cellVal.StartsWith("="))
                     {
-                        c.Value2 = string.Format(",{0}", cellVal);
+                        c.Value2 = string.Format("'{0}", cellVal);
                     }
                     else
                     {
