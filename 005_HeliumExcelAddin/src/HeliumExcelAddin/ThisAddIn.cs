@@ -356,8 +356,9 @@ namespace HeliumExcelAddin
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                trace.TraceEvent(TraceEventType.Error, 0, ex.ToString());
             }
             
         }
@@ -690,7 +691,7 @@ namespace HeliumExcelAddin
                                 dataType = helper.GuessDataTypeForData(new List<string> { headerText });
                                 if (dataType.TypeName != functionInformation.DataDescriptors[0].DataType.TypeName)
                                 {
-                                    bool hasHeaderRows = (outputs.Count > 0 && outputs[0].Data.Count > 0) && address.Contains("1");
+                                    bool hasHeaderRows = (outputs.Count > 0 && outputs[0].Data.Count > 0) && address.EndsWith("$1");
                                     insertHeaderRow = hasHeaderRows ? string.IsNullOrEmpty(outputs[0].Data[0]) : true;
                                 }
                             }
@@ -1040,6 +1041,7 @@ namespace HeliumExcelAddin
             catch (Exception ex)
             {
                 trace.TraceEvent(TraceEventType.Warning, 0, "Unhandled exception in PlaceInExcel: {0}", ex.ToString());
+                MessageBox.Show("Error placing the results of " + process.FunctionDisplayName + " into Excel.  error: " + ex.Message);
             }
             finally
             {
@@ -1073,7 +1075,7 @@ namespace HeliumExcelAddin
             {
                 undoProperties.EntireColumnSelected = true;
             }
-            else if (range.Columns.Count > 16384)
+            else if (range.Columns.Count == 16384)
             {
                 undoProperties.EntireRowSelected = true;
             }
@@ -1186,7 +1188,7 @@ namespace HeliumExcelAddin
                     string cellVal = saRet[i, 0].ToString();
                     if (cellVal.StartsWith("="))
                     {
-                        c.Value2 = string.Format(",{0}", cellVal);
+                        c.Value2 = string.Format("'{0}", cellVal);
                     }
                     else
                     {
@@ -1526,7 +1528,8 @@ namespace HeliumExcelAddin
                         for (int c = 1; c <= columns; c++)
                         {
                             List<string> data2d = new List<string>();
-                            guess = guesses[c - 1];
+                            // the guesses stop at six columns; a column past them is guessed alone
+                            guess = c <= guesses.Count ? guesses[c - 1] : this.GuessTypeArray(range.Columns[c, missing] as Excel.Range)[0];
                             if (guess.HasHeader && range.Row==1)
                             {
                                 placementOffset = 1;
@@ -2084,11 +2087,13 @@ namespace HeliumExcelAddin
                             {
                                 output.Data.RemoveAt(0);
                             }
-                            onlyDataOutput[0].Data.RemoveAt(0);
+                            if (onlyDataOutput.Count > 0)
+                            {
+                                onlyDataOutput[0].Data.RemoveAt(0);
+                            }
                         }
                         allDataInclInput.AddRange(onlyDataOutput);
                         allDataInclInput.AddRange(outputs);
-                        helper.DeleteProcess(backgroundProcessSelector.Process.Pid);
                         if (!IsOutputEmpty(outputs))
                         {
                             try
@@ -2108,6 +2113,7 @@ namespace HeliumExcelAddin
                         }
                         else
                         {
+                            helper.DeleteProcess(backgroundProcessSelector.Process.Pid);
                             ShowInfoDialog(backgroundProcessSelector.Process.FunctionDisplayName);
                         }
                     }
@@ -2214,11 +2220,11 @@ namespace HeliumExcelAddin
                 {
                     Globals.Ribbons.Ribbon2.buttonUndo.Enabled = false;
                 }
+                Globals.ThisAddIn.Application.ScreenUpdating = true;
+                Globals.ThisAddIn.Application.Calculation = Excel.XlCalculation.xlCalculationAutomatic;
+                Globals.ThisAddIn.Application.EnableEvents = true;
+                Globals.ThisAddIn.Application.StatusBar = "";
             }
-            Globals.ThisAddIn.Application.ScreenUpdating = true;
-            Globals.ThisAddIn.Application.Calculation = Excel.XlCalculation.xlCalculationAutomatic;
-            Globals.ThisAddIn.Application.EnableEvents = true;
-            Globals.ThisAddIn.Application.StatusBar = "";
             this.Application_SheetSelectionChange(Globals.ThisAddIn.Application.ActiveSheet, Globals.ThisAddIn.Application.Selection as Excel.Range);
         }
 

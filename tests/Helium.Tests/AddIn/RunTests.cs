@@ -86,6 +86,18 @@ namespace Helium.Tests.AddIn
         }
 
         [Fact]
+        public void ColumnsPastTheSixthAreInputsToo()
+        {
+            using (var excel = new HostSession().Show("4", "9"))
+            {
+                excel.Fill("G1", "1", "2");
+                excel.Do("select A1:G2");
+                excel.Do("link Add");
+                Assert.Equal(new[] { "Sum", "5", "11" }, excel.Do("print"));
+            }
+        }
+
+        [Fact]
         public void MissingInputIsAskedForInTheServicesDialog()
         {
             using (var excel = new HostSession().Show("1.234", "2.345"))
@@ -157,6 +169,19 @@ namespace Helium.Tests.AddIn
                 Assert.Contains("ListView\tlvProcesses\t\titems: 2 Count Primes (slow) Finished", excel.Until("Helium Job Control"));
                 excel.Finish("Get Results", "click");
                 Assert.Equal(new[] { "Prime Count", "216816", "148933" }, excel.Do("print"));
+
+                // results whose first row is empty lose that row
+                var values = new HeliumDataDto { Name = "Values", DataType = service.GetDataTypeByName("Decimal"), Data = new List<string> { "", "4", "9" } };
+                int pid = service.CreateProcess(excel.User, "SquareRoot", "test", new[] { values }).Pid;
+                service.StartProcess(pid);
+                for (int i = 0; i < 300 && service.GetProcessStatus(pid).State == ProcessState.Running; i++)
+                {
+                    System.Threading.Thread.Sleep(200);
+                }
+                excel.Send("click butBackground");
+                excel.Until("Helium Job Control");
+                excel.Finish("Get Results", "click");
+                Assert.Equal(new[] { "Square Root", "2", "3" }, excel.Do("print"));
             }
         }
 
