@@ -57,6 +57,7 @@ namespace ExcelHost
             ["rlink"] = RightLink,
             ["call"] = Call,
             ["print"] = Print,
+            ["name"] = a => excel.ActiveWorkbook.Names.Add(Head(a, out string to), to.StartsWith("=") ? (object)to : Sheet.Range[to]),
             ["names"] = a => Each(excel.ActiveWorkbook.Names, (Excel.Name n) => n.Name + "\t" + n.RefersToR1C1),
             ["sheets"] = a => Each(excel.ActiveWorkbook.Worksheets, (Excel.Worksheet s) => (s == Sheet ? "* " : "  ") + s.Name),
             ["xml"] = a => Each(excel.ActiveWorkbook.CustomXMLParts, (Microsoft.Office.Core.CustomXMLPart p) => p.XML),
