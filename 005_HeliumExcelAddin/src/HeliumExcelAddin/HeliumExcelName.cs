@@ -28,8 +28,8 @@ namespace HeliumExcelAddin
         private string header;
 
         /// <summary>
-        /// Counts up from 0 each time the add-in loads; it is not derived from names already in the
-        /// workbook.
+        /// Counts up from 0 each time the add-in loads; a number whose name the workbook already
+        /// holds (from an earlier load) is passed over.
         /// </summary>
         private static int nextSequence;
 
@@ -40,7 +40,11 @@ namespace HeliumExcelAddin
 
             // Example: type "Order Date", header "Qty #", sequence 0 gives
             // "__he__OrderDate_Qty_0".
-            name = heliumNamePrefix + makeValid(typeName) + "_" + makeValid(header) + "_" + nextSequence++;
+            do
+            {
+                name = heliumNamePrefix + makeValid(typeName) + "_" + makeValid(header) + "_" + nextSequence++;
+            }
+            while (Globals.ThisAddIn.Application.Names.Cast<Name>().Any(n => string.Equals(n.Name, name, StringComparison.OrdinalIgnoreCase)));
         }
 
         public HeliumExcelName(string name)
@@ -165,7 +169,8 @@ namespace HeliumExcelAddin
                 else
                 {
                     String[] splitString = refers.Split(new char[] { '!', ':' });
-                    if (Overlaps(splitString[0].Replace("'", ""), splitString[1], records))
+                    // A name to a constant ("=5") has no sheet part and is kept.
+                    if (splitString.Length > 1 && Overlaps(splitString[0].Replace("'", ""), splitString[1], records))
                     {
                         names.Item(i).Delete();
                     }
@@ -221,6 +226,8 @@ namespace HeliumExcelAddin
                 {
                     names.Item(i).Delete();
                     aName = null;
+                    // The next name moves down to this index, so it is read again.
+                    i--;
                 }
                 else
                 if (sheetname == midanswer[0].Replace("'", "") && AddressColumn(address) == AddressColumn(midanswer[1]))

@@ -50,6 +50,37 @@ namespace Helium.Tests.AddIn
         }
 
         [Fact]
+        public void HeliumNamesGetPastEarlierBrokenAndConstantNames()
+        {
+            using (var excel = new HostSession())
+            {
+                excel.Do("click toggleButton1");
+                // a workbook tagged before this load (column B), holding a constant too
+                excel.Do("name __he__Integer__0 B1:B2");
+                excel.Do("name Rate =5");
+                Fill(excel, "A", "1", "2");
+                Fill(excel, "B", "red", "blue");
+                excel.Do("select A1:A2");
+                excel.Do("menu menuChangeType Integer");
+                Assert.Equal(new[] { "Rate\t=5", "__he__Integer__0\t=Sheet1!R1C2:R2C2", "__he__Integer__1\t=Sheet1!R1C1:R2C1" }, excel.Do("names"));
+
+                // a broken name just before column B's is passed over
+                excel.Do("newsheet Other");
+                Fill(excel, "A", "TRUE", "false");
+                excel.Do("select A1:A2");
+                excel.Do("menu menuChangeType Boolean");
+                excel.Do("delete Other");
+                excel.Do("sheet Sheet1");
+                Assert.Equal("Data type: Integer", TypeOf(excel, "B1:B2"));
+
+                // a run's results are tagged
+                excel.Do("select A1:A2");
+                excel.Do("call TestFunctionClickEvent SquareRoot NewSheet");
+                Assert.Contains("__he__Decimal_SquareRoot_3\t='Square Root'!R1C1:R3C1", excel.Do("names"));
+            }
+        }
+
+        [Fact]
         public void SelectionsAreCroppedToTheUsedCells()
         {
             using (var excel = new HostSession())
