@@ -49,9 +49,6 @@ namespace HeliumExcelAddin
         {
             if (ClientHelper.Instance.WaitHeliumReady())
             {                
-                // A new worksheet is added on every call and then left unused. Adding a sheet can
-                // change which sheet index 1 refers to.
-                Worksheet sheet = (Worksheet)Globals.ThisAddIn.Application.Worksheets.Add();
                 var wb = (Worksheet)Globals.ThisAddIn.Application.Worksheets[1];
                 Microsoft.Office.Interop.Excel.Range arange = wb.get_Range(rangeString);
                 arange.Value2 = value;
@@ -65,9 +62,15 @@ namespace HeliumExcelAddin
             {                
                 var wb = (Worksheet)Globals.ThisAddIn.Application.Worksheets[1];
                 Microsoft.Office.Interop.Excel.Range arange = wb.get_Range(rangeString);
-                // Value2 of a single cell is a scalar, not an array, so this cast only succeeds
-                // for ranges of more than one cell.
-                object[,] value = arange.Value2;                
+                // Value2 of a single cell is a scalar, not an array, so it is wrapped in a 1x1
+                // array, 1-based as Excel's arrays are.
+                object value2 = arange.Value2;
+                object[,] value = value2 as object[,];
+                if (value == null)
+                {
+                    value = (object[,])Array.CreateInstance(typeof(object), new[] { 1, 1 }, new[] { 1, 1 });
+                    value[1, 1] = value2;
+                }
                 return value;
             }
             // Returns null when Helium is not ready, so callers must check for null.

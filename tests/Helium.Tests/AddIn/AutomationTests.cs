@@ -19,6 +19,7 @@ namespace Helium.Tests.AddIn
                 // ranges of the first sheet
                 excel.Do("call SetRangeValues A1:A3 1.5;2;4");
                 Assert.Equal(new[] { "1.5", "2", "4" }, excel.Do("call GetRangeValues A1:A3"));
+                Assert.Equal(new[] { "1.5" }, excel.Do("call GetRangeValues A1"));
 
                 // the panel, the selection it types, and the functions it offers
                 excel.Do("call OpenTaskPane");
@@ -38,17 +39,16 @@ namespace Helium.Tests.AddIn
                 Assert.Matches("^__he__Integer__\\d+\t=Sheet1!R1C1:R3C1$", excel.Do("names").Single());
                 Assert.Equal("Data type: Integer", excel.Do("pane")[0]);
 
-                // SetRangeValue adds a sheet (the next name: Sheet2 went to the run), which Excel puts
-                // first, and writes into the first sheet
+                // SetRangeValue writes into the first sheet, as SetRangeValues does
                 excel.Do("call SetRangeValue C1 hello");
-                Assert.Equal(new[] { "* Sheet3", "  Sheet1" }, excel.Do("sheets"));
-                Assert.Equal(new[] { "\t\thello" }, excel.Do("print Sheet3"));
+                Assert.Equal(new[] { "* Sheet1" }, excel.Do("sheets"));
+                Assert.Equal("1.5\t\thello", excel.Do("print Sheet1")[0]);
 
                 excel.Do("call InvokeAboutButton");
                 Assert.Equal("About Helium", excel.Do("dialog")[0]);
                 excel.Do("close");
                 excel.Do("call InvokeMergeButton");
-                Assert.Contains("TextBox\ttxtSourceSheet\tSheet3\tread-only", excel.Do("dialog"));
+                Assert.Contains("TextBox\ttxtSourceSheet\tSheet1\tread-only", excel.Do("dialog"));
                 excel.Do("close");
             }
         }
