@@ -32,8 +32,8 @@ namespace HeliumExcelAddin
         }
 
         /// <summary>
-        /// The dialog closes with OK only when errorMessage is still empty. A failed type check
-        /// sets a message and leaves the dialog open for another choice.
+        /// The dialog closes with OK only when errorMessage is still empty. A failed type check or
+        /// merge sets a message and leaves the dialog open for another choice.
         /// </summary>
         private void btnOk_Click(object sender, EventArgs e)
         {
@@ -102,9 +102,10 @@ namespace HeliumExcelAddin
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                
+                errorMessage = ex.Message;
+                MessageBox.Show(errorMessage, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             Cursor.Current = Cursors.Default;
             if (showErrorcancel)

@@ -80,6 +80,17 @@ namespace Helium.Tests.AddIn
                 Assert.Equal("Merge Dialog", excel.Do("dialog")[0]);
                 excel.Do("press Cancel");
                 Assert.Equal(4, excel.Do("sheets").Length);
+
+                // a merge that fails (two columns headed alike) says so, and the dialog stays
+                excel.Do("type C1 Colour");
+                Merge(excel, "Parts", "A - Id", "B - Id");
+                excel.Send("press OK");
+                Assert.Equal(new[] { "Error", "message\tError occurred during merging.", "Button\t#1\tOK" }, excel.Do("dialog"));
+                excel.Do("press OK");
+                Assert.StartsWith("ok ", excel.Wait("press", out _));
+                Assert.Equal("Merge Dialog", excel.Do("dialog")[0]);
+                excel.Do("press Cancel");
+                Assert.Equal(4, excel.Do("sheets").Length);
             }
         }
 
