@@ -26,6 +26,9 @@ namespace HeliumExcelAddin {
             List<string> columnIdList = new List<string>();
             List<string> columnValueList = new List<string>();
                                     
+            // The table is filled afresh from both sheets on each call.
+            Clear();
+            PopulateKeyDataTable();
             // The empty filter selects every row. Sorting by column position first, then by key
             // order, groups the output column by column, with each column's keys in first-seen
             // order.
@@ -175,7 +178,7 @@ namespace HeliumExcelAddin {
                         for (int k = 0; k < tempColumns.Count; k++) {
                             // Index 0 is the key, so it is skipped. Empty new values are skipped
                             // too, so no stray commas appear.
-                            if (k != 0 && !string.IsNullOrEmpty(tempColumns[k].ToString())) {
+                            if (k != 0 && !string.IsNullOrEmpty(Convert.ToString(tempColumns[k]))) {
                                 // Adds 1 for the separating comma. A joined value is only appended
                                 // while the total stays under 8200 characters; longer joins are
                                 // dropped.
