@@ -22,9 +22,9 @@ namespace HeliumExcelAddin
 
         }
         /// <summary>
-        /// Only runs when the add-in is network deployed through ClickOnce. Full trust is
-        /// registered for the updated identity first, and only a forced call goes on to check and
-        /// install; otherwise this returns false.
+        /// Only runs when the add-in is network deployed through ClickOnce. A trust that grants
+        /// nothing is registered for the updated identity first, and only a forced call goes on to
+        /// check and install; otherwise this returns false.
         /// </summary>
         public bool InstallUpdateSyncWithInfo(bool forcedUpdate)
         {
@@ -39,9 +39,9 @@ namespace HeliumExcelAddin
                 string str = CurrentDep.UpdatedApplicationFullName;
                 ApplicationIdentity ai = new ApplicationIdentity(str);
                 // Trust is recorded for the updated application's full name, not the current one,
-                // with an unrestricted grant that is persisted, so the new version may run without
-                // a trust prompt.
-                PermissionSet ps = new PermissionSet(PermissionState.Unrestricted);
+                // with an empty grant that is persisted, so the new version still gets its rights
+                // only through the ordinary trust check.
+                PermissionSet ps = new PermissionSet(PermissionState.None);
                 ApplicationTrust at = new ApplicationTrust(ai);
                 at.DefaultGrantSet = new PolicyStatement(ps);
                 at.IsApplicationTrustedToRun = true;
@@ -90,6 +90,7 @@ namespace HeliumExcelAddin
                     Stream stream = webclient.OpenRead(community_edition_version_check_url);
                     StreamReader reader = new StreamReader(stream);
                     string content = reader.ReadToEnd();
+                    reader.Close();
 
                     versionURL = new Version(content);
                     
@@ -283,10 +284,12 @@ namespace HeliumExcelAddin
             psi.Verb = "runas";
             psi.UseShellExecute = false;
 
-            Process process = Process.Start(psi);
-            process.WaitForExit();
+            using (Process process = Process.Start(psi))
+            {
+                process.WaitForExit();
 
-            return process.ExitCode;
+                return process.ExitCode;
+            }
         }
     }
 }
