@@ -124,14 +124,13 @@ namespace HeliumExcelAddin
                 // the browser launcher.
                 string downloadUrl = Lanvinia.Helium.Client.ClientHelper.Instance.Preferences.GetStringProperty("Helium.Excel.InstallerDownloadUrl", "");
 
-                // Any exception from the lookup or the launch is swallowed, so a failed download
-                // link gives the user no message.
+                // Any exception from the lookup or the launch is shown to the user.
                 Lanvinia.Helium.Common.LaunchBrowser.LaunchDefaultBrowser(downloadUrl);
 
             }
-            catch(Exception)
+            catch(Exception ex)
             {
-
+                System.Windows.Forms.MessageBox.Show(ex.Message, "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
 
         }
