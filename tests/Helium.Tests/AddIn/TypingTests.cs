@@ -64,14 +64,14 @@ namespace Helium.Tests.AddIn
                 excel.Do("menu menuChangeType Integer");
                 Assert.Equal(new[] { "Rate\t=5", "__he__Integer__0\t=Sheet1!R1C2:R2C2", "__he__Integer__1\t=Sheet1!R1C1:R2C1" }, excel.Do("names"));
 
-                // a broken name just before column B's is passed over
+                // a broken name just before column B's is passed over (Sheet1 comes back with B selected)
+                excel.Do("select B1:B2");
                 excel.Do("newsheet Other");
                 Fill(excel, "A", "TRUE", "false");
                 excel.Do("select A1:A2");
                 excel.Do("menu menuChangeType Boolean");
                 excel.Do("delete Other");
-                excel.Do("sheet Sheet1");
-                Assert.Equal("Data type: Integer", TypeOf(excel, "B1:B2"));
+                Assert.Equal("Data type: Integer", excel.Do("pane")[0]);
 
                 // a run's results are tagged
                 excel.Do("select A1:A2");
