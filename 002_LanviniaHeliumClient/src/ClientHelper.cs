@@ -48,9 +48,9 @@ namespace Lanvinia.Helium.Client
         private bool allDataTypesCached = false;
 
         //cached enumeration values
-        private readonly Dictionary<string[], DataTypeDto> cachedGuessValues = new Dictionary<string[], DataTypeDto>();
+        private readonly Dictionary<string[], DataTypeDto> cachedGuessValues = new Dictionary<string[], DataTypeDto>(new ValuesComparer());
         private readonly Dictionary<string, DataTypeDto> cachedGuessHeader = new Dictionary<string, DataTypeDto>();
-        private readonly Dictionary<string[], DataTypeDto[]> cachedGuessHeaders = new Dictionary<string[], DataTypeDto[]>();
+        private readonly Dictionary<string[], DataTypeDto[]> cachedGuessHeaders = new Dictionary<string[], DataTypeDto[]>(new ValuesComparer());
         private readonly Dictionary<string, DataTypeDto> cachedDataTypes = new Dictionary<string, DataTypeDto>();
         private readonly List<DataTypeDto> cachedEnumerations = new List<DataTypeDto>();
         private WindowWrapper hwndWrapper = new WindowWrapper(IntPtr.Zero);
@@ -129,6 +129,20 @@ namespace Lanvinia.Helium.Client
             //NET_PIPE is the default communication method, we will get connectivity to the localhost service.
             CreateFactory(this.endpointUri = endpointUri);
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
+        }
+
+        // the guesses are cached by the values an array holds, as each call brings a new array
+        private class ValuesComparer : IEqualityComparer<string[]>
+        {
+            public bool Equals(string[] x, string[] y)
+            {
+                return x.SequenceEqual(y);
+            }
+
+            public int GetHashCode(string[] values)
+            {
+                return System.Collections.StructuralComparisons.StructuralEqualityComparer.GetHashCode(values);
+            }
         }
 
         private string GenerateUniqueClientId()
@@ -309,7 +323,7 @@ namespace Lanvinia.Helium.Client
                         File.WriteAllText(Preferences.UserPreferenceFileName, updatedpref);
                     }
 
-                    preferences = new Preferences(Preferences.SystemPreferenceFileName);
+                    preferences = new Preferences(Preferences.UserPreferenceFileName);
                     donecheck = true;
                 }
             }
@@ -365,7 +379,14 @@ namespace Lanvinia.Helium.Client
             }
             else if (endpointUri.StartsWith("http", StringComparison.OrdinalIgnoreCase))
             {
-                binding = new BasicHttpBinding(BasicHttpSecurityMode.None)
+                // the assemblies and dialogs loaded from the service come over this channel, so a
+                // service on another machine is reached over https only
+                bool secure = endpointUri.StartsWith("https", StringComparison.OrdinalIgnoreCase);
+                if (!secure && !new Uri(endpointUri).IsLoopback)
+                {
+                    throw new HeliumException("A Helium service on another machine is reached over https only: " + endpointUri);
+                }
+                binding = new BasicHttpBinding(secure ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None)
                 {
                     MaxReceivedMessageSize = 0x7fffffff, // huge number
                     ReaderQuotas = XmlDictionaryReaderQuotas.Max
@@ -1457,7 +1478,8 @@ namespace Lanvinia.Helium.Client
                     ((ICommunicationObject)service).Abort();
                 }
             }
-            return cachedDataTypes.Values.ToArray();
+            // a name looked up that the service does not know is cached as null
+            return cachedDataTypes.Values.Where(t => t != null).ToArray();
         }
         public FunctionDto[] GetMatchingFunctions(DataDescriptorDto[] dataDescriptors)
         {
@@ -1592,7 +1614,7 @@ namespace Lanvinia.Helium.Client
                     DataTypeDto[] dataType = service.GuessTypesFromHeaders(headers);
                     ((ICommunicationObject)service).Close();
 
-                    cachedGuessHeaders.Add(headers, dataType);
+                    cachedGuessHeaders.Add((string[])headers.Clone(), dataType);
                     return cachedGuessHeaders[headers];
                 }
                 catch

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.ServiceModel;
 using System.Windows.Forms;
 using Lanvinia.Helium.Client;
 using Lanvinia.Helium.Common;
@@ -65,6 +67,41 @@ namespace Helium.Tests.Client
         }
 
         [Fact]
+        public void ReachesAServiceOnAnotherMachineOverHttpsOnly()
+        {
+            MethodInfo factory = typeof(ClientHelper).GetMethod("CreateFactory", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.IsType<HeliumException>(Assert.Throws<TargetInvocationException>(() => factory.Invoke(Helper, new object[] { "http://helium.example/IHeliumService" })).InnerException);
+            var https = (ChannelFactory<IHeliumService>)factory.Invoke(Helper, new object[] { "https://helium.example/IHeliumService" });
+            Assert.Equal(BasicHttpSecurityMode.Transport, ((BasicHttpBinding)https.Endpoint.Binding).Security.Mode);
+        }
+
+        [Fact]
+        public void TakesTheServicesNewerPreferenceFile()
+        {
+            string file = Helper.GetUserPreferenceFileName(), user = File.ReadAllText(file), held = Path.Combine(Programs.Bin, "HeliumServer.user-preferences.xml");
+            File.WriteAllText(held, user.Replace("Version=\"\"", "Version=\"2\"").Replace("MaxSelection=\"100000\"", "MaxSelection=\"500\""));
+            Helper.Preferences.AddPropertyValue("Helium.Preference.CheckForUpdates", "true");
+            Helper.Preferences.AddPropertyValue("Helium.Preference.Version", "1");
+            Helper.Preferences.AddPropertyValue("Helium.Preference.UpdateFunction", "UpdatePreferences");
+            try
+            {
+                typeof(ClientHelper).GetMethod("CheckForPreferenceUpdate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Helper, null);
+                // the preferences are read again once the update has run (the check repeats after 30 seconds)
+                for (int i = 0; i < 400 && Helper.Preferences.GetBooleanProperty("Helium.Preference.CheckForUpdates", false); i++)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+                Assert.Equal(500, Helper.Preferences.GetIntProperty("Helium.Excel.MaxSelection", 0));
+            }
+            finally
+            {
+                File.Delete(held);
+                File.WriteAllText(file, user);
+                Helper.ReloadUserPreferences();
+            }
+        }
+
+        [Fact]
         public void FindsTheFunctionsThatMatchTheData()
         {
             DataDescriptorDto[] dates = { Data("Date", "Born", "2001-02-03").ToDataDescriptorDto() };
@@ -81,12 +118,15 @@ namespace Helium.Tests.Client
         public void TypesDataFromValuesHeadersAndNames()
         {
             Assert.Equal("Integer", Helper.GuessDataTypeForData(new[] { "1", "20" }).TypeName);
+            Assert.Same(Helper.GuessDataTypeForData(new[] { "1", "20" }), Helper.GuessDataTypeForData(new[] { "1", "20" }));
             Assert.Equal("Null", Helper.GuessDataTypeForData(new[] { "" }).TypeName);
             Assert.Equal("Date", Helper.GuessTypeFromHeader("Born (Date)").TypeName);
             Assert.Equal(new[] { "Decimal", "String" }, Helper.GuessTypesFromHeaders(new[] { "Weight (Decimal)", "Name" }).Select(t => t.TypeName));
             Assert.True(Helper.GetDataTypeByName("LengthUnit").IsEnumeratedType);
             Assert.Contains("m", Helper.GetEnumeration("LengthUnit"));
             Assert.Contains("Smiles", Helper.GetAllDataTypes().Select(t => t.TypeName));
+            Assert.Null(Helper.GetDataTypeByName("NoSuchType"));
+            Assert.DoesNotContain(null, Helper.GetAllDataTypes());
         }
 
         private static TextBox Field(Form dialog)
