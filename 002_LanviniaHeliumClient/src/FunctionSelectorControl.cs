@@ -138,7 +138,13 @@ namespace Lanvinia.Helium.Client
             // taken from the menu Tag. Process.Start opens it with the shell's default handler.
             string baseUri = ClientHelper.Instance.Preferences.GetBaseHelpUri();
             string path = Path.Combine(baseUri, "Functions");
-            path = Path.Combine(path, sourceMenu.Tag.ToString());
+            string page = sourceMenu.Tag.ToString();
+            // The page is kept inside the "Functions" folder: a rooted path or a step up leaves it.
+            if (Path.IsPathRooted(page) || page.Split('/', '\\').Contains(".."))
+            {
+                return;
+            }
+            path = Path.Combine(path, page);
 
             // Open the help page.
             System.Diagnostics.Process.Start(path);
@@ -530,12 +536,10 @@ namespace Lanvinia.Helium.Client
 
             // Sort the input so that the basic functions appear first.
             Array.Sort(functions, delegate(FunctionDto f1, FunctionDto f2) {
-                // Basic functions are moved first so their entries exist before part functions
-                // look up their BaseName. Other types compare equal, and Array.Sort does not keep
-                // their order.
-                return f1.FunctionType == f2.FunctionType ? 0
-                       : f1.FunctionType == FunctionType.Normal ? -1
-                       : 1;
+                // Basic functions and workflows are moved first so their entries exist before part
+                // functions look up their BaseName. Functions on the same side compare equal, and
+                // Array.Sort does not keep their order.
+                return (f1.FunctionType == FunctionType.Partial).CompareTo(f2.FunctionType == FunctionType.Partial);
             });
 
             foreach (FunctionDto function in functions)

@@ -172,6 +172,64 @@ namespace Helium.Tests.Client
         }
 
         [Fact]
+        public void FunctionListPutsAPartFunctionAfterTheWorkflowItIsBasedOnInAnyOrderServed()
+        {
+            Assert.True(Helper.SaveWorkflow("Roots", "SquareRoot"));
+            Assert.True(Helper.SavePartialFunction("Root of 4", "Roots", new[] { Data("Integer", "Values", "4") }));
+            try
+            {
+                FunctionDto[] served = Enumerable.Reverse(Helper.GetMatchingFunctions(new[] { Data("Integer", "Values", "1").ToDataDescriptorDto() })).ToArray();
+                using (var list = new FunctionSelectorControl())
+                {
+                    var sorted = (FunctionDto[])typeof(FunctionSelectorControl).GetMethod("SortFunctions", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(list, new object[] { served });
+                    Assert.Equal("Root of 4", sorted[Array.FindIndex(sorted, f => f.Name == "Roots") + 1].Name);
+                }
+            }
+            finally
+            {
+                Helper.DeletePartialFunction("Root of 4");
+                Helper.DeleteWorkflow("Roots");
+            }
+        }
+
+        [Fact]
+        public void FunctionHelpOpensThePageInTheHelpFoldersFunctionsOnly()
+        {
+            string folder = Programs.NewFolder(), helpBase = Helper.Preferences.GetBaseHelpUri();
+            foreach (string page in new[] { "Functions/SquareRoot.html", "Elsewhere.html" })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, page)));
+                File.WriteAllText(Path.Combine(folder, page), "#!/bin/sh\necho " + page + " >> '" + folder + "/opened'\n");
+                Programs.Run("chmod", "+x '" + Path.Combine(folder, page) + "'");
+            }
+            var config = new FunctionDto { Name = "RootedHelp", BaseName = "SquareRoot", HelpUri = Path.Combine(folder, "Elsewhere.html") };
+            Assert.True(Helper.AddOrReplaceConfigFunction(config));
+            Helper.Preferences.AddPropertyValue("Helium.Client.HelpBaseUri", folder);
+            try
+            {
+                StandIn.OnUiThread(() =>
+                {
+                    using (var list = new FunctionSelectorControl { DataDescriptors = new[] { Data("Integer", "Values", "4").ToDataDescriptorDto() } })
+                    {
+                        foreach (string name in new[] { "RootedHelp", "SquareRoot" })
+                        {
+                            list.Controls.OfType<Panel>().Single(p => ((FunctionDto)p.Tag).Name == name).Controls.OfType<LinkLabel>().Single().ContextMenu.MenuItems[0].PerformClick();
+                        }
+                    }
+                });
+                string opened = Path.Combine(folder, "opened");
+                StandIn.PumpUntil(() => File.Exists(opened));
+                System.Threading.Thread.Sleep(500);
+                Assert.Equal(new[] { "Functions/SquareRoot.html" }, File.ReadAllLines(opened));
+            }
+            finally
+            {
+                Helper.Preferences.AddPropertyValue("Helium.Client.HelpBaseUri", helpBase);
+                Helper.DeleteConfigFunction(config);
+            }
+        }
+
+        [Fact]
         public void ErrorDialogShowsTheSummaryWithTheDetailsHiddenUntilAsked()
         {
             StandIn.OnUiThread(() =>
