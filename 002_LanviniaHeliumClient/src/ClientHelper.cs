@@ -613,7 +613,6 @@ namespace Lanvinia.Helium.Client
                         }
                         ErrorDialog errorDlg = new ErrorDialog(p.ErrorSummary, p.ErrorDetails);
                         errorDlg.ShowDialog(hwndWrapper);
-                        callback(null);
                     }
                     else
                     {
@@ -738,7 +737,6 @@ namespace Lanvinia.Helium.Client
                 {
                     // the process died -- cleanup in WorkerCompletedEvent
                     errorState = true;
-                    callback(null);
                 }
             };
             bgw.RunWorkerCompleted += delegate(object o, RunWorkerCompletedEventArgs e)
@@ -1067,7 +1065,7 @@ namespace Lanvinia.Helium.Client
 
             // ensure we return only non-empty entries
             List<string> sampled = new List<string>();
-            for (int i = 0, j = 0; i < data.Count && j < 50; i++, j++)
+            for (int i = 0; i < data.Count && sampled.Count < 50; i++)
             {
                 if (!string.IsNullOrEmpty(data[i]))
                 {

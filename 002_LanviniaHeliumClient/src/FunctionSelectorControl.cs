@@ -26,6 +26,12 @@ namespace Lanvinia.Helium.Client
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                // the helper outlives this control: it stops laying it out on each change
+                ClientHelper.Instance.FunctionsChanged -= new EventHandler(Instance_FunctionsChanged);
+                clickMenu?.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -69,6 +75,10 @@ namespace Lanvinia.Helium.Client
         /// The descriptors of the current data.
         /// </summary>
         private DataDescriptorDto[] dataDescriptors;
+        /// <summary>
+        /// The menu shown last by a right click on a function.
+        /// </summary>
+        private ContextMenu clickMenu;
         #endregion
 
         #region Initialization
@@ -278,7 +288,9 @@ namespace Lanvinia.Helium.Client
             }
             else
             {
-                ContextMenu clickMenu = new ContextMenu();
+                // The menu shown before is done with.
+                clickMenu?.Dispose();
+                clickMenu = new ContextMenu();
                 if (klickedFunction.FunctionType == FunctionType.Workflow || klickedFunction.FunctionType == FunctionType.Partial)
                 {
                     // The Tag carries the function so that menu_Edit and menu_Delete know their
@@ -453,7 +465,11 @@ namespace Lanvinia.Helium.Client
                 // executes. This hides any display anomaly that may arise.
                 this.SuspendLayout();
                 // Clear only detaches the controls. Cached panels survive in panels and are added
-                // back below.
+                // back below; the type label or connection problem is made anew, so the old one goes.
+                foreach (Control old in Controls.Cast<Control>().Where(c => !(c is Panel)).ToList())
+                {
+                    old.Dispose();
+                }
                 Controls.Clear();
                 int y = 0;
 
