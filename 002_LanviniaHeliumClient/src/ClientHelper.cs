@@ -750,6 +750,8 @@ namespace Lanvinia.Helium.Client
 
                 if(string.IsNullOrEmpty(process.FunctionOutputDialogName))
                     callback(outputs);
+                else
+                    callback(null); // outputs meant for a dialog, which is not shown here
 
                 if (Preferences.GetBooleanProperty("Helium.Client.DeleteProcessWhenOutputsRetrieved", true))
                 {                

@@ -201,6 +201,7 @@ namespace Helium.Tests.Client
                     Assert.Equal(new[] { "1", "4", "9", "16", "25" }, Helper.GetProcessInputs(process)[0].Data);
                     Assert.Equal(new[] { "1", "2", "3", "4", "5" }, Outputs(process)[0].Data);
                     Assert.Equal(ProcessState.Deleted, Helper.GetProcessStatus(process.Pid).State);
+                    Assert.Null(Outputs(Helper.StartInitializedProcess("Statistics", new[] { Data("Integer", "Values", "1", "3") })));
                 });
             }
             finally
