@@ -26,6 +26,12 @@ namespace Lanvinia.Helium.Client
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                // the helper outlives this control: it stops laying it out on each change
+                ClientHelper.Instance.FunctionsChanged -= new EventHandler(Instance_FunctionsChanged);
+                clickMenu?.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -69,6 +75,10 @@ namespace Lanvinia.Helium.Client
         /// The descriptors of the current data.
         /// </summary>
         private DataDescriptorDto[] dataDescriptors;
+        /// <summary>
+        /// The menu shown last by a right click on a function.
+        /// </summary>
+        private ContextMenu clickMenu;
         #endregion
 
         #region Initialization
@@ -138,7 +148,13 @@ namespace Lanvinia.Helium.Client
             // taken from the menu Tag. Process.Start opens it with the shell's default handler.
             string baseUri = ClientHelper.Instance.Preferences.GetBaseHelpUri();
             string path = Path.Combine(baseUri, "Functions");
-            path = Path.Combine(path, sourceMenu.Tag.ToString());
+            string page = sourceMenu.Tag.ToString();
+            // The page is kept inside the "Functions" folder: a rooted path or a step up leaves it.
+            if (Path.IsPathRooted(page) || page.Split('/', '\\').Contains(".."))
+            {
+                return;
+            }
+            path = Path.Combine(path, page);
 
             // Open the help page.
             System.Diagnostics.Process.Start(path);
@@ -272,7 +288,9 @@ namespace Lanvinia.Helium.Client
             }
             else
             {
-                ContextMenu clickMenu = new ContextMenu();
+                // The menu shown before is done with.
+                clickMenu?.Dispose();
+                clickMenu = new ContextMenu();
                 if (klickedFunction.FunctionType == FunctionType.Workflow || klickedFunction.FunctionType == FunctionType.Partial)
                 {
                     // The Tag carries the function so that menu_Edit and menu_Delete know their
@@ -447,7 +465,11 @@ namespace Lanvinia.Helium.Client
                 // executes. This hides any display anomaly that may arise.
                 this.SuspendLayout();
                 // Clear only detaches the controls. Cached panels survive in panels and are added
-                // back below.
+                // back below; the type label or connection problem is made anew, so the old one goes.
+                foreach (Control old in Controls.Cast<Control>().Where(c => !(c is Panel)).ToList())
+                {
+                    old.Dispose();
+                }
                 Controls.Clear();
                 int y = 0;
 
@@ -530,12 +552,10 @@ namespace Lanvinia.Helium.Client
 
             // Sort the input so that the basic functions appear first.
             Array.Sort(functions, delegate(FunctionDto f1, FunctionDto f2) {
-                // Basic functions are moved first so their entries exist before part functions
-                // look up their BaseName. Other types compare equal, and Array.Sort does not keep
-                // their order.
-                return f1.FunctionType == f2.FunctionType ? 0
-                       : f1.FunctionType == FunctionType.Normal ? -1
-                       : 1;
+                // Basic functions and workflows are moved first so their entries exist before part
+                // functions look up their BaseName. Functions on the same side compare equal, and
+                // Array.Sort does not keep their order.
+                return (f1.FunctionType == FunctionType.Partial).CompareTo(f2.FunctionType == FunctionType.Partial);
             });
 
             foreach (FunctionDto function in functions)
