@@ -122,6 +122,10 @@ namespace HeliumAddin {
             int y = 30;
             int bottom = 30;
             foreach (System.Xml.XmlNode node2 in documentElement.ChildNodes) {
+                // Comments and text between the sections are not sections.
+                if (node2.NodeType != System.Xml.XmlNodeType.Element) {
+                    continue;
+                }
                 System.Windows.Forms.Label label = new System.Windows.Forms.Label();
                 label.SetBounds(12, y, 190, 13);
                 label.AutoSize = true;
@@ -146,12 +150,11 @@ namespace HeliumAddin {
                         // already fires Change_Value. Any "True" or "TRUE" in the file is written
                         // back as "true".
                         checkBox.CheckedChanged += new EventHandler(Change_Value);
-                        // Change_Value splits this name on '-' and looks up the section with "//"
-                        // plus the first part. For an edit to reach the right attribute, section
-                        // and attribute names must not contain '-'. Also, the first element
-                        // anywhere in the file with that section name is the one that gets
-                        // updated.
+                        // Change_Value writes to the element held in Tag, to the attribute named
+                        // by the part of this name after the '-'. For an edit to reach the right
+                        // attribute, section and attribute names must not contain '-'.
                         checkBox.Name = node2.Name + "-" + node2.Attributes[i].Name;
+                        checkBox.Tag = node2;
                         checkBox.SetBounds(left + 220, bottom, 150, 13);
                         checkBox.Anchor = checkBox.Anchor | AnchorStyles.Right;
                         if (result)
@@ -167,6 +170,7 @@ namespace HeliumAddin {
                         // writes the same value back.
                         textBox.TextChanged += new EventHandler(Change_Value);
                         textBox.Name = node2.Name + "-" + node2.Attributes[i].Name;
+                        textBox.Tag = node2;
                         textBox.SetBounds(left + 220, bottom, 250, 13);
                         textBox.Text = node2.Attributes[i].Value;
                         textBox.Width = 220;
@@ -175,6 +179,8 @@ namespace HeliumAddin {
                     bottom += 30;
                 }
                 foreach (Control control2 in GetControlsForNode(node2)) {
+                    // The children's rows go below the section's own.
+                    control2.Top += bottom - 30;
                     list.Add(control2);
                 }
                 // The list box is re-sorted after every section is added. The final order is
@@ -282,10 +288,13 @@ namespace HeliumAddin {
         private static System.Collections.Generic.List<Control> GetControlsForNode(System.Xml.XmlNode node1)
         {
             System.Collections.Generic.List<Control> list = new System.Collections.Generic.List<Control>();
-            // y starts at 30 for every node, independent of the rows the caller has already
-            // placed.
+            // y starts at 30 for every node; the caller moves the rows below those it has
+            // already placed.
             int y = 30;
             foreach (System.Xml.XmlNode node2 in node1.ChildNodes) {
+                if (node2.NodeType != System.Xml.XmlNodeType.Element) {
+                    continue;
+                }
                 int left = 12;
                 for (int i = 0; i < node2.Attributes.Count; i++) {
                     System.Windows.Forms.Label label = new System.Windows.Forms.Label();
@@ -298,6 +307,7 @@ namespace HeliumAddin {
                         System.Windows.Forms.CheckBox checkBox = new System.Windows.Forms.CheckBox();
                         checkBox.CheckedChanged += new EventHandler(Change_Value);
                         checkBox.Name = node2.Name + "-" + node2.Attributes[i].Name;
+                        checkBox.Tag = node2;
                         checkBox.SetBounds(left + 100, y, 50, 13);
                         checkBox.Anchor = (checkBox.Anchor | AnchorStyles.Right);
                         if (result) {
@@ -316,6 +326,7 @@ namespace HeliumAddin {
                             textBox.Validating += new CancelEventHandler(Url_Validater);
                         }
                         textBox.Name = node2.Name + "-" + node2.Attributes[i].Name;
+                        textBox.Tag = node2;
                         textBox.SetBounds(left + 100, y, 250, 13);
                         textBox.Text = node2.Attributes[i].Value;	
                         textBox.Width = 250;
@@ -338,8 +349,7 @@ namespace HeliumAddin {
                 }
                 string[] strArray = ((System.Windows.Forms.TextBox)(sender)).Name.Split(new char[] {
                     '-'});
-                System.Xml.XmlNode node = _preferenceXMLDoc.SelectSingleNode("//" + 
-                        strArray[0]);
+                System.Xml.XmlNode node = (System.Xml.XmlNode)((System.Windows.Forms.TextBox)(sender)).Tag;
                 if (node != null) {
                     // Throws if the attribute named by the second part of the control name is
                     // absent from the element found.
@@ -353,8 +363,7 @@ namespace HeliumAddin {
                 }
                 string[] strArray2 = ((System.Windows.Forms.CheckBox)(sender)).Name.Split(new char[] {
                     '-'});
-                System.Xml.XmlNode node2 = _preferenceXMLDoc.SelectSingleNode("//" + 
-                        strArray2[0]);
+                System.Xml.XmlNode node2 = (System.Xml.XmlNode)((System.Windows.Forms.CheckBox)(sender)).Tag;
                 if (node2 != null) {
                     if (flag)
                     {

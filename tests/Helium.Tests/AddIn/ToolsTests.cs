@@ -228,5 +228,25 @@ namespace Helium.Tests.AddIn
                 }
             }
         }
+
+        [Fact]
+        public void PreferencesDialogSkipsCommentsAndEditsTheElementItShows()
+        {
+            using (var excel = new HostSession(p => p.Replace("<Helium>", "<Helium>\n  <!-- proxies -->\n  <Proxy Mode=\"x\"><!-- main --><Server HostName=\"a.example\" /></Proxy>"
+                + "\n  <Relay><Server HostName=\"b.example\" /></Relay>")))
+            {
+                excel.Send("click buttonPreference");
+                Assert.Contains("ListBox\t#26\tClient\titems: Client|Excel|Preference|Proxy|Relay", excel.Do("dialog"));
+                // a section's child rows go below its own
+                excel.Do("pick #26 Proxy");
+                Assert.Equal(new[] { 30, 60 }, new[] { "Proxy-Mode", "Server-HostName" }.Select(n => int.Parse(excel.Do("bounds " + n)[0].Split(',')[1])));
+                excel.Do("pick #1 Relay");
+                excel.Do("fill Server-HostName c.example");
+                excel.Do("press OK");
+                Assert.StartsWith("ok ", excel.Wait("click", out _));
+                var root = System.Xml.Linq.XDocument.Load(excel.PreferenceFile).Root;
+                Assert.Equal(new[] { "a.example", "c.example" }, new[] { "Proxy", "Relay" }.Select(n => (string)root.Element(n).Element("Server").Attribute("HostName")));
+            }
+        }
     }
 }
