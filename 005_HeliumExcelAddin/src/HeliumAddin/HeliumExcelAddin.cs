@@ -92,7 +92,9 @@ namespace HeliumAddin {
             _preferenceForm.MaximizeBox = false;
             _preferenceForm.AcceptButton = _buttonOk;
             _preferenceForm.CancelButton = _buttonCancel;
-            return _preferenceForm.ShowDialog();
+            DialogResult dialogResult = _preferenceForm.ShowDialog();
+            _preferenceForm.Dispose();
+            return dialogResult;
         }
         
         /// <summary>
@@ -232,7 +234,9 @@ namespace HeliumAddin {
             _preferenceForm.MaximizeBox = false;
             _preferenceForm.AcceptButton = button;
             _preferenceForm.CancelButton = button2;
-            return _preferenceForm.ShowDialog();
+            DialogResult dialogResult = _preferenceForm.ShowDialog();
+            _preferenceForm.Dispose();
+            return dialogResult;
         }
         
         private static void ListBoxSelectionChanged(object sender, EventArgs e)
@@ -240,6 +244,9 @@ namespace HeliumAddin {
             // The same control instances are moved into a fresh group box on each selection.
             // Values typed in a section stay when the user switches away and back.
             _preferenceForm.Controls.Remove(_groupBox);
+            // The section's controls are kept for the next time it is shown; only the box goes.
+            _groupBox.Controls.Clear();
+            _groupBox.Dispose();
             _groupBox = new System.Windows.Forms.GroupBox();
             _groupBox.SetBounds(0xd4, 30, 0x1db, 420);
             System.Collections.Generic.List<Control> controls = null;
