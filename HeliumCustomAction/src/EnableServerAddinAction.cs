@@ -74,11 +74,11 @@ namespace HeliumCustomAction
 
                 // The Options key is opened writable under the current user; if that Excel version
                 // has never created it, nothing is written.
-                RegistryKey hkrk = Registry.CurrentUser.OpenSubKey(regKey, true);
-            if (hkrk == null)
+                RegistryKey optionsKey = Registry.CurrentUser.OpenSubKey(regKey, true);
+            if (optionsKey == null)
                 return;
 
-            string[] valuenames = hkrk.GetValueNames();
+            string[] valuenames = optionsKey.GetValueNames();
             int new_index = 0;
             foreach (string name in valuenames)
             {
@@ -94,19 +94,19 @@ namespace HeliumCustomAction
 
                 // Finding the same /A entry under any OPEN name stops here, so a repeated install
                 // never adds a second entry.
-                if ((string)hkrk.GetValue(name) == "/A \"HeliumExcelFunctions.Functions\"")
+                if ((string)optionsKey.GetValue(name) == "/A \"HeliumExcelFunctions.Functions\"")
                 {
-                    hkrk.Close();
+                    optionsKey.Close();
                     return;
                 }
             }
             // The first free name follows the count of existing OPEN values: none gives "OPEN",
             // two existing give "OPEN2". This assumes the existing names run without gaps.
             if (new_index == 0)
-                hkrk.SetValue("OPEN", "/A \"HeliumExcelFunctions.Functions\"", RegistryValueKind.String);
+                optionsKey.SetValue("OPEN", "/A \"HeliumExcelFunctions.Functions\"", RegistryValueKind.String);
             else
-                hkrk.SetValue("OPEN" + new_index, "/A \"HeliumExcelFunctions.Functions\"", RegistryValueKind.String);
-            hkrk.Close();
+                optionsKey.SetValue("OPEN" + new_index, "/A \"HeliumExcelFunctions.Functions\"", RegistryValueKind.String);
+            optionsKey.Close();
             }
             catch (Exception)
             {
