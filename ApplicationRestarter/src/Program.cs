@@ -13,13 +13,6 @@ namespace ApplicationRestarter
                 return;
             }
 
-            var arguments = string.Empty;
-
-            foreach (var arg in args)
-            {
-                arguments += "[" + arg + "]";
-            }
-
             var processName = string.Empty;
 
             // Only names containing ".appref-ms" or ".EXE", matched case-sensitively, give a
@@ -59,8 +52,7 @@ namespace ApplicationRestarter
                     }
                 }
 
-                var filename = args[0];
-                Process.Start(filename);
+                Process.Start(args[0]);
             }
             catch (Exception e)
             {
