@@ -373,7 +373,7 @@ namespace Lanvinia.Helium.Client
             {
                 binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
                 {
-                    MaxReceivedMessageSize = 0x7fffffff, // huge number
+                    MaxReceivedMessageSize = int.MaxValue, // huge number
                     ReaderQuotas = XmlDictionaryReaderQuotas.Max
                 };
             }
@@ -388,7 +388,7 @@ namespace Lanvinia.Helium.Client
                 }
                 binding = new BasicHttpBinding(secure ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None)
                 {
-                    MaxReceivedMessageSize = 0x7fffffff, // huge number
+                    MaxReceivedMessageSize = int.MaxValue, // huge number
                     ReaderQuotas = XmlDictionaryReaderQuotas.Max
                 };
             }
