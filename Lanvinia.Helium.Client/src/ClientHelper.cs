@@ -1276,9 +1276,9 @@ namespace Lanvinia.Helium.Client
             try
             {
                 service = factory.CreateChannel();
-                var outputData = service.GetProcessInputs(pid, offset, count);
+                var inputData = service.GetProcessInputs(pid, offset, count);
                 ((ICommunicationObject)service).Close();
-                return outputData;
+                return inputData;
             }
             catch
             {
@@ -1352,9 +1352,9 @@ namespace Lanvinia.Helium.Client
             try
             {
                 service = factory.CreateChannel();
-                var paths = service.GetEditorNamesForType(dataType.TypeName);
+                var editorNames = service.GetEditorNamesForType(dataType.TypeName);
                 ((ICommunicationObject)service).Close();
-                return paths;
+                return editorNames;
             }
             catch
             {
@@ -1610,10 +1610,10 @@ namespace Lanvinia.Helium.Client
                 try
                 {
                     service = factory.CreateChannel();
-                    DataTypeDto[] dataType = service.GuessTypesFromHeaders(headers);
+                    DataTypeDto[] dataTypes = service.GuessTypesFromHeaders(headers);
                     ((ICommunicationObject)service).Close();
 
-                    cachedGuessHeaders.Add((string[])headers.Clone(), dataType);
+                    cachedGuessHeaders.Add((string[])headers.Clone(), dataTypes);
                     return cachedGuessHeaders[headers];
                 }
                 catch
