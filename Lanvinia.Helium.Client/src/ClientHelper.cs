@@ -944,13 +944,12 @@ namespace Lanvinia.Helium.Client
         {
             DataTypeDto dataType = GetDataTypeByName(dataTypeName);
 
-            var d = new HeliumDataDto
+            return new HeliumDataDto
             {
                 Name = name,
                 DataType = dataType,
                 Data = data.ToList()
             };
-            return d;
         }
 
         public ServerStatusDto ServerUpdate(string uri)
@@ -958,8 +957,7 @@ namespace Lanvinia.Helium.Client
             ServerStatusDto status = null;
             try
             {
-                ClientHelper instance = Instance;
-                string url = instance.Preferences.GetStringProperty("helium.client.ServerUpdateEndpointUri");
+                string url = Instance.Preferences.GetStringProperty("helium.client.ServerUpdateEndpointUri");
 
                 using (var client = new WebClient())
                 {
@@ -985,8 +983,7 @@ namespace Lanvinia.Helium.Client
 
         public void ServerRestart(string uri)
         {
-            ClientHelper instance = Instance;
-            string url = instance.Preferences.GetStringProperty("helium.client.ServerUpdateEndpointUri");
+            string url = Instance.Preferences.GetStringProperty("helium.client.ServerUpdateEndpointUri");
 
             using (var client = new WebClient())
             {
