@@ -278,25 +278,25 @@ namespace Lanvinia.Helium.Client
         private void label_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             // Extract entire information from the sender.
-            FunctionDto klickedFunction = ((LinkLabel)sender).Tag as FunctionDto;
+            FunctionDto clickedFunction = ((LinkLabel)sender).Tag as FunctionDto;
             // A left click raises FunctionClicked with the current descriptors. Any other button
             // shows a menu that has Edit and Delete only for workflows and part functions, and is
             // otherwise empty.
             if (e.Button == MouseButtons.Left)
             {
-                OnFunctionClicked(this, new FunctionClickedArgs(klickedFunction, dataDescriptors));
+                OnFunctionClicked(this, new FunctionClickedArgs(clickedFunction, dataDescriptors));
             }
             else
             {
                 // The menu shown before is done with.
                 clickMenu?.Dispose();
                 clickMenu = new ContextMenu();
-                if (klickedFunction.FunctionType == FunctionType.Workflow || klickedFunction.FunctionType == FunctionType.Partial)
+                if (clickedFunction.FunctionType == FunctionType.Workflow || clickedFunction.FunctionType == FunctionType.Partial)
                 {
                     // The Tag carries the function so that menu_Edit and menu_Delete know their
                     // target.
-                    clickMenu.MenuItems.Add(new MenuItem("Edit", new EventHandler(menu_Edit)) { Tag = klickedFunction });
-                    clickMenu.MenuItems.Add(new MenuItem("Delete", new EventHandler(menu_Delete)) { Tag = klickedFunction });
+                    clickMenu.MenuItems.Add(new MenuItem("Edit", new EventHandler(menu_Edit)) { Tag = clickedFunction });
+                    clickMenu.MenuItems.Add(new MenuItem("Delete", new EventHandler(menu_Delete)) { Tag = clickedFunction });
                 }
                 // MousePosition is in screen coordinates and is converted to client coordinates
                 // for Show.
