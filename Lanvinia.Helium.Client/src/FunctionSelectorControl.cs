@@ -455,8 +455,7 @@ namespace Lanvinia.Helium.Client
             {
                 // When called off the UI thread, the layout is queued asynchronously and this call
                 // returns without doing it.
-                MethodInvoker m = new MethodInvoker(LayoutPanel);
-                BeginInvoke(m);
+                BeginInvoke(new MethodInvoker(LayoutPanel));
             }
             else
             {
