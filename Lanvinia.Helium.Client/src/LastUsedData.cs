@@ -24,16 +24,16 @@ namespace Lanvinia.Helium.Client
         private static void LoadLastUsedDataFile()
         {
             // Get the file path first.
-            string preferenceFile = Path.Combine(Preferences.UserPreferencesDirectory, "LastUsedData.xml");
+            string lastUsedDataFile = Path.Combine(Preferences.UserPreferencesDirectory, "LastUsedData.xml");
 
             // Check whether the file exists.
-            if (!File.Exists(preferenceFile))
+            if (!File.Exists(lastUsedDataFile))
             {
                 // Create an empty xml file.
-                File.WriteAllText(preferenceFile, "<helium/>");
+                File.WriteAllText(lastUsedDataFile, "<helium/>");
             }
             // Load the file into the XML document.
-            lastUsedData = XDocument.Parse(File.ReadAllText(preferenceFile));
+            lastUsedData = XDocument.Parse(File.ReadAllText(lastUsedDataFile));
         }
 
         /// <summary>
@@ -91,9 +91,9 @@ namespace Lanvinia.Helium.Client
                 functionNode.Add(dataNode);
             }
             // Save the LastUsedData file.
-            string preferenceFile = Path.Combine(Preferences.UserPreferencesDirectory, "LastUsedData.xml");
+            string lastUsedDataFile = Path.Combine(Preferences.UserPreferencesDirectory, "LastUsedData.xml");
             // The whole document is written, including every other function's entries.
-            File.WriteAllText(preferenceFile, lastUsedData.ToString());
+            File.WriteAllText(lastUsedDataFile, lastUsedData.ToString());
         }
 
         /// <summary>
