@@ -373,7 +373,7 @@ namespace Lanvinia.Helium.Client
             {
                 binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None)
                 {
-                    MaxReceivedMessageSize = 0x7fffffff, // huge number
+                    MaxReceivedMessageSize = int.MaxValue, // huge number
                     ReaderQuotas = XmlDictionaryReaderQuotas.Max
                 };
             }
@@ -388,7 +388,7 @@ namespace Lanvinia.Helium.Client
                 }
                 binding = new BasicHttpBinding(secure ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None)
                 {
-                    MaxReceivedMessageSize = 0x7fffffff, // huge number
+                    MaxReceivedMessageSize = int.MaxValue, // huge number
                     ReaderQuotas = XmlDictionaryReaderQuotas.Max
                 };
             }
@@ -406,8 +406,7 @@ namespace Lanvinia.Helium.Client
             foreach (OperationDescription operation in theFactory.Endpoint.Contract.Operations)
             {
                 DataContractSerializerOperationBehavior dataContractBehavior =
-                    operation.Behaviors.Find<DataContractSerializerOperationBehavior>()
-                    as DataContractSerializerOperationBehavior;
+                    operation.Behaviors.Find<DataContractSerializerOperationBehavior>();
                 if (dataContractBehavior != null)
                 {
                     dataContractBehavior.MaxItemsInObjectGraph = int.MaxValue;
@@ -945,13 +944,12 @@ namespace Lanvinia.Helium.Client
         {
             DataTypeDto dataType = GetDataTypeByName(dataTypeName);
 
-            var d = new HeliumDataDto
+            return new HeliumDataDto
             {
                 Name = name,
                 DataType = dataType,
                 Data = data.ToList()
             };
-            return d;
         }
 
         public ServerStatusDto ServerUpdate(string uri)
@@ -959,8 +957,7 @@ namespace Lanvinia.Helium.Client
             ServerStatusDto status = null;
             try
             {
-                ClientHelper instance = Instance;
-                string url = instance.Preferences.GetStringProperty("helium.client.ServerUpdateEndpointUri");
+                string url = Instance.Preferences.GetStringProperty("helium.client.ServerUpdateEndpointUri");
 
                 using (var client = new WebClient())
                 {
@@ -986,8 +983,7 @@ namespace Lanvinia.Helium.Client
 
         public void ServerRestart(string uri)
         {
-            ClientHelper instance = Instance;
-            string url = instance.Preferences.GetStringProperty("helium.client.ServerUpdateEndpointUri");
+            string url = Instance.Preferences.GetStringProperty("helium.client.ServerUpdateEndpointUri");
 
             using (var client = new WebClient())
             {
@@ -1277,9 +1273,9 @@ namespace Lanvinia.Helium.Client
             try
             {
                 service = factory.CreateChannel();
-                var outputData = service.GetProcessInputs(pid, offset, count);
+                var inputData = service.GetProcessInputs(pid, offset, count);
                 ((ICommunicationObject)service).Close();
-                return outputData;
+                return inputData;
             }
             catch
             {
@@ -1353,9 +1349,9 @@ namespace Lanvinia.Helium.Client
             try
             {
                 service = factory.CreateChannel();
-                var paths = service.GetEditorNamesForType(dataType.TypeName);
+                var editorNames = service.GetEditorNamesForType(dataType.TypeName);
                 ((ICommunicationObject)service).Close();
-                return paths;
+                return editorNames;
             }
             catch
             {
@@ -1611,10 +1607,10 @@ namespace Lanvinia.Helium.Client
                 try
                 {
                     service = factory.CreateChannel();
-                    DataTypeDto[] dataType = service.GuessTypesFromHeaders(headers);
+                    DataTypeDto[] dataTypes = service.GuessTypesFromHeaders(headers);
                     ((ICommunicationObject)service).Close();
 
-                    cachedGuessHeaders.Add((string[])headers.Clone(), dataType);
+                    cachedGuessHeaders.Add((string[])headers.Clone(), dataTypes);
                     return cachedGuessHeaders[headers];
                 }
                 catch
