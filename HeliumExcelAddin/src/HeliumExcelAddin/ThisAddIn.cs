@@ -97,9 +97,9 @@ namespace HeliumExcelAddin
         }
 
         public void triggerChangeTypeButtonClick(string dataTypeName){
-            var rrr = Globals.Ribbons.Ribbon2;
-            var ff = (rrr.Factory as RibbonFactory);
-            RibbonButton but = ff.CreateRibbonButton();
+            var ribbon = Globals.Ribbons.Ribbon2;
+            var factory = (ribbon.Factory as RibbonFactory);
+            RibbonButton but = factory.CreateRibbonButton();
             
             but.Tag = helper.GetDataTypeByName(dataTypeName);
             this.but_Click(but, null);
