@@ -896,7 +896,7 @@ namespace HeliumExcelAddin
                 }
 
 
-                List<Tuple<string, string, Excel.Range>> sertups = new List<Tuple<string,string,Excel.Range>>();
+                List<Tuple<string, string, Excel.Range>> heliumNames = new List<Tuple<string,string,Excel.Range>>();
 
                 Excel.Range[] usedRanges = new Excel.Range[selection.Areas.Count];
                 for (int i = 0; i < inputs.Count; i++)
@@ -968,7 +968,7 @@ namespace HeliumExcelAddin
 
                         // not strings
                         if (dtname != "String")
-                            sertups.Add(new Tuple<string, string, Excel.Range>(dtname, totalRange.Row>1? (data.Name!=null?data.Name:data.DataType.TypeName):String.Empty, dataRange.EntireColumn.Resize[propertyCount + totalRange.Row - 1, 1]));
+                            heliumNames.Add(new Tuple<string, string, Excel.Range>(dtname, totalRange.Row>1? (data.Name!=null?data.Name:data.DataType.TypeName):String.Empty, dataRange.EntireColumn.Resize[propertyCount + totalRange.Row - 1, 1]));
                         
 
 
@@ -1034,7 +1034,7 @@ namespace HeliumExcelAddin
                 {
                     UndoManager.ExecuteCommand(new NewSheetCommand(undoOperations));
                 }
-                HeliumExcelName.AddHeliumNames(sertups);
+                HeliumExcelName.AddHeliumNames(heliumNames);
 
 
             }
