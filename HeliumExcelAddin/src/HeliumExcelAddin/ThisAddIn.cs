@@ -1251,23 +1251,23 @@ namespace HeliumExcelAddin
             //WORKAROUND - check if any outputs were all surpressed, if so show information dialog with function display name
             if (outputs != null)
             {
-                int dtypes = outputs.Count;
-                int cnt1 = 0;
-                int totcnt = 0;
-                for (int i = 0; i < dtypes; i++)
+                int outputCount = outputs.Count;
+                int emptyCount = 0;
+                int totalCount = 0;
+                for (int i = 0; i < outputCount; i++)
                 {
                     HeliumDataDto dto = outputs[i];
-                    totcnt += dto.Data.Count;
+                    totalCount += dto.Data.Count;
                     for (int j = 0; j < dto.Data.Count; j++)
                     {
                         string s = dto.Data[j];
                         if (s == string.Empty)
                         {
-                            cnt1++;
+                            emptyCount++;
                         }
                     }
                 }
-                if (totcnt == cnt1)
+                if (totalCount == emptyCount)
                 {
                     return true;
                 }
