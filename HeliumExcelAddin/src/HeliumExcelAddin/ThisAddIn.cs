@@ -1502,7 +1502,7 @@ namespace HeliumExcelAddin
         }
         private HeliumDataDto[] GetDataFromMultipleExcelRange(Excel.Range data)
         {
-            List<HeliumDataDto> dtypes = new List<HeliumDataDto>();
+            List<HeliumDataDto> inputs = new List<HeliumDataDto>();
             Dictionary<string, string> cellAtributes = new Dictionary<string, string>();
             Dictionary<int, HeliumDataDto> columnData = new Dictionary<int, HeliumDataDto>();
             Excel.Worksheet sheet = Globals.ThisAddIn.Application.ActiveSheet as Excel.Worksheet;
@@ -1527,7 +1527,7 @@ namespace HeliumExcelAddin
                     {
                         for (int c = 1; c <= columns; c++)
                         {
-                            List<string> data2d = new List<string>();
+                            List<string> texts = new List<string>();
                             // the guesses stop at six columns; a column past them is guessed alone
                             guess = c <= guesses.Count ? guesses[c - 1] : this.GuessTypeArray(range.Columns[c, missing] as Excel.Range)[0];
                             if (guess.HasHeader && range.Row==1)
@@ -1535,23 +1535,23 @@ namespace HeliumExcelAddin
                                 placementOffset = 1;
                             }
 
-                            for (int rr = ((guess.HasHeader && range.Row==1) ? 2 : 1); rr < rows + 1; rr++)
+                            for (int row = ((guess.HasHeader && range.Row==1) ? 2 : 1); row < rows + 1; row++)
                             {
-                                data2d.Add(GetCellText(range.Cells[rr, c] as Excel.Range));
+                                texts.Add(GetCellText(range.Cells[row, c] as Excel.Range));
                             }
 
                             // the areas of one column are one input, as the panel types them
                             HeliumDataDto sameColumn;
                             if (columnData.TryGetValue(range.Column + c - 1, out sameColumn))
                             {
-                                sameColumn.Data.AddRange(data2d);
+                                sameColumn.Data.AddRange(texts);
                                 continue;
                             }
-                            HeliumDataDto dat = helper.CreateHeliumData(guess.DataType.TypeName, guess.Header, data2d.ToArray());
+                            HeliumDataDto dat = helper.CreateHeliumData(guess.DataType.TypeName, guess.Header, texts.ToArray());
                             columnData[range.Column + c - 1] = dat;
 
 
-                            dtypes.Add(dat);
+                            inputs.Add(dat);
                         }
                     }
                 }
@@ -1560,7 +1560,7 @@ namespace HeliumExcelAddin
             {
                 trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, ex.ToString());
             }
-            return dtypes.ToArray();
+            return inputs.ToArray();
         }
 
         private void but_Click(object sender, RibbonControlEventArgs e)
