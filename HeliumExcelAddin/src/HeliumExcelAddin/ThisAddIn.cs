@@ -1101,9 +1101,9 @@ namespace HeliumExcelAddin
                 usi.ColumnNumber = dataRange.Column;
                 usi.RowHeight = dataRange.RowHeight;
                 usi.ColumnWidth = dataRange.ColumnWidth;
-                string range1 = GetRangeString(dataRange);
-                usi.PreviousFormulas = new KeyValuePair<string, object>(range1, dataRange.Formula);
-                usi.PreviousValues = new KeyValuePair<string, object>(range1, dataRange.Value2);
+                string address = GetRangeString(dataRange);
+                usi.PreviousFormulas = new KeyValuePair<string, object>(address, dataRange.Formula);
+                usi.PreviousValues = new KeyValuePair<string, object>(address, dataRange.Value2);
 
                 subitems.Add((usi));
                 object missing = System.Type.Missing;
