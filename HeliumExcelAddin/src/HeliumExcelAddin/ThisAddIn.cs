@@ -1710,10 +1710,10 @@ namespace HeliumExcelAddin
                 size = MaxSize;
                 data = new byte[size];
                 crypto.GetNonZeroBytes(data);
-                StringBuilder result1 = new StringBuilder(size);
+                StringBuilder builder = new StringBuilder(size);
                 foreach (byte b in data)
-                { result1.Append(chars[b % (chars.Length - 1)]); }
-                result=result1.ToString();
+                { builder.Append(chars[b % (chars.Length - 1)]); }
+                result=builder.ToString();
             }
             while (result.StartsWith("XL"));
             return result;
