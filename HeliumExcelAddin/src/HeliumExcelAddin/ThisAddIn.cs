@@ -1229,14 +1229,14 @@ namespace HeliumExcelAddin
             {
                 string text = data.Data[offset + i];
                 double? number = (typeName == TypeNames.Integer || typeName == TypeNames.Decimal) ? NumberValidator.GetDouble(text) : null;
-                bool flag;
+                bool booleanValue;
                 if (number != null)
                 {
                     values[i, 0] = number.Value;
                 }
-                else if (typeName == TypeNames.Boolean && bool.TryParse(text, out flag))
+                else if (typeName == TypeNames.Boolean && bool.TryParse(text, out booleanValue))
                 {
-                    values[i, 0] = flag;
+                    values[i, 0] = booleanValue;
                 }
                 else
                 {
