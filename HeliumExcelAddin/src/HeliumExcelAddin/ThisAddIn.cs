@@ -1607,8 +1607,8 @@ namespace HeliumExcelAddin
             string val = null;
 
             List<DataDescriptorDto> guesses = GuessTypeArray(mainCell);
-            string[] ed = helper.GetEditorNamesForType(guesses[0].DataType);
-            if (ed != null && ed.Length > 0)
+            string[] editorNames = helper.GetEditorNamesForType(guesses[0].DataType);
+            if (editorNames != null && editorNames.Length > 0)
             {
                 val = GetCellText(mainCell);
             }
@@ -1617,7 +1617,7 @@ namespace HeliumExcelAddin
                 return;
             }
             HeliumDataDto data = helper.CreateHeliumData(guesses[0].DataType.TypeName, "Name", val);
-            if (helper.EditData(data, ed[0]))
+            if (helper.EditData(data, editorNames[0]))
             {
                 val = data.Data[0];
                 this.SetCellText(mainCell, val);
