@@ -2125,14 +2125,14 @@ namespace HeliumExcelAddin
 
         private static IHeliumExcelAddinPlugin LoadExcelPlugins()
         {
-            string templateDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Lanvinia\Helium\excelplugin");
+            string pluginDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Lanvinia\Helium\excelplugin");
             trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Loading excel plugins from excelplugin directory");
-            if (!Directory.Exists(templateDir))
+            if (!Directory.Exists(pluginDirectory))
             {
                 return null;
             }
 
-            string[] assemblies = Directory.GetFileSystemEntries(templateDir, "*.dll");
+            string[] assemblies = Directory.GetFileSystemEntries(pluginDirectory, "*.dll");
             for (int i = 0; i < assemblies.Length; i++)
             {
                 trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Examining assembly '{0}'", assemblies[i]);
