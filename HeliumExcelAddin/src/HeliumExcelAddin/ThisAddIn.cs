@@ -208,7 +208,6 @@ namespace HeliumExcelAddin
         private void Application_SheetActivate(object Sh)
         {
 
-            var ww = Sh as Excel.Worksheet;
             lastSelectionAddress = "";
             Application_SheetSelectionChange(Sh, Application.Selection as Excel.Range);
             CheckUndoRangeExists();
@@ -483,7 +482,6 @@ namespace HeliumExcelAddin
                 ((Excel.Worksheet)Globals.ThisAddIn.Application.Worksheets[newSheetName]).Move(Type.Missing, Globals.ThisAddIn.Application.Worksheets[Globals.ThisAddIn.Application.Worksheets.Count]);
 
                 int numRows = inputs.GetLength(0);
-                int numCols = inputs.Length;
                 int numPropertyColumns = inputs.GetLength(1);
                 Excel.Range firstCell = newSheet.Cells[1, 1] as Excel.Range;
                 Excel.Range lastCell = newSheet.Cells[numRows, numPropertyColumns] as Excel.Range;
@@ -821,7 +819,6 @@ namespace HeliumExcelAddin
 
                 Excel.Worksheet originalSheet = GetActiveWorkBook().ActiveSheet as Excel.Worksheet;
                 Excel.Range selection = GetSelectedCells();
-                UndoItem undoProperties = new UndoItem();
                 Stack<UndoItem> undoOperations = new Stack<UndoItem>();
 
                 Excel.Areas selectedAreas = selection.Areas;
@@ -912,7 +909,6 @@ namespace HeliumExcelAddin
                     {
                         foreach (Excel.Range area in selection.Areas)
                         {
-                            Excel.Range resizedRange = area;
                             usedRanges[j] = sheet.Cells[refRanges[j].Row, refRanges[j].Column + i];
                             j++;
                         }
@@ -1149,7 +1145,6 @@ namespace HeliumExcelAddin
         private Excel.Worksheet GetNewWorksheet(string name)
         {
             Excel.Worksheet sheet = Globals.ThisAddIn.Application.Worksheets.Add() as Excel.Worksheet;
-            var sheetName = sheet.Name;
             sheet.Move(Type.Missing, Globals.ThisAddIn.Application.Worksheets[Globals.ThisAddIn.Application.Worksheets.Count]);
 
             this.SetUniqueSheetName(sheet, name);
@@ -1503,9 +1498,7 @@ namespace HeliumExcelAddin
         private HeliumDataDto[] GetDataFromMultipleExcelRange(Excel.Range data)
         {
             List<HeliumDataDto> inputs = new List<HeliumDataDto>();
-            Dictionary<string, string> cellAtributes = new Dictionary<string, string>();
             Dictionary<int, HeliumDataDto> columnData = new Dictionary<int, HeliumDataDto>();
-            Excel.Worksheet sheet = Globals.ThisAddIn.Application.ActiveSheet as Excel.Worksheet;
             int columns,rows;
             try
             {
