@@ -1940,8 +1940,7 @@ namespace HeliumExcelAddin
             {
                 try
                 {
-                    Excel.Shapes shps = sheet.Shapes;
-                    Excel.Shape shp = shps.AddPicture(tempFile, Office.MsoTriState.msoFalse, Office.MsoTriState.msoTrue, (float)cell.Left, (float)cell.Top, shapeSizeX, shapeSizeY);
+                    Excel.Shape shp = sheet.Shapes.AddPicture(tempFile, Office.MsoTriState.msoFalse, Office.MsoTriState.msoTrue, (float)cell.Left, (float)cell.Top, shapeSizeX, shapeSizeY);
 
                     this.FitShapeToCell(shp, cell);
                     shp.Placement = Excel.XlPlacement.xlMoveAndSize;
@@ -2134,8 +2133,7 @@ namespace HeliumExcelAddin
                 {
                     try
                     {
-                        IHeliumExcelAddinPlugin plugin = (IHeliumExcelAddinPlugin)match.CreateInstance();
-                        return plugin;
+                        return (IHeliumExcelAddinPlugin)match.CreateInstance();
                     }
                     catch (Exception)
                     {
