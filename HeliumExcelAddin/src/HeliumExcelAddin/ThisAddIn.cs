@@ -98,7 +98,7 @@ namespace HeliumExcelAddin
 
         public void triggerChangeTypeButtonClick(string dataTypeName){
             var ribbon = Globals.Ribbons.Ribbon2;
-            var factory = (ribbon.Factory as RibbonFactory);
+            var factory = ribbon.Factory;
             RibbonButton but = factory.CreateRibbonButton();
             
             but.Tag = helper.GetDataTypeByName(dataTypeName);
@@ -265,7 +265,7 @@ namespace HeliumExcelAddin
                                         }
                                         else
                                         {
-                                            mergedAreas = (Excel.Range)Globals.ThisAddIn.Application.Union(mergedAreas, Target.Areas[i],
+                                            mergedAreas = Globals.ThisAddIn.Application.Union(mergedAreas, Target.Areas[i],
                                                 nothing, nothing, nothing, nothing, nothing, nothing, nothing,
                                                 nothing, nothing, nothing, nothing, nothing, nothing, nothing,
                                                 nothing, nothing, nothing, nothing, nothing, nothing, nothing,
@@ -1123,10 +1123,10 @@ namespace HeliumExcelAddin
 
         private Excel.Workbook GetActiveWorkBook()
         {
-            Excel.Workbook activeWorkbook = (Globals.ThisAddIn.Application.ActiveWorkbook as Excel.Workbook);
+            Excel.Workbook activeWorkbook = Globals.ThisAddIn.Application.ActiveWorkbook;
             if (activeWorkbook == null)
             {
-                activeWorkbook = (Globals.ThisAddIn.Application.Workbooks.Add(System.Reflection.Missing.Value) as Excel.Workbook);
+                activeWorkbook = Globals.ThisAddIn.Application.Workbooks.Add(System.Reflection.Missing.Value);
                 activeWorkbook.Activate();
             }
             return activeWorkbook;
@@ -1411,7 +1411,7 @@ namespace HeliumExcelAddin
                 else
                 {
 
-                    Excel.Range column = data.EntireColumn as Excel.Range;
+                    Excel.Range column = data.EntireColumn;
                     Excel.Range cell = column.Cells[1, i] as Excel.Range;
                     string cellHeader = cell.Text as string;
                     if (!string.IsNullOrEmpty(cellHeader))
@@ -1666,7 +1666,7 @@ namespace HeliumExcelAddin
                             {
                                 try
                                 {
-                                    Excel.Shape s = currentExcelRange.Worksheet.Shapes.Item("Helium" + key) as Excel.Shape;
+                                    Excel.Shape s = currentExcelRange.Worksheet.Shapes.Item("Helium" + key);
                                     this.FitShapeToCell(s, currentExcelRange);
                                 }
                                 catch
@@ -1922,7 +1922,7 @@ namespace HeliumExcelAddin
             float shapeSizeX = 2300f;//image resolution, not the displayed size
             float shapeSizeY = 1000f;
 
-            byte[] image = helper.GetImageBytes(rt.TypeName, data, (float)((int)shapeSizeX), (float)((int)shapeSizeY));
+            byte[] image = helper.GetImageBytes(rt.TypeName, data, shapeSizeX, shapeSizeY);
 
             if (image == null)
                 return;
@@ -1972,12 +1972,12 @@ namespace HeliumExcelAddin
 
             try
             {
-                foreach (Microsoft.Vbe.Interop.VBComponent component in (this.Application.ActiveWorkbook.VBProject as Microsoft.Vbe.Interop.VBProject).VBComponents)
+                foreach (Microsoft.Vbe.Interop.VBComponent component in this.Application.ActiveWorkbook.VBProject.VBComponents)
                 {
                     if (component.Name == "Helium")
                         return;
                 }
-                Microsoft.Vbe.Interop.VBComponent module = (this.Application.ActiveWorkbook.VBProject as Microsoft.Vbe.Interop.VBProject)
+                Microsoft.Vbe.Interop.VBComponent module = this.Application.ActiveWorkbook.VBProject
                                                             .VBComponents.Add(Microsoft.Vbe.Interop.vbext_ComponentType.vbext_ct_StdModule);
                 module.Name = "Helium";
                 string code = @"Sub HeliumPictureClick()
