@@ -39,9 +39,9 @@ namespace HeliumExcelAddin
         {            
             if(ClientHelper.Instance.WaitHeliumReady())
             {                
-                var wb = (Worksheet)Globals.ThisAddIn.Application.Worksheets[1];
-                Microsoft.Office.Interop.Excel.Range arange = wb.get_Range(rangeString);
-                arange.Value2 = values;                
+                var sheet = (Worksheet)Globals.ThisAddIn.Application.Worksheets[1];
+                Microsoft.Office.Interop.Excel.Range excelRange = sheet.get_Range(rangeString);
+                excelRange.Value2 = values;                
             }            
         }
 
@@ -49,9 +49,9 @@ namespace HeliumExcelAddin
         {
             if (ClientHelper.Instance.WaitHeliumReady())
             {                
-                var wb = (Worksheet)Globals.ThisAddIn.Application.Worksheets[1];
-                Microsoft.Office.Interop.Excel.Range arange = wb.get_Range(rangeString);
-                arange.Value2 = value;
+                var sheet = (Worksheet)Globals.ThisAddIn.Application.Worksheets[1];
+                Microsoft.Office.Interop.Excel.Range excelRange = sheet.get_Range(rangeString);
+                excelRange.Value2 = value;
             }
         }
 
@@ -60,11 +60,11 @@ namespace HeliumExcelAddin
         {
             if (ClientHelper.Instance.WaitHeliumReady())
             {                
-                var wb = (Worksheet)Globals.ThisAddIn.Application.Worksheets[1];
-                Microsoft.Office.Interop.Excel.Range arange = wb.get_Range(rangeString);
+                var sheet = (Worksheet)Globals.ThisAddIn.Application.Worksheets[1];
+                Microsoft.Office.Interop.Excel.Range excelRange = sheet.get_Range(rangeString);
                 // Value2 of a single cell is a scalar, not an array, so it is wrapped in a 1x1
                 // array, 1-based as Excel's arrays are.
-                object value2 = arange.Value2;
+                object value2 = excelRange.Value2;
                 object[,] value = value2 as object[,];
                 if (value == null)
                 {
@@ -86,9 +86,9 @@ namespace HeliumExcelAddin
         public void SetSelection(string range)
         {
             
-            var wb = (Worksheet)Globals.ThisAddIn.Application.Worksheets[1];
-            Microsoft.Office.Interop.Excel.Range arange = wb.get_Range(range);
-            arange.Select();
+            var sheet = (Worksheet)Globals.ThisAddIn.Application.Worksheets[1];
+            Microsoft.Office.Interop.Excel.Range excelRange = sheet.get_Range(range);
+            excelRange.Select();
             // The pauses give Excel time to finish the selection before the selection event is
             // raised by hand, and before control returns to the test.
             System.Threading.Thread.Sleep(1000);
