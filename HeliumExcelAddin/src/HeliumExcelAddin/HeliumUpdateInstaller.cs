@@ -67,7 +67,7 @@ namespace HeliumExcelAddin
             {
                 string community_edition_version_check_url = ClientHelper.Instance.Preferences.GetStringProperty("Helium.Client.CommunityEditionVersionCheckUrl", "");
 
-                Version versionURL = null;
+                Version remoteVersion = null;
                 Version currentVersion = null;
                 
                 // If reading the version fails, currentVersion stays null; any non-null Version
@@ -92,9 +92,9 @@ namespace HeliumExcelAddin
                     string content = reader.ReadToEnd();
                     reader.Close();
 
-                    versionURL = new Version(content);
+                    remoteVersion = new Version(content);
                     
-                    if (versionURL > currentVersion)
+                    if (remoteVersion > currentVersion)
                     {
                         return true;
                     }
