@@ -31,10 +31,6 @@ namespace HeliumExcelAddin
             bool whetherToRestart = false;
             if (ApplicationDeployment.IsNetworkDeployed)
             {
-                Assembly exe = Assembly.GetExecutingAssembly();
-                string fullPath = exe.CodeBase;
-                string filename = Path.GetFileName(fullPath);
-                string dir = fullPath.Substring(0, fullPath.Length - filename.Length);
                 ApplicationDeployment CurrentDep = ApplicationDeployment.CurrentDeployment;
                 string str = CurrentDep.UpdatedApplicationFullName;
                 ApplicationIdentity ai = new ApplicationIdentity(str);
