@@ -32,8 +32,7 @@ namespace HeliumExcelAddin
             if (ApplicationDeployment.IsNetworkDeployed)
             {
                 ApplicationDeployment CurrentDep = ApplicationDeployment.CurrentDeployment;
-                string str = CurrentDep.UpdatedApplicationFullName;
-                ApplicationIdentity ai = new ApplicationIdentity(str);
+                ApplicationIdentity ai = new ApplicationIdentity(CurrentDep.UpdatedApplicationFullName);
                 // Trust is recorded for the updated application's full name, not the current one,
                 // with an empty grant that is persisted, so the new version still gets its rights
                 // only through the ordinary trust check.
