@@ -31,13 +31,8 @@ namespace HeliumExcelAddin
             bool whetherToRestart = false;
             if (ApplicationDeployment.IsNetworkDeployed)
             {
-                Assembly exe = Assembly.GetExecutingAssembly();
-                string fullPath = exe.CodeBase;
-                string filename = Path.GetFileName(fullPath);
-                string dir = fullPath.Substring(0, fullPath.Length - filename.Length);
                 ApplicationDeployment CurrentDep = ApplicationDeployment.CurrentDeployment;
-                string str = CurrentDep.UpdatedApplicationFullName;
-                ApplicationIdentity ai = new ApplicationIdentity(str);
+                ApplicationIdentity ai = new ApplicationIdentity(CurrentDep.UpdatedApplicationFullName);
                 // Trust is recorded for the updated application's full name, not the current one,
                 // with an empty grant that is persisted, so the new version still gets its rights
                 // only through the ordinary trust check.
@@ -67,7 +62,7 @@ namespace HeliumExcelAddin
             {
                 string community_edition_version_check_url = ClientHelper.Instance.Preferences.GetStringProperty("Helium.Client.CommunityEditionVersionCheckUrl", "");
 
-                Version versionURL = null;
+                Version remoteVersion = null;
                 Version currentVersion = null;
                 
                 // If reading the version fails, currentVersion stays null; any non-null Version
@@ -92,9 +87,9 @@ namespace HeliumExcelAddin
                     string content = reader.ReadToEnd();
                     reader.Close();
 
-                    versionURL = new Version(content);
+                    remoteVersion = new Version(content);
                     
-                    if (versionURL > currentVersion)
+                    if (remoteVersion > currentVersion)
                     {
                         return true;
                     }

@@ -97,9 +97,9 @@ namespace HeliumExcelAddin
         }
 
         public void triggerChangeTypeButtonClick(string dataTypeName){
-            var rrr = Globals.Ribbons.Ribbon2;
-            var ff = (rrr.Factory as RibbonFactory);
-            RibbonButton but = ff.CreateRibbonButton();
+            var ribbon = Globals.Ribbons.Ribbon2;
+            var factory = ribbon.Factory;
+            RibbonButton but = factory.CreateRibbonButton();
             
             but.Tag = helper.GetDataTypeByName(dataTypeName);
             this.but_Click(but, null);
@@ -208,7 +208,6 @@ namespace HeliumExcelAddin
         private void Application_SheetActivate(object Sh)
         {
 
-            var ww = Sh as Excel.Worksheet;
             lastSelectionAddress = "";
             Application_SheetSelectionChange(Sh, Application.Selection as Excel.Range);
             CheckUndoRangeExists();
@@ -266,7 +265,7 @@ namespace HeliumExcelAddin
                                         }
                                         else
                                         {
-                                            mergedAreas = (Excel.Range)Globals.ThisAddIn.Application.Union(mergedAreas, Target.Areas[i],
+                                            mergedAreas = Globals.ThisAddIn.Application.Union(mergedAreas, Target.Areas[i],
                                                 nothing, nothing, nothing, nothing, nothing, nothing, nothing,
                                                 nothing, nothing, nothing, nothing, nothing, nothing, nothing,
                                                 nothing, nothing, nothing, nothing, nothing, nothing, nothing,
@@ -483,7 +482,6 @@ namespace HeliumExcelAddin
                 ((Excel.Worksheet)Globals.ThisAddIn.Application.Worksheets[newSheetName]).Move(Type.Missing, Globals.ThisAddIn.Application.Worksheets[Globals.ThisAddIn.Application.Worksheets.Count]);
 
                 int numRows = inputs.GetLength(0);
-                int numCols = inputs.Length;
                 int numPropertyColumns = inputs.GetLength(1);
                 Excel.Range firstCell = newSheet.Cells[1, 1] as Excel.Range;
                 Excel.Range lastCell = newSheet.Cells[numRows, numPropertyColumns] as Excel.Range;
@@ -821,7 +819,6 @@ namespace HeliumExcelAddin
 
                 Excel.Worksheet originalSheet = GetActiveWorkBook().ActiveSheet as Excel.Worksheet;
                 Excel.Range selection = GetSelectedCells();
-                UndoItem undoProperties = new UndoItem();
                 Stack<UndoItem> undoOperations = new Stack<UndoItem>();
 
                 Excel.Areas selectedAreas = selection.Areas;
@@ -896,7 +893,7 @@ namespace HeliumExcelAddin
                 }
 
 
-                List<Tuple<string, string, Excel.Range>> sertups = new List<Tuple<string,string,Excel.Range>>();
+                List<Tuple<string, string, Excel.Range>> heliumNames = new List<Tuple<string,string,Excel.Range>>();
 
                 Excel.Range[] usedRanges = new Excel.Range[selection.Areas.Count];
                 for (int i = 0; i < inputs.Count; i++)
@@ -912,7 +909,6 @@ namespace HeliumExcelAddin
                     {
                         foreach (Excel.Range area in selection.Areas)
                         {
-                            Excel.Range resizedRange = area;
                             usedRanges[j] = sheet.Cells[refRanges[j].Row, refRanges[j].Column + i];
                             j++;
                         }
@@ -968,7 +964,7 @@ namespace HeliumExcelAddin
 
                         // not strings
                         if (dtname != "String")
-                            sertups.Add(new Tuple<string, string, Excel.Range>(dtname, totalRange.Row>1? (data.Name!=null?data.Name:data.DataType.TypeName):String.Empty, dataRange.EntireColumn.Resize[propertyCount + totalRange.Row - 1, 1]));
+                            heliumNames.Add(new Tuple<string, string, Excel.Range>(dtname, totalRange.Row>1? (data.Name!=null?data.Name:data.DataType.TypeName):String.Empty, dataRange.EntireColumn.Resize[propertyCount + totalRange.Row - 1, 1]));
                         
 
 
@@ -1034,7 +1030,7 @@ namespace HeliumExcelAddin
                 {
                     UndoManager.ExecuteCommand(new NewSheetCommand(undoOperations));
                 }
-                HeliumExcelName.AddHeliumNames(sertups);
+                HeliumExcelName.AddHeliumNames(heliumNames);
 
 
             }
@@ -1101,9 +1097,9 @@ namespace HeliumExcelAddin
                 usi.ColumnNumber = dataRange.Column;
                 usi.RowHeight = dataRange.RowHeight;
                 usi.ColumnWidth = dataRange.ColumnWidth;
-                string range1 = GetRangeString(dataRange);
-                usi.PreviousFormulas = new KeyValuePair<string, object>(range1, dataRange.Formula);
-                usi.PreviousValues = new KeyValuePair<string, object>(range1, dataRange.Value2);
+                string address = GetRangeString(dataRange);
+                usi.PreviousFormulas = new KeyValuePair<string, object>(address, dataRange.Formula);
+                usi.PreviousValues = new KeyValuePair<string, object>(address, dataRange.Value2);
 
                 subitems.Add((usi));
                 object missing = System.Type.Missing;
@@ -1127,10 +1123,10 @@ namespace HeliumExcelAddin
 
         private Excel.Workbook GetActiveWorkBook()
         {
-            Excel.Workbook activeWorkbook = (Globals.ThisAddIn.Application.ActiveWorkbook as Excel.Workbook);
+            Excel.Workbook activeWorkbook = Globals.ThisAddIn.Application.ActiveWorkbook;
             if (activeWorkbook == null)
             {
-                activeWorkbook = (Globals.ThisAddIn.Application.Workbooks.Add(System.Reflection.Missing.Value) as Excel.Workbook);
+                activeWorkbook = Globals.ThisAddIn.Application.Workbooks.Add(System.Reflection.Missing.Value);
                 activeWorkbook.Activate();
             }
             return activeWorkbook;
@@ -1149,7 +1145,6 @@ namespace HeliumExcelAddin
         private Excel.Worksheet GetNewWorksheet(string name)
         {
             Excel.Worksheet sheet = Globals.ThisAddIn.Application.Worksheets.Add() as Excel.Worksheet;
-            var sheetName = sheet.Name;
             sheet.Move(Type.Missing, Globals.ThisAddIn.Application.Worksheets[Globals.ThisAddIn.Application.Worksheets.Count]);
 
             this.SetUniqueSheetName(sheet, name);
@@ -1229,14 +1224,14 @@ namespace HeliumExcelAddin
             {
                 string text = data.Data[offset + i];
                 double? number = (typeName == TypeNames.Integer || typeName == TypeNames.Decimal) ? NumberValidator.GetDouble(text) : null;
-                bool flag;
+                bool booleanValue;
                 if (number != null)
                 {
                     values[i, 0] = number.Value;
                 }
-                else if (typeName == TypeNames.Boolean && bool.TryParse(text, out flag))
+                else if (typeName == TypeNames.Boolean && bool.TryParse(text, out booleanValue))
                 {
-                    values[i, 0] = flag;
+                    values[i, 0] = booleanValue;
                 }
                 else
                 {
@@ -1251,23 +1246,23 @@ namespace HeliumExcelAddin
             //WORKAROUND - check if any outputs were all surpressed, if so show information dialog with function display name
             if (outputs != null)
             {
-                int dtypes = outputs.Count;
-                int cnt1 = 0;
-                int totcnt = 0;
-                for (int i = 0; i < dtypes; i++)
+                int outputCount = outputs.Count;
+                int emptyCount = 0;
+                int totalCount = 0;
+                for (int i = 0; i < outputCount; i++)
                 {
                     HeliumDataDto dto = outputs[i];
-                    totcnt += dto.Data.Count;
+                    totalCount += dto.Data.Count;
                     for (int j = 0; j < dto.Data.Count; j++)
                     {
                         string s = dto.Data[j];
                         if (s == string.Empty)
                         {
-                            cnt1++;
+                            emptyCount++;
                         }
                     }
                 }
-                if (totcnt == cnt1)
+                if (totalCount == emptyCount)
                 {
                     return true;
                 }
@@ -1416,7 +1411,7 @@ namespace HeliumExcelAddin
                 else
                 {
 
-                    Excel.Range column = data.EntireColumn as Excel.Range;
+                    Excel.Range column = data.EntireColumn;
                     Excel.Range cell = column.Cells[1, i] as Excel.Range;
                     string cellHeader = cell.Text as string;
                     if (!string.IsNullOrEmpty(cellHeader))
@@ -1502,10 +1497,8 @@ namespace HeliumExcelAddin
         }
         private HeliumDataDto[] GetDataFromMultipleExcelRange(Excel.Range data)
         {
-            List<HeliumDataDto> dtypes = new List<HeliumDataDto>();
-            Dictionary<string, string> cellAtributes = new Dictionary<string, string>();
+            List<HeliumDataDto> inputs = new List<HeliumDataDto>();
             Dictionary<int, HeliumDataDto> columnData = new Dictionary<int, HeliumDataDto>();
-            Excel.Worksheet sheet = Globals.ThisAddIn.Application.ActiveSheet as Excel.Worksheet;
             int columns,rows;
             try
             {
@@ -1527,7 +1520,7 @@ namespace HeliumExcelAddin
                     {
                         for (int c = 1; c <= columns; c++)
                         {
-                            List<string> data2d = new List<string>();
+                            List<string> texts = new List<string>();
                             // the guesses stop at six columns; a column past them is guessed alone
                             guess = c <= guesses.Count ? guesses[c - 1] : this.GuessTypeArray(range.Columns[c, missing] as Excel.Range)[0];
                             if (guess.HasHeader && range.Row==1)
@@ -1535,23 +1528,23 @@ namespace HeliumExcelAddin
                                 placementOffset = 1;
                             }
 
-                            for (int rr = ((guess.HasHeader && range.Row==1) ? 2 : 1); rr < rows + 1; rr++)
+                            for (int row = ((guess.HasHeader && range.Row==1) ? 2 : 1); row < rows + 1; row++)
                             {
-                                data2d.Add(GetCellText(range.Cells[rr, c] as Excel.Range));
+                                texts.Add(GetCellText(range.Cells[row, c] as Excel.Range));
                             }
 
                             // the areas of one column are one input, as the panel types them
                             HeliumDataDto sameColumn;
                             if (columnData.TryGetValue(range.Column + c - 1, out sameColumn))
                             {
-                                sameColumn.Data.AddRange(data2d);
+                                sameColumn.Data.AddRange(texts);
                                 continue;
                             }
-                            HeliumDataDto dat = helper.CreateHeliumData(guess.DataType.TypeName, guess.Header, data2d.ToArray());
+                            HeliumDataDto dat = helper.CreateHeliumData(guess.DataType.TypeName, guess.Header, texts.ToArray());
                             columnData[range.Column + c - 1] = dat;
 
 
-                            dtypes.Add(dat);
+                            inputs.Add(dat);
                         }
                     }
                 }
@@ -1560,7 +1553,7 @@ namespace HeliumExcelAddin
             {
                 trace.TraceEvent(System.Diagnostics.TraceEventType.Error, 0, ex.ToString());
             }
-            return dtypes.ToArray();
+            return inputs.ToArray();
         }
 
         private void but_Click(object sender, RibbonControlEventArgs e)
@@ -1607,8 +1600,8 @@ namespace HeliumExcelAddin
             string val = null;
 
             List<DataDescriptorDto> guesses = GuessTypeArray(mainCell);
-            string[] ed = helper.GetEditorNamesForType(guesses[0].DataType);
-            if (ed != null && ed.Length > 0)
+            string[] editorNames = helper.GetEditorNamesForType(guesses[0].DataType);
+            if (editorNames != null && editorNames.Length > 0)
             {
                 val = GetCellText(mainCell);
             }
@@ -1617,7 +1610,7 @@ namespace HeliumExcelAddin
                 return;
             }
             HeliumDataDto data = helper.CreateHeliumData(guesses[0].DataType.TypeName, "Name", val);
-            if (helper.EditData(data, ed[0]))
+            if (helper.EditData(data, editorNames[0]))
             {
                 val = data.Data[0];
                 this.SetCellText(mainCell, val);
@@ -1673,7 +1666,7 @@ namespace HeliumExcelAddin
                             {
                                 try
                                 {
-                                    Excel.Shape s = currentExcelRange.Worksheet.Shapes.Item("Helium" + key) as Excel.Shape;
+                                    Excel.Shape s = currentExcelRange.Worksheet.Shapes.Item("Helium" + key);
                                     this.FitShapeToCell(s, currentExcelRange);
                                 }
                                 catch
@@ -1710,10 +1703,10 @@ namespace HeliumExcelAddin
                 size = MaxSize;
                 data = new byte[size];
                 crypto.GetNonZeroBytes(data);
-                StringBuilder result1 = new StringBuilder(size);
+                StringBuilder builder = new StringBuilder(size);
                 foreach (byte b in data)
-                { result1.Append(chars[b % (chars.Length - 1)]); }
-                result=result1.ToString();
+                { builder.Append(chars[b % (chars.Length - 1)]); }
+                result=builder.ToString();
             }
             while (result.StartsWith("XL"));
             return result;
@@ -1929,7 +1922,7 @@ namespace HeliumExcelAddin
             float shapeSizeX = 2300f;//image resolution, not the displayed size
             float shapeSizeY = 1000f;
 
-            byte[] image = helper.GetImageBytes(rt.TypeName, data, (float)((int)shapeSizeX), (float)((int)shapeSizeY));
+            byte[] image = helper.GetImageBytes(rt.TypeName, data, shapeSizeX, shapeSizeY);
 
             if (image == null)
                 return;
@@ -1947,8 +1940,7 @@ namespace HeliumExcelAddin
             {
                 try
                 {
-                    Excel.Shapes shps = sheet.Shapes;
-                    Excel.Shape shp = shps.AddPicture(tempFile, Office.MsoTriState.msoFalse, Office.MsoTriState.msoTrue, (float)cell.Left, (float)cell.Top, shapeSizeX, shapeSizeY);
+                    Excel.Shape shp = sheet.Shapes.AddPicture(tempFile, Office.MsoTriState.msoFalse, Office.MsoTriState.msoTrue, (float)cell.Left, (float)cell.Top, shapeSizeX, shapeSizeY);
 
                     this.FitShapeToCell(shp, cell);
                     shp.Placement = Excel.XlPlacement.xlMoveAndSize;
@@ -1980,12 +1972,12 @@ namespace HeliumExcelAddin
 
             try
             {
-                foreach (Microsoft.Vbe.Interop.VBComponent component in (this.Application.ActiveWorkbook.VBProject as Microsoft.Vbe.Interop.VBProject).VBComponents)
+                foreach (Microsoft.Vbe.Interop.VBComponent component in this.Application.ActiveWorkbook.VBProject.VBComponents)
                 {
                     if (component.Name == "Helium")
                         return;
                 }
-                Microsoft.Vbe.Interop.VBComponent module = (this.Application.ActiveWorkbook.VBProject as Microsoft.Vbe.Interop.VBProject)
+                Microsoft.Vbe.Interop.VBComponent module = this.Application.ActiveWorkbook.VBProject
                                                             .VBComponents.Add(Microsoft.Vbe.Interop.vbext_ComponentType.vbext_ct_StdModule);
                 module.Name = "Helium";
                 string code = @"Sub HeliumPictureClick()
@@ -2125,14 +2117,14 @@ namespace HeliumExcelAddin
 
         private static IHeliumExcelAddinPlugin LoadExcelPlugins()
         {
-            string templateDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Lanvinia\Helium\excelplugin");
+            string pluginDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Lanvinia\Helium\excelplugin");
             trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Loading excel plugins from excelplugin directory");
-            if (!Directory.Exists(templateDir))
+            if (!Directory.Exists(pluginDirectory))
             {
                 return null;
             }
 
-            string[] assemblies = Directory.GetFileSystemEntries(templateDir, "*.dll");
+            string[] assemblies = Directory.GetFileSystemEntries(pluginDirectory, "*.dll");
             for (int i = 0; i < assemblies.Length; i++)
             {
                 trace.TraceEvent(System.Diagnostics.TraceEventType.Verbose, 0, "Examining assembly '{0}'", assemblies[i]);
@@ -2141,8 +2133,7 @@ namespace HeliumExcelAddin
                 {
                     try
                     {
-                        IHeliumExcelAddinPlugin plugin = (IHeliumExcelAddinPlugin)match.CreateInstance();
-                        return plugin;
+                        return (IHeliumExcelAddinPlugin)match.CreateInstance();
                     }
                     catch (Exception)
                     {
