@@ -48,7 +48,7 @@ namespace HeliumAddin {
             foreach (KeyValuePair<string, string> pair in properties)
             {
                 System.Windows.Forms.Label label = new System.Windows.Forms.Label();
-                label.SetBounds(0xd4, num, 0xfc, 13);
+                label.SetBounds(212, num, 252, 13);
                 label.AutoSize = true;
                 label.Text = pair.Key;
                 _preferenceForm.Controls.Add(label);
@@ -57,7 +57,7 @@ namespace HeliumAddin {
                 if (Boolean.TryParse(pair.Value, out result))
                 {
                     System.Windows.Forms.CheckBox checkBox = new System.Windows.Forms.CheckBox();
-                    checkBox.SetBounds(0x1da, num, 0x110, 13);
+                    checkBox.SetBounds(474, num, 272, 13);
                     checkBox.Anchor = (checkBox.Anchor | AnchorStyles.Right);
                     if (result) {
                         checkBox.Checked = true;
@@ -67,9 +67,9 @@ namespace HeliumAddin {
                 else
                 {
                     System.Windows.Forms.TextBox textBox = new System.Windows.Forms.TextBox();
-                    textBox.SetBounds(0x1da, num, 0x110, 13);
+                    textBox.SetBounds(474, num, 272, 13);
                     textBox.Text = pair.Value;
-                    textBox.Width = 0x106;
+                    textBox.Width = 262;
                     _preferenceForm.Controls.Add(textBox);
                 }
                 num += 30;
@@ -79,8 +79,8 @@ namespace HeliumAddin {
             _buttonCancel.Text = "Cancel";
             _buttonOk.DialogResult = DialogResult.OK;
             _buttonCancel.DialogResult = DialogResult.Cancel;
-            _buttonOk.SetBounds(0x24a, num, 0x4b, 0x17);
-            _buttonCancel.SetBounds(0x297, num, 0x4b, 0x17);
+            _buttonOk.SetBounds(586, num, 75, 23);
+            _buttonCancel.SetBounds(663, num, 75, 23);
             listBox.SetBounds(12, 30, 190, 500);
             _preferenceForm.Controls.Add(listBox);
             _preferenceForm.Controls.Add(_buttonOk);
@@ -208,11 +208,11 @@ namespace HeliumAddin {
             button.DialogResult = DialogResult.OK;
             button2.DialogResult = DialogResult.Cancel;
             button.Click += new EventHandler(buttonOkClick);
-            button.SetBounds(0x217, 470, 0x4b, 0x17);
-            button2.SetBounds(0x265, 470, 0x4b, 0x17);
-            _listBox.SetBounds(12, 30, 0xb0, 420);
+            button.SetBounds(535, 470, 75, 23);
+            button2.SetBounds(613, 470, 75, 23);
+            _listBox.SetBounds(12, 30, 176, 420);
             _listBox.SelectedValueChanged += new System.EventHandler(ListBoxSelectionChanged);
-            _groupBox.SetBounds(0xd4, 30, 0x1db, 420);
+            _groupBox.SetBounds(212, 30, 475, 420);
             System.Collections.Generic.List<Control> controls = null;
             // Items[0] throws if the root element has no child elements.
             if (_controlsDict.TryGetValue(_listBox.Items[0].ToString(), out controls))
@@ -227,7 +227,7 @@ namespace HeliumAddin {
             _preferenceForm.Controls.Add(_groupBox);
             _preferenceForm.Controls.Add(button);
             _preferenceForm.Controls.Add(button2);
-            _preferenceForm.ClientSize = new System.Drawing.Size(0x2bc, 500);
+            _preferenceForm.ClientSize = new System.Drawing.Size(700, 500);
             _preferenceForm.FormBorderStyle = FormBorderStyle.FixedDialog;
             _preferenceForm.StartPosition = FormStartPosition.CenterScreen;
             _preferenceForm.MinimizeBox = false;
@@ -248,7 +248,7 @@ namespace HeliumAddin {
             _groupBox.Controls.Clear();
             _groupBox.Dispose();
             _groupBox = new System.Windows.Forms.GroupBox();
-            _groupBox.SetBounds(0xd4, 30, 0x1db, 420);
+            _groupBox.SetBounds(212, 30, 475, 420);
             System.Collections.Generic.List<Control> controls = null;
             if (_listBox.SelectedItem != null) {
                 if (_controlsDict.TryGetValue(_listBox.SelectedItem.ToString(), 
