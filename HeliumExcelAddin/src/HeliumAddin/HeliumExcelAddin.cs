@@ -44,11 +44,11 @@ namespace HeliumAddin {
             System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Control>> controlsDict = new 
                 System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Control>>();
             _preferenceForm = new Form();
-            int num = 30;
+            int y = 30;
             foreach (KeyValuePair<string, string> pair in properties)
             {
                 System.Windows.Forms.Label label = new System.Windows.Forms.Label();
-                label.SetBounds(212, num, 252, 13);
+                label.SetBounds(212, y, 252, 13);
                 label.AutoSize = true;
                 label.Text = pair.Key;
                 _preferenceForm.Controls.Add(label);
@@ -57,7 +57,7 @@ namespace HeliumAddin {
                 if (Boolean.TryParse(pair.Value, out result))
                 {
                     System.Windows.Forms.CheckBox checkBox = new System.Windows.Forms.CheckBox();
-                    checkBox.SetBounds(474, num, 272, 13);
+                    checkBox.SetBounds(474, y, 272, 13);
                     checkBox.Anchor = (checkBox.Anchor | AnchorStyles.Right);
                     if (result) {
                         checkBox.Checked = true;
@@ -67,20 +67,20 @@ namespace HeliumAddin {
                 else
                 {
                     System.Windows.Forms.TextBox textBox = new System.Windows.Forms.TextBox();
-                    textBox.SetBounds(474, num, 272, 13);
+                    textBox.SetBounds(474, y, 272, 13);
                     textBox.Text = pair.Value;
                     textBox.Width = 262;
                     _preferenceForm.Controls.Add(textBox);
                 }
-                num += 30;
+                y += 30;
             }
             _preferenceForm.Text = title;
             _buttonOk.Text = "OK";
             _buttonCancel.Text = "Cancel";
             _buttonOk.DialogResult = DialogResult.OK;
             _buttonCancel.DialogResult = DialogResult.Cancel;
-            _buttonOk.SetBounds(586, num, 75, 23);
-            _buttonCancel.SetBounds(663, num, 75, 23);
+            _buttonOk.SetBounds(586, y, 75, 23);
+            _buttonCancel.SetBounds(663, y, 75, 23);
             listBox.SetBounds(12, 30, 190, 500);
             _preferenceForm.Controls.Add(listBox);
             _preferenceForm.Controls.Add(_buttonOk);
