@@ -123,28 +123,28 @@ namespace HeliumAddin {
             System.Xml.XmlNode documentElement = _preferenceXMLDoc.DocumentElement;
             int y = 30;
             int bottom = 30;
-            foreach (System.Xml.XmlNode node2 in documentElement.ChildNodes) {
+            foreach (System.Xml.XmlNode section in documentElement.ChildNodes) {
                 // Comments and text between the sections are not sections.
-                if (node2.NodeType != System.Xml.XmlNodeType.Element) {
+                if (section.NodeType != System.Xml.XmlNodeType.Element) {
                     continue;
                 }
                 System.Windows.Forms.Label label = new System.Windows.Forms.Label();
                 label.SetBounds(12, y, 190, 13);
                 label.AutoSize = true;
-                label.Text = node2.Name;
-                _listBox.Items.Add(node2.Name);
+                label.Text = section.Name;
+                _listBox.Items.Add(section.Name);
                 System.Collections.Generic.List<Control> list = new System.Collections.Generic.List<Control>();
                 int left = 12;
                 // The group box shows one section at a time, so each section's rows start at its top.
                 bottom = 30;
-                for (int i = 0; i < node2.Attributes.Count; i++) {
+                for (int i = 0; i < section.Attributes.Count; i++) {
                     System.Windows.Forms.Label label2 = new System.Windows.Forms.Label();
                     label2.SetBounds(left, bottom, 250, 13);
                     label2.AutoSize = true;
-                    label2.Text = AddSpacesToString(node2.Attributes[i].Name);
+                    label2.Text = AddSpacesToString(section.Attributes[i].Name);
                     list.Add(label2);
                     bool result = false;
-                    if (Boolean.TryParse(node2.Attributes[i].Value, out result))
+                    if (Boolean.TryParse(section.Attributes[i].Value, out result))
                     {
                         System.Windows.Forms.CheckBox checkBox = 
                                 new System.Windows.Forms.CheckBox();
@@ -155,8 +155,8 @@ namespace HeliumAddin {
                         // Change_Value writes to the element held in Tag, to the attribute named
                         // by the part of this name after the '-'. For an edit to reach the right
                         // attribute, section and attribute names must not contain '-'.
-                        checkBox.Name = node2.Name + "-" + node2.Attributes[i].Name;
-                        checkBox.Tag = node2;
+                        checkBox.Name = section.Name + "-" + section.Attributes[i].Name;
+                        checkBox.Tag = section;
                         checkBox.SetBounds(left + 220, bottom, 150, 13);
                         checkBox.Anchor = checkBox.Anchor | AnchorStyles.Right;
                         if (result)
@@ -171,16 +171,16 @@ namespace HeliumAddin {
                         // Setting Text below fires this handler once during construction, which
                         // writes the same value back.
                         textBox.TextChanged += new EventHandler(Change_Value);
-                        textBox.Name = node2.Name + "-" + node2.Attributes[i].Name;
-                        textBox.Tag = node2;
+                        textBox.Name = section.Name + "-" + section.Attributes[i].Name;
+                        textBox.Tag = section;
                         textBox.SetBounds(left + 220, bottom, 250, 13);
-                        textBox.Text = node2.Attributes[i].Value;
+                        textBox.Text = section.Attributes[i].Value;
                         textBox.Width = 220;
                         list.Add(textBox);
                     }
                     bottom += 30;
                 }
-                foreach (Control control2 in GetControlsForNode(node2)) {
+                foreach (Control control2 in GetControlsForNode(section)) {
                     // The children's rows go below the section's own.
                     control2.Top += bottom - 30;
                     list.Add(control2);
@@ -199,7 +199,7 @@ namespace HeliumAddin {
                     _listBox.Items.Add(obj3);
                 }
                 // Throws ArgumentException if two sections share an element name.
-                _controlsDict.Add(node2.Name, list);
+                _controlsDict.Add(section.Name, list);
                 y += 30;
             }
             _preferenceForm.Text = title;
@@ -292,29 +292,29 @@ namespace HeliumAddin {
             }
         }
         
-        private static System.Collections.Generic.List<Control> GetControlsForNode(System.Xml.XmlNode node1)
+        private static System.Collections.Generic.List<Control> GetControlsForNode(System.Xml.XmlNode section)
         {
             System.Collections.Generic.List<Control> list = new System.Collections.Generic.List<Control>();
             // y starts at 30 for every node; the caller moves the rows below those it has
             // already placed.
             int y = 30;
-            foreach (System.Xml.XmlNode node2 in node1.ChildNodes) {
-                if (node2.NodeType != System.Xml.XmlNodeType.Element) {
+            foreach (System.Xml.XmlNode child in section.ChildNodes) {
+                if (child.NodeType != System.Xml.XmlNodeType.Element) {
                     continue;
                 }
                 int left = 12;
-                for (int i = 0; i < node2.Attributes.Count; i++) {
+                for (int i = 0; i < child.Attributes.Count; i++) {
                     System.Windows.Forms.Label label = new System.Windows.Forms.Label();
                     label.SetBounds(left, y, 50, 13);
                     label.AutoSize = true;
-                    label.Text = node2.Name + " " + AddSpacesToString(node2.Attributes[i].Name);
+                    label.Text = child.Name + " " + AddSpacesToString(child.Attributes[i].Name);
                     list.Add(label);
                     bool result = false;
-                    if (bool.TryParse(node2.Attributes[i].Value, out result)) {
+                    if (bool.TryParse(child.Attributes[i].Value, out result)) {
                         System.Windows.Forms.CheckBox checkBox = new System.Windows.Forms.CheckBox();
                         checkBox.CheckedChanged += new EventHandler(Change_Value);
-                        checkBox.Name = node2.Name + "-" + node2.Attributes[i].Name;
-                        checkBox.Tag = node2;
+                        checkBox.Name = child.Name + "-" + child.Attributes[i].Name;
+                        checkBox.Tag = child;
                         checkBox.SetBounds(left + 100, y, 50, 13);
                         checkBox.Anchor = (checkBox.Anchor | AnchorStyles.Right);
                         if (result) {
@@ -326,16 +326,16 @@ namespace HeliumAddin {
                         System.Windows.Forms.TextBox textBox = new System.Windows.Forms.TextBox();
                         textBox.TextChanged += new EventHandler(Change_Value);
                         int num3 = 0;
-                        if (int.TryParse(node2.Attributes[i].Value, out num3)) {
+                        if (int.TryParse(child.Attributes[i].Value, out num3)) {
                             textBox.Validating += new CancelEventHandler(Number_Validater);
                         }
-                        else if (node2.Attributes[i].Value.StartsWith("http://") || node2.Attributes[i].Value.StartsWith("www.")) {
+                        else if (child.Attributes[i].Value.StartsWith("http://") || child.Attributes[i].Value.StartsWith("www.")) {
                             textBox.Validating += new CancelEventHandler(Url_Validater);
                         }
-                        textBox.Name = node2.Name + "-" + node2.Attributes[i].Name;
-                        textBox.Tag = node2;
+                        textBox.Name = child.Name + "-" + child.Attributes[i].Name;
+                        textBox.Tag = child;
                         textBox.SetBounds(left + 100, y, 250, 13);
-                        textBox.Text = node2.Attributes[i].Value;	
+                        textBox.Text = child.Attributes[i].Value;	
                         textBox.Width = 250;
                         list.Add(textBox);
                     }
