@@ -180,23 +180,23 @@ namespace HeliumAddin {
                     }
                     bottom += 30;
                 }
-                foreach (Control control2 in GetControlsForNode(section)) {
+                foreach (Control control in GetControlsForNode(section)) {
                     // The children's rows go below the section's own.
-                    control2.Top += bottom - 30;
-                    list.Add(control2);
+                    control.Top += bottom - 30;
+                    list.Add(control);
                 }
                 // The list box is re-sorted after every section is added. The final order is
                 // alphabetical whatever the file order, so index 0 below is the alphabetically
                 // first section, not the first in the file.
                 System.Collections.ArrayList items = new System.Collections.ArrayList();
-                foreach (object obj2 in _listBox.Items) {
-                    items.Add(obj2);
+                foreach (object item in _listBox.Items) {
+                    items.Add(item);
                 }
                 items.Sort();
                 _listBox.Items.Clear();
-                foreach (object obj3 in items)
+                foreach (object item in items)
                 {
-                    _listBox.Items.Add(obj3);
+                    _listBox.Items.Add(item);
                 }
                 // Throws ArgumentException if two sections share an element name.
                 _controlsDict.Add(section.Name, list);
@@ -325,8 +325,8 @@ namespace HeliumAddin {
                     else {
                         System.Windows.Forms.TextBox textBox = new System.Windows.Forms.TextBox();
                         textBox.TextChanged += new EventHandler(Change_Value);
-                        int num3 = 0;
-                        if (int.TryParse(child.Attributes[i].Value, out num3)) {
+                        int number = 0;
+                        if (int.TryParse(child.Attributes[i].Value, out number)) {
                             textBox.Validating += new CancelEventHandler(Number_Validater);
                         }
                         else if (child.Attributes[i].Value.StartsWith("http://") || child.Attributes[i].Value.StartsWith("www.")) {
