@@ -354,31 +354,31 @@ namespace HeliumAddin {
                 if (((System.Windows.Forms.TextBox)(sender)).Name.Length == 0) {
                     return;
                 }
-                string[] strArray = ((System.Windows.Forms.TextBox)(sender)).Name.Split(new char[] {
+                string[] nameParts = ((System.Windows.Forms.TextBox)(sender)).Name.Split(new char[] {
                     '-'});
                 System.Xml.XmlNode node = (System.Xml.XmlNode)((System.Windows.Forms.TextBox)(sender)).Tag;
                 if (node != null) {
                     // Throws if the attribute named by the second part of the control name is
                     // absent from the element found.
-                    node.Attributes[strArray[1]].Value = text;
+                    node.Attributes[nameParts[1]].Value = text;
                 }
             }
             else if (sender.GetType() == typeof(System.Windows.Forms.CheckBox)) {
-                bool flag = ((System.Windows.Forms.CheckBox)(sender)).Checked;
+                bool isChecked = ((System.Windows.Forms.CheckBox)(sender)).Checked;
                 if (((System.Windows.Forms.CheckBox)(sender)).Name.Length == 0) {
                     return;
                 }
-                string[] strArray2 = ((System.Windows.Forms.CheckBox)(sender)).Name.Split(new char[] {
+                string[] nameParts = ((System.Windows.Forms.CheckBox)(sender)).Name.Split(new char[] {
                     '-'});
-                System.Xml.XmlNode node2 = (System.Xml.XmlNode)((System.Windows.Forms.CheckBox)(sender)).Tag;
-                if (node2 != null) {
-                    if (flag)
+                System.Xml.XmlNode node = (System.Xml.XmlNode)((System.Windows.Forms.CheckBox)(sender)).Tag;
+                if (node != null) {
+                    if (isChecked)
                     {
-                        node2.Attributes[strArray2[1]].Value = "true";
+                        node.Attributes[nameParts[1]].Value = "true";
                     }
                     else
                     {
-                        node2.Attributes[strArray2[1]].Value = "false";
+                        node.Attributes[nameParts[1]].Value = "false";
                     }
                 }
             }
