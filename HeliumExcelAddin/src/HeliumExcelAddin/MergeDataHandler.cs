@@ -52,33 +52,33 @@ namespace HeliumExcelAddin {
             int sourceKcolIndex = Convert.ToInt32(MergeSheetHelper.KeyColumnNumSourceSheet - 1);
             int mergeKColIndex = Convert.ToInt32(MergeSheetHelper.KeyColumnNumMergeSheet - 1);
             object[,] outputArray = null;
-            object[,] obj1 = MergeSheetHelper.MergeSheetMatrix;
-            object[,] obj2 = MergeSheetHelper.SourceSheetMatrix;
+            object[,] mergeSheetMatrix = MergeSheetHelper.MergeSheetMatrix;
+            object[,] sourceSheetMatrix = MergeSheetHelper.SourceSheetMatrix;
             try {
                 string keyColumnName = "Key Column";
                 // The header cell must not be null, because ToString would throw. The merge
                 // sheet's header wins when both headers are non-empty.
-                if (!String.IsNullOrEmpty(obj2[0, sourceKcolIndex].ToString()))
+                if (!String.IsNullOrEmpty(sourceSheetMatrix[0, sourceKcolIndex].ToString()))
                 {
-                    keyColumnName = obj2[0, sourceKcolIndex].ToString();
+                    keyColumnName = sourceSheetMatrix[0, sourceKcolIndex].ToString();
                 }
-                if (!String.IsNullOrEmpty(obj1[0, mergeKColIndex].ToString()))
+                if (!String.IsNullOrEmpty(mergeSheetMatrix[0, mergeKColIndex].ToString()))
                 {
-                    keyColumnName = obj1[0, mergeKColIndex].ToString();
+                    keyColumnName = mergeSheetMatrix[0, mergeKColIndex].ToString();
                 }
                 // Both tables get the same key column name, so DataTable.Merge lines up their keys
                 // as one primary key. Rows with the same key from the two sheets then fuse into
                 // one row.
-                DataTable dt1 = ConvertToDatatable(obj2, sourceKcolIndex, MergeSheetHelper.SourceWorkSheetName, keyColumnName);
-                DataTable dt2 = ConvertToDatatable(obj1,mergeKColIndex,MergeSheetHelper.MergeWorkSheetName, keyColumnName );
+                DataTable sourceSheetTable = ConvertToDatatable(sourceSheetMatrix, sourceKcolIndex, MergeSheetHelper.SourceWorkSheetName, keyColumnName);
+                DataTable mergeSheetTable = ConvertToDatatable(mergeSheetMatrix,mergeKColIndex,MergeSheetHelper.MergeWorkSheetName, keyColumnName );
                 DataTable mergedTable = new DataTable();
-                mergedTable.Merge(dt1);
-                mergedTable.Merge(dt2);
+                mergedTable.Merge(sourceSheetTable);
+                mergedTable.Merge(mergeSheetTable);
                 DataView dataView = mergedTable.DefaultView;
                 // The sort names the merge sheet's header cell. If that cell is empty,
                 // keyColumnName falls back to the source header or "Key Column", so the sort
                 // string may not match any column.
-                dataView.Sort = obj1[0,mergeKColIndex].ToString();
+                dataView.Sort = mergeSheetMatrix[0,mergeKColIndex].ToString();
                 DataTable outputTable = dataView.ToTable();
                 int columnCounter = 0;
                 // Row 0 holds the column names, so the array has one row more than the table. For
