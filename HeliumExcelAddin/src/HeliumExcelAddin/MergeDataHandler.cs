@@ -49,8 +49,8 @@ namespace HeliumExcelAddin {
          
             // The helper stores key column numbers starting at 1, while matrix indexes start at 0.
             // For example, key column 3 becomes index 2.
-            int sourceKcolIndex = Convert.ToInt32(MergeSheetHelper.KeyColumnNumSourceSheet - 1);
-            int mergeKColIndex = Convert.ToInt32(MergeSheetHelper.KeyColumnNumMergeSheet - 1);
+            int sourceKcolIndex = MergeSheetHelper.KeyColumnNumSourceSheet - 1;
+            int mergeKColIndex = MergeSheetHelper.KeyColumnNumMergeSheet - 1;
             object[,] outputArray = null;
             object[,] mergeSheetMatrix = MergeSheetHelper.MergeSheetMatrix;
             object[,] sourceSheetMatrix = MergeSheetHelper.SourceSheetMatrix;
@@ -217,8 +217,8 @@ namespace HeliumExcelAddin {
         /// </summary>
         private void PopulateKeyDataTable()
         {
-            int sourceKcolIndex = Convert.ToInt32(MergeSheetHelper.KeyColumnNumSourceSheet - 1);
-            int mergeKColIndex = Convert.ToInt32(MergeSheetHelper.KeyColumnNumMergeSheet - 1);
+            int sourceKcolIndex = MergeSheetHelper.KeyColumnNumSourceSheet - 1;
+            int mergeKColIndex = MergeSheetHelper.KeyColumnNumMergeSheet - 1;
             int sourceColProgresive = 0;
             int colSeed = 0;
             int mergeColProgresive = 0;
@@ -242,7 +242,7 @@ namespace HeliumExcelAddin {
                 // Merge sheet columns are numbered after the source sheet's. colSeed equals the
                 // source width at this point, so with 4 source columns the merge sheet starts at
                 // 5.
-                int mergeColumnSeed = Convert.ToInt32(colSeed + 1);
+                int mergeColumnSeed = colSeed + 1;
                 for (int r = 1; r < MergeSheetHelper.MergeSheetMatrix.GetLength(0); r++)
                 {
                     sourceColProgresive = mergeColumnSeed;
