@@ -219,7 +219,7 @@ namespace HeliumExcelAddin {
         {
             int sourceKcolIndex = MergeSheetHelper.KeyColumnNumSourceSheet - 1;
             int mergeKColIndex = MergeSheetHelper.KeyColumnNumMergeSheet - 1;
-            int sourceColProgresive = 0;
+            int columnIdProgr = 0;
             int colSeed = 0;
             int mergeColProgresive = 0;
             MergeSheetHelper.KeyColumnHeader = MergeSheetHelper.SourceSheetMatrix[0, sourceKcolIndex].ToString();        
@@ -245,19 +245,19 @@ namespace HeliumExcelAddin {
                 int mergeColumnSeed = colSeed + 1;
                 for (int r = 1; r < MergeSheetHelper.MergeSheetMatrix.GetLength(0); r++)
                 {
-                    sourceColProgresive = mergeColumnSeed;
+                    columnIdProgr = mergeColumnSeed;
                     mergeColProgresive = 0;
                     for (; mergeColProgresive < MergeSheetHelper.MergeSheetMatrix.GetLength(1); mergeColProgresive++)
                     {
                         if (mergeColProgresive != mergeKColIndex)
                         {
-                            _keyDataTable.Rows.Add(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex], MergeSheetHelper.MergeWorkSheetName + "." + MergeSheetHelper.MergeSheetMatrix[0, mergeColProgresive], MergeSheetHelper.MergeSheetMatrix[r, mergeColProgresive].ToString(), sourceColProgresive, this.GetKColumnOrderIndex(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex].ToString()));
+                            _keyDataTable.Rows.Add(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex], MergeSheetHelper.MergeWorkSheetName + "." + MergeSheetHelper.MergeSheetMatrix[0, mergeColProgresive], MergeSheetHelper.MergeSheetMatrix[r, mergeColProgresive].ToString(), columnIdProgr, this.GetKColumnOrderIndex(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex].ToString()));
                         }
                         else
                         {
-                            _keyDataTable.Rows.Add(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex], "Temp Column", MergeSheetHelper.MergeSheetMatrix[r, mergeColProgresive].ToString(), sourceColProgresive, this.GetKColumnOrderIndex(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex].ToString()));
+                            _keyDataTable.Rows.Add(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex], "Temp Column", MergeSheetHelper.MergeSheetMatrix[r, mergeColProgresive].ToString(), columnIdProgr, this.GetKColumnOrderIndex(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex].ToString()));
                         }
-                        sourceColProgresive += 1;
+                        columnIdProgr += 1;
                     }
                 }
             }
