@@ -70,7 +70,7 @@ namespace HeliumExcelAddin
             int maxRow = 0;
 
             // Search the full worksheet.
-            Range xcelRangeInFormula = currentRange.Find("*", Type.Missing,
+            Range rangeInValues = currentRange.Find("*", Type.Missing,
                 XlFindLookIn.xlValues, XlLookAt.xlWhole,
                 XlSearchOrder.xlByRows, XlSearchDirection.xlPrevious,
                 Type.Missing, Type.Missing, Type.Missing);
@@ -83,10 +83,10 @@ namespace HeliumExcelAddin
             XlSearchOrder.xlByRows, XlSearchDirection.xlPrevious, Type.Missing, Type.Missing, Type.Missing);
 
             // If found, range indicates cell containing the last value.
-            if (xcelRangeInFormula != null)
+            if (rangeInValues != null)
             {
-                maxRow = xcelRangeInFormula == null ? 0 : xcelRangeInFormula.Row;
-                range = xcelRangeInFormula;
+                maxRow = rangeInValues == null ? 0 : rangeInValues.Row;
+                range = rangeInValues;
             }
 
             //if it's in the formula as well that continue
@@ -141,9 +141,9 @@ namespace HeliumExcelAddin
             Range range = null;
             int maxCol = 0;
 
-            Range xcelRangeInFormula = null;
+            Range rangeInValues = null;
             // Search the full worksheet.
-            xcelRangeInFormula = currentRange.Find("*", Type.Missing,
+            rangeInValues = currentRange.Find("*", Type.Missing,
                 XlFindLookIn.xlValues, XlLookAt.xlWhole,
                 XlSearchOrder.xlByColumns, XlSearchDirection.xlPrevious,
                 Type.Missing, Type.Missing, Type.Missing);
@@ -155,10 +155,10 @@ namespace HeliumExcelAddin
                 Type.Missing, Type.Missing, Type.Missing);
 
             // If found, range indicates cell containing the last value.
-            if (xcelRangeInFormula != null)
+            if (rangeInValues != null)
             {
-                maxCol = xcelRangeInFormula == null ? 0 : xcelRangeInFormula.Column;
-                range = xcelRangeInFormula;
+                maxCol = rangeInValues == null ? 0 : rangeInValues.Column;
+                range = rangeInValues;
             }
 
             //if it's in the formula as well that continue
