@@ -73,7 +73,6 @@ namespace HeliumExcelAddin
                         // Rows run to the last non-empty cell of the key column. Columns run to
                         // the last column listed in the key combo when the dialog loaded.
                         Range usedRange = MergeSheetHelper.GetRange(_currentWorksheet, 1, 1, MergeSheetHelper.FindLastNotEmptyRow(entireSourceCol), ExcelColumnNameToNumber(this._lastSourceColumn));
-                        string sourceColumnName = ExcelColumnLetter(sourceColIndex);
                        
                         MergeSheetHelper.SourceSheetMatrix = ReadWorksheet(usedRange, sourceColIndex);                        
                         MergeSheetHelper.KeyColumnNumSourceSheet = sourceColIndex;
@@ -98,7 +97,6 @@ namespace HeliumExcelAddin
                         MergeDataHandler mergeDataHlpr = new MergeDataHandler();
                         object[,] mergeMatrix = mergeDataHlpr.MergeMatrix();                        
                         Globals.ThisAddIn.RenderInExcel(mergeMatrix);
-                        int rowCount = mergeMatrix.GetLength(0);                       
                     }
                 }
             }
