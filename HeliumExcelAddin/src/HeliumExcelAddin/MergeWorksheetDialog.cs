@@ -343,15 +343,15 @@ namespace HeliumExcelAddin
             int sourceColIndex = ExcelColumnNameToNumber(this._sourceKeyColumnLetter);
 
             Range leftRange = MergeSheetHelper.GetRange(this._currentWorksheet, 1, sourceColIndex, this._currentWorksheet.UsedRange.Rows.Count, sourceColIndex);
-            string datatype1 = this.GuessTypeArray(leftRange)[0].DataType.TypeName;
+            string sourceDatatype = this.GuessTypeArray(leftRange)[0].DataType.TypeName;
             
             //Find MergeWorksheet column index                           
 
             int mergeColIndex = ExcelColumnNameToNumber(this._mergeKeyColumnLetter);
             Range rightRange = MergeSheetHelper.GetRange(this._selectedForMergeWorksheet, 1, mergeColIndex, this._selectedForMergeWorksheet.UsedRange.Rows.Count, mergeColIndex);
-            string datatype2 = this.GuessTypeArray(rightRange)[0].DataType.TypeName;
+            string mergeDatatype = this.GuessTypeArray(rightRange)[0].DataType.TypeName;
 
-            if (datatype1 != datatype2)
+            if (sourceDatatype != mergeDatatype)
             {
                 string strTitle = "Error";
                 MessageBox.Show("The selected Columns DataTypes are not similar. Please try again selecting the correct columns",
@@ -362,7 +362,7 @@ namespace HeliumExcelAddin
             else
             {
                 // The key type is kept only when both sides agree.
-                this._selectedDatatype = datatype1;
+                this._selectedDatatype = sourceDatatype;
             }
             return isValid;
         }
