@@ -419,8 +419,7 @@ namespace HeliumExcelAddin
             List <DataDescriptorDto> list = new List<DataDescriptorDto>();
             for (int i = 1; i <= range.Areas.Count; i++)
             {
-                List<DataDescriptorDto> list2 = Globals.ThisAddIn.GuessTypeArrayAcc(range.Areas[i]);
-                list.AddRange(list2);
+                list.AddRange(Globals.ThisAddIn.GuessTypeArrayAcc(range.Areas[i]));
             }
             return list;
         }
