@@ -126,14 +126,14 @@ namespace HeliumExcelAddin
             {
                 Name aName = names.Item(i);
                 string refersToR1C1 = aName.RefersToR1C1.ToString();
-                string[] midanswer = refersToR1C1.Split(new char[] { '!',':'});
+                string[] refersToParts = refersToR1C1.Split(new char[] { '!',':'});
                 // A name whose cells were deleted refers to #REF! and is removed on the way.
                 if (refersToR1C1.Contains("REF!"))
                 {
                     names.Item(i).Delete();
                 } 
                 else
-                if (sheetname == midanswer[0].Replace("'", "") && AddressColumn(address) == AddressColumn(midanswer[1]))
+                if (sheetname == refersToParts[0].Replace("'", "") && AddressColumn(address) == AddressColumn(refersToParts[1]))
                 {
                     names.Item(i).Delete();
                 }
@@ -221,7 +221,7 @@ namespace HeliumExcelAddin
             {
                 Name aName = names.Item(i);
                 string refersToR1C1 = aName.RefersToR1C1.ToString();
-                string[] midanswer = refersToR1C1.Split(new char[] { '!', ':' });
+                string[] refersToParts = refersToR1C1.Split(new char[] { '!', ':' });
                 if (refersToR1C1.Contains("REF!"))
                 {
                     names.Item(i).Delete();
@@ -230,7 +230,7 @@ namespace HeliumExcelAddin
                     i--;
                 }
                 else
-                if (sheetname == midanswer[0].Replace("'", "") && AddressColumn(address) == AddressColumn(midanswer[1]))
+                if (sheetname == refersToParts[0].Replace("'", "") && AddressColumn(address) == AddressColumn(refersToParts[1]))
                 {
                     string name = aName.Name;
                     // Names in the same column without the prefix are passed over, and the search
