@@ -39,11 +39,9 @@ namespace HeliumExcelAddin.ExcelFrontEnd
                 ExcelUndoRangeMap eachRangeToUndo = new ExcelUndoRangeMap();
             
                 OverWriteUndoMap eachOverWriteMap=new OverWriteUndoMap();
-                ExcelUndoRangeMap discardEachRangeToUndo = new ExcelUndoRangeMap();
                 IDictionary<Int32, List<string>> discardOverWriteMap = new Dictionary<Int32, List<string>>();
                 
                 bool overWriteExists=false;
-                string locationOptionName = string.Empty;
                 // For an overwrite, the values of the columns right after the selection are saved
                 // before they are overwritten. With selection 3 and 2 columns, columns 4 and 5 are
                 // stored under keys 1 and 2.
