@@ -68,8 +68,8 @@ namespace HeliumAddin.Undo
                         // the cell.
                         if (!(string.IsNullOrEmpty(undoSubItemToBeUndone.PreviousValues.Key)))
                         {
-                            ((Range)((dynamic)worksheet).Range[undoSubItemToBeUndone.PreviousValues.Key]).ColumnWidth = undoSubItemToBeUndone.ColumnWidth;
-                            ((Range)((dynamic)worksheet).Range[undoSubItemToBeUndone.PreviousValues.Key]).RowHeight = undoSubItemToBeUndone.RowHeight;
+                            worksheet.Range[undoSubItemToBeUndone.PreviousValues.Key].ColumnWidth = undoSubItemToBeUndone.ColumnWidth;
+                            worksheet.Range[undoSubItemToBeUndone.PreviousValues.Key].RowHeight = undoSubItemToBeUndone.RowHeight;
 
                             // A null saved value or formula leaves the current cell content as it
                             // is.
@@ -86,7 +86,7 @@ namespace HeliumAddin.Undo
                             // name, and only the first name found is deleted.
                             if (refs.Length > 1)
                             {
-                                HeliumExcelName name = HeliumExcelName.HeliumNameIntersectingRange((Range)((dynamic)worksheet).Range[refs[0]]);
+                                HeliumExcelName name = HeliumExcelName.HeliumNameIntersectingRange(worksheet.Range[refs[0]]);
                                 if (name != null)
                                     Globals.ThisAddIn.Application.Names.Item(name.Name).Delete();
                             }
@@ -100,7 +100,7 @@ namespace HeliumAddin.Undo
                     if (!(string.IsNullOrEmpty(undoItemToBeUndone.HeaderValues.Key)))
                     {
                         ((dynamic)worksheet.Range[undoItemToBeUndone.HeaderValues.Key]).Value2 = undoItemToBeUndone.HeaderValues.Value;
-                        ((Range)((dynamic)worksheet.Range[undoItemToBeUndone.HeaderValues.Key]).EntireRow).AutoFit();
+                        worksheet.Range[undoItemToBeUndone.HeaderValues.Key].EntireRow.AutoFit();
                     }
 
                     if (undoItemToBeUndone.SelectedRange != null)
