@@ -110,8 +110,8 @@ namespace HeliumAddin {
             _listBox = new System.Windows.Forms.ListBox();
             _groupBox = new System.Windows.Forms.GroupBox();
             _controlsDict = new Dictionary<string, System.Collections.Generic.List<Control>>();
-            System.Windows.Forms.Button button = new System.Windows.Forms.Button();
-            System.Windows.Forms.Button button2 = new System.Windows.Forms.Button();
+            System.Windows.Forms.Button okButton = new System.Windows.Forms.Button();
+            System.Windows.Forms.Button cancelButton = new System.Windows.Forms.Button();
             _preferenceFileName = fileName;
             _preferenceXMLDoc = new System.Xml.XmlDocument();
             // With no resolver, external DTDs and entities in the settings file are not fetched
@@ -203,13 +203,13 @@ namespace HeliumAddin {
                 y += 30;
             }
             _preferenceForm.Text = title;
-            button.Text = "OK";
-            button2.Text = "Cancel";
-            button.DialogResult = DialogResult.OK;
-            button2.DialogResult = DialogResult.Cancel;
-            button.Click += new EventHandler(buttonOkClick);
-            button.SetBounds(535, 470, 75, 23);
-            button2.SetBounds(613, 470, 75, 23);
+            okButton.Text = "OK";
+            cancelButton.Text = "Cancel";
+            okButton.DialogResult = DialogResult.OK;
+            cancelButton.DialogResult = DialogResult.Cancel;
+            okButton.Click += new EventHandler(buttonOkClick);
+            okButton.SetBounds(535, 470, 75, 23);
+            cancelButton.SetBounds(613, 470, 75, 23);
             _listBox.SetBounds(12, 30, 176, 420);
             _listBox.SelectedValueChanged += new System.EventHandler(ListBoxSelectionChanged);
             _groupBox.SetBounds(212, 30, 475, 420);
@@ -225,15 +225,15 @@ namespace HeliumAddin {
             _listBox.SelectedIndex = 0;
             _preferenceForm.Controls.Add(_listBox);
             _preferenceForm.Controls.Add(_groupBox);
-            _preferenceForm.Controls.Add(button);
-            _preferenceForm.Controls.Add(button2);
+            _preferenceForm.Controls.Add(okButton);
+            _preferenceForm.Controls.Add(cancelButton);
             _preferenceForm.ClientSize = new System.Drawing.Size(700, 500);
             _preferenceForm.FormBorderStyle = FormBorderStyle.FixedDialog;
             _preferenceForm.StartPosition = FormStartPosition.CenterScreen;
             _preferenceForm.MinimizeBox = false;
             _preferenceForm.MaximizeBox = false;
-            _preferenceForm.AcceptButton = button;
-            _preferenceForm.CancelButton = button2;
+            _preferenceForm.AcceptButton = okButton;
+            _preferenceForm.CancelButton = cancelButton;
             DialogResult dialogResult = _preferenceForm.ShowDialog();
             _preferenceForm.Dispose();
             return dialogResult;
