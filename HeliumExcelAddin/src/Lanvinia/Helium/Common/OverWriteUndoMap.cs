@@ -15,10 +15,10 @@ namespace Lanvinia.Helium.Common
         {
         }
 
-        public OverWriteUndoMap(int key, IDictionary<int, List<string>> list)
+        public OverWriteUndoMap(int key, IDictionary<int, List<string>> overWriteMap)
         {
             this.Key = key;
-            this.OverWriteMap = list;
+            this.OverWriteMap = overWriteMap;
         }
     }
 }
