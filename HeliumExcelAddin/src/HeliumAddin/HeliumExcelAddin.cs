@@ -38,11 +38,8 @@ namespace HeliumAddin {
                 properties)
         {
             System.Windows.Forms.ListBox listBox = new System.Windows.Forms.ListBox();
-            System.Windows.Forms.GroupBox groupBox = new System.Windows.Forms.GroupBox();
             _buttonOk = new System.Windows.Forms.Button();
             _buttonCancel = new System.Windows.Forms.Button();
-            System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Control>> controlsDict = new 
-                System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Control>>();
             _preferenceForm = new Form();
             int y = 30;
             foreach (KeyValuePair<string, string> pair in properties)
