@@ -38,17 +38,14 @@ namespace HeliumAddin {
                 properties)
         {
             System.Windows.Forms.ListBox listBox = new System.Windows.Forms.ListBox();
-            System.Windows.Forms.GroupBox groupBox = new System.Windows.Forms.GroupBox();
             _buttonOk = new System.Windows.Forms.Button();
             _buttonCancel = new System.Windows.Forms.Button();
-            System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Control>> controlsDict = new 
-                System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<Control>>();
             _preferenceForm = new Form();
-            int num = 30;
+            int y = 30;
             foreach (KeyValuePair<string, string> pair in properties)
             {
                 System.Windows.Forms.Label label = new System.Windows.Forms.Label();
-                label.SetBounds(0xd4, num, 0xfc, 13);
+                label.SetBounds(212, y, 252, 13);
                 label.AutoSize = true;
                 label.Text = pair.Key;
                 _preferenceForm.Controls.Add(label);
@@ -57,7 +54,7 @@ namespace HeliumAddin {
                 if (Boolean.TryParse(pair.Value, out result))
                 {
                     System.Windows.Forms.CheckBox checkBox = new System.Windows.Forms.CheckBox();
-                    checkBox.SetBounds(0x1da, num, 0x110, 13);
+                    checkBox.SetBounds(474, y, 272, 13);
                     checkBox.Anchor = (checkBox.Anchor | AnchorStyles.Right);
                     if (result) {
                         checkBox.Checked = true;
@@ -67,20 +64,20 @@ namespace HeliumAddin {
                 else
                 {
                     System.Windows.Forms.TextBox textBox = new System.Windows.Forms.TextBox();
-                    textBox.SetBounds(0x1da, num, 0x110, 13);
+                    textBox.SetBounds(474, y, 272, 13);
                     textBox.Text = pair.Value;
-                    textBox.Width = 0x106;
+                    textBox.Width = 262;
                     _preferenceForm.Controls.Add(textBox);
                 }
-                num += 30;
+                y += 30;
             }
             _preferenceForm.Text = title;
             _buttonOk.Text = "OK";
             _buttonCancel.Text = "Cancel";
             _buttonOk.DialogResult = DialogResult.OK;
             _buttonCancel.DialogResult = DialogResult.Cancel;
-            _buttonOk.SetBounds(0x24a, num, 0x4b, 0x17);
-            _buttonCancel.SetBounds(0x297, num, 0x4b, 0x17);
+            _buttonOk.SetBounds(586, y, 75, 23);
+            _buttonCancel.SetBounds(663, y, 75, 23);
             listBox.SetBounds(12, 30, 190, 500);
             _preferenceForm.Controls.Add(listBox);
             _preferenceForm.Controls.Add(_buttonOk);
@@ -110,8 +107,8 @@ namespace HeliumAddin {
             _listBox = new System.Windows.Forms.ListBox();
             _groupBox = new System.Windows.Forms.GroupBox();
             _controlsDict = new Dictionary<string, System.Collections.Generic.List<Control>>();
-            System.Windows.Forms.Button button = new System.Windows.Forms.Button();
-            System.Windows.Forms.Button button2 = new System.Windows.Forms.Button();
+            System.Windows.Forms.Button okButton = new System.Windows.Forms.Button();
+            System.Windows.Forms.Button cancelButton = new System.Windows.Forms.Button();
             _preferenceFileName = fileName;
             _preferenceXMLDoc = new System.Xml.XmlDocument();
             // With no resolver, external DTDs and entities in the settings file are not fetched
@@ -123,28 +120,28 @@ namespace HeliumAddin {
             System.Xml.XmlNode documentElement = _preferenceXMLDoc.DocumentElement;
             int y = 30;
             int bottom = 30;
-            foreach (System.Xml.XmlNode node2 in documentElement.ChildNodes) {
+            foreach (System.Xml.XmlNode section in documentElement.ChildNodes) {
                 // Comments and text between the sections are not sections.
-                if (node2.NodeType != System.Xml.XmlNodeType.Element) {
+                if (section.NodeType != System.Xml.XmlNodeType.Element) {
                     continue;
                 }
                 System.Windows.Forms.Label label = new System.Windows.Forms.Label();
                 label.SetBounds(12, y, 190, 13);
                 label.AutoSize = true;
-                label.Text = node2.Name;
-                _listBox.Items.Add(node2.Name);
+                label.Text = section.Name;
+                _listBox.Items.Add(section.Name);
                 System.Collections.Generic.List<Control> list = new System.Collections.Generic.List<Control>();
                 int left = 12;
                 // The group box shows one section at a time, so each section's rows start at its top.
                 bottom = 30;
-                for (int i = 0; i < node2.Attributes.Count; i++) {
+                for (int i = 0; i < section.Attributes.Count; i++) {
                     System.Windows.Forms.Label label2 = new System.Windows.Forms.Label();
                     label2.SetBounds(left, bottom, 250, 13);
                     label2.AutoSize = true;
-                    label2.Text = AddSpacesToString(node2.Attributes[i].Name);
+                    label2.Text = AddSpacesToString(section.Attributes[i].Name);
                     list.Add(label2);
                     bool result = false;
-                    if (Boolean.TryParse(node2.Attributes[i].Value, out result))
+                    if (Boolean.TryParse(section.Attributes[i].Value, out result))
                     {
                         System.Windows.Forms.CheckBox checkBox = 
                                 new System.Windows.Forms.CheckBox();
@@ -155,8 +152,8 @@ namespace HeliumAddin {
                         // Change_Value writes to the element held in Tag, to the attribute named
                         // by the part of this name after the '-'. For an edit to reach the right
                         // attribute, section and attribute names must not contain '-'.
-                        checkBox.Name = node2.Name + "-" + node2.Attributes[i].Name;
-                        checkBox.Tag = node2;
+                        checkBox.Name = section.Name + "-" + section.Attributes[i].Name;
+                        checkBox.Tag = section;
                         checkBox.SetBounds(left + 220, bottom, 150, 13);
                         checkBox.Anchor = checkBox.Anchor | AnchorStyles.Right;
                         if (result)
@@ -171,48 +168,48 @@ namespace HeliumAddin {
                         // Setting Text below fires this handler once during construction, which
                         // writes the same value back.
                         textBox.TextChanged += new EventHandler(Change_Value);
-                        textBox.Name = node2.Name + "-" + node2.Attributes[i].Name;
-                        textBox.Tag = node2;
+                        textBox.Name = section.Name + "-" + section.Attributes[i].Name;
+                        textBox.Tag = section;
                         textBox.SetBounds(left + 220, bottom, 250, 13);
-                        textBox.Text = node2.Attributes[i].Value;
+                        textBox.Text = section.Attributes[i].Value;
                         textBox.Width = 220;
                         list.Add(textBox);
                     }
                     bottom += 30;
                 }
-                foreach (Control control2 in GetControlsForNode(node2)) {
+                foreach (Control control in GetControlsForNode(section)) {
                     // The children's rows go below the section's own.
-                    control2.Top += bottom - 30;
-                    list.Add(control2);
+                    control.Top += bottom - 30;
+                    list.Add(control);
                 }
                 // The list box is re-sorted after every section is added. The final order is
                 // alphabetical whatever the file order, so index 0 below is the alphabetically
                 // first section, not the first in the file.
                 System.Collections.ArrayList items = new System.Collections.ArrayList();
-                foreach (object obj2 in _listBox.Items) {
-                    items.Add(obj2);
+                foreach (object item in _listBox.Items) {
+                    items.Add(item);
                 }
                 items.Sort();
                 _listBox.Items.Clear();
-                foreach (object obj3 in items)
+                foreach (object item in items)
                 {
-                    _listBox.Items.Add(obj3);
+                    _listBox.Items.Add(item);
                 }
                 // Throws ArgumentException if two sections share an element name.
-                _controlsDict.Add(node2.Name, list);
+                _controlsDict.Add(section.Name, list);
                 y += 30;
             }
             _preferenceForm.Text = title;
-            button.Text = "OK";
-            button2.Text = "Cancel";
-            button.DialogResult = DialogResult.OK;
-            button2.DialogResult = DialogResult.Cancel;
-            button.Click += new EventHandler(buttonOkClick);
-            button.SetBounds(0x217, 470, 0x4b, 0x17);
-            button2.SetBounds(0x265, 470, 0x4b, 0x17);
-            _listBox.SetBounds(12, 30, 0xb0, 420);
+            okButton.Text = "OK";
+            cancelButton.Text = "Cancel";
+            okButton.DialogResult = DialogResult.OK;
+            cancelButton.DialogResult = DialogResult.Cancel;
+            okButton.Click += new EventHandler(buttonOkClick);
+            okButton.SetBounds(535, 470, 75, 23);
+            cancelButton.SetBounds(613, 470, 75, 23);
+            _listBox.SetBounds(12, 30, 176, 420);
             _listBox.SelectedValueChanged += new System.EventHandler(ListBoxSelectionChanged);
-            _groupBox.SetBounds(0xd4, 30, 0x1db, 420);
+            _groupBox.SetBounds(212, 30, 475, 420);
             System.Collections.Generic.List<Control> controls = null;
             // Items[0] throws if the root element has no child elements.
             if (_controlsDict.TryGetValue(_listBox.Items[0].ToString(), out controls))
@@ -225,15 +222,15 @@ namespace HeliumAddin {
             _listBox.SelectedIndex = 0;
             _preferenceForm.Controls.Add(_listBox);
             _preferenceForm.Controls.Add(_groupBox);
-            _preferenceForm.Controls.Add(button);
-            _preferenceForm.Controls.Add(button2);
-            _preferenceForm.ClientSize = new System.Drawing.Size(0x2bc, 500);
+            _preferenceForm.Controls.Add(okButton);
+            _preferenceForm.Controls.Add(cancelButton);
+            _preferenceForm.ClientSize = new System.Drawing.Size(700, 500);
             _preferenceForm.FormBorderStyle = FormBorderStyle.FixedDialog;
             _preferenceForm.StartPosition = FormStartPosition.CenterScreen;
             _preferenceForm.MinimizeBox = false;
             _preferenceForm.MaximizeBox = false;
-            _preferenceForm.AcceptButton = button;
-            _preferenceForm.CancelButton = button2;
+            _preferenceForm.AcceptButton = okButton;
+            _preferenceForm.CancelButton = cancelButton;
             DialogResult dialogResult = _preferenceForm.ShowDialog();
             _preferenceForm.Dispose();
             return dialogResult;
@@ -248,7 +245,7 @@ namespace HeliumAddin {
             _groupBox.Controls.Clear();
             _groupBox.Dispose();
             _groupBox = new System.Windows.Forms.GroupBox();
-            _groupBox.SetBounds(0xd4, 30, 0x1db, 420);
+            _groupBox.SetBounds(212, 30, 475, 420);
             System.Collections.Generic.List<Control> controls = null;
             if (_listBox.SelectedItem != null) {
                 if (_controlsDict.TryGetValue(_listBox.SelectedItem.ToString(), 
@@ -292,29 +289,29 @@ namespace HeliumAddin {
             }
         }
         
-        private static System.Collections.Generic.List<Control> GetControlsForNode(System.Xml.XmlNode node1)
+        private static System.Collections.Generic.List<Control> GetControlsForNode(System.Xml.XmlNode section)
         {
             System.Collections.Generic.List<Control> list = new System.Collections.Generic.List<Control>();
             // y starts at 30 for every node; the caller moves the rows below those it has
             // already placed.
             int y = 30;
-            foreach (System.Xml.XmlNode node2 in node1.ChildNodes) {
-                if (node2.NodeType != System.Xml.XmlNodeType.Element) {
+            foreach (System.Xml.XmlNode child in section.ChildNodes) {
+                if (child.NodeType != System.Xml.XmlNodeType.Element) {
                     continue;
                 }
                 int left = 12;
-                for (int i = 0; i < node2.Attributes.Count; i++) {
+                for (int i = 0; i < child.Attributes.Count; i++) {
                     System.Windows.Forms.Label label = new System.Windows.Forms.Label();
                     label.SetBounds(left, y, 50, 13);
                     label.AutoSize = true;
-                    label.Text = node2.Name + " " + AddSpacesToString(node2.Attributes[i].Name);
+                    label.Text = child.Name + " " + AddSpacesToString(child.Attributes[i].Name);
                     list.Add(label);
                     bool result = false;
-                    if (bool.TryParse(node2.Attributes[i].Value, out result)) {
+                    if (bool.TryParse(child.Attributes[i].Value, out result)) {
                         System.Windows.Forms.CheckBox checkBox = new System.Windows.Forms.CheckBox();
                         checkBox.CheckedChanged += new EventHandler(Change_Value);
-                        checkBox.Name = node2.Name + "-" + node2.Attributes[i].Name;
-                        checkBox.Tag = node2;
+                        checkBox.Name = child.Name + "-" + child.Attributes[i].Name;
+                        checkBox.Tag = child;
                         checkBox.SetBounds(left + 100, y, 50, 13);
                         checkBox.Anchor = (checkBox.Anchor | AnchorStyles.Right);
                         if (result) {
@@ -325,17 +322,17 @@ namespace HeliumAddin {
                     else {
                         System.Windows.Forms.TextBox textBox = new System.Windows.Forms.TextBox();
                         textBox.TextChanged += new EventHandler(Change_Value);
-                        int num3 = 0;
-                        if (int.TryParse(node2.Attributes[i].Value, out num3)) {
+                        int number = 0;
+                        if (int.TryParse(child.Attributes[i].Value, out number)) {
                             textBox.Validating += new CancelEventHandler(Number_Validater);
                         }
-                        else if (node2.Attributes[i].Value.StartsWith("http://") || node2.Attributes[i].Value.StartsWith("www.")) {
+                        else if (child.Attributes[i].Value.StartsWith("http://") || child.Attributes[i].Value.StartsWith("www.")) {
                             textBox.Validating += new CancelEventHandler(Url_Validater);
                         }
-                        textBox.Name = node2.Name + "-" + node2.Attributes[i].Name;
-                        textBox.Tag = node2;
+                        textBox.Name = child.Name + "-" + child.Attributes[i].Name;
+                        textBox.Tag = child;
                         textBox.SetBounds(left + 100, y, 250, 13);
-                        textBox.Text = node2.Attributes[i].Value;	
+                        textBox.Text = child.Attributes[i].Value;	
                         textBox.Width = 250;
                         list.Add(textBox);
                     }
@@ -354,31 +351,31 @@ namespace HeliumAddin {
                 if (((System.Windows.Forms.TextBox)(sender)).Name.Length == 0) {
                     return;
                 }
-                string[] strArray = ((System.Windows.Forms.TextBox)(sender)).Name.Split(new char[] {
+                string[] nameParts = ((System.Windows.Forms.TextBox)(sender)).Name.Split(new char[] {
                     '-'});
                 System.Xml.XmlNode node = (System.Xml.XmlNode)((System.Windows.Forms.TextBox)(sender)).Tag;
                 if (node != null) {
                     // Throws if the attribute named by the second part of the control name is
                     // absent from the element found.
-                    node.Attributes[strArray[1]].Value = text;
+                    node.Attributes[nameParts[1]].Value = text;
                 }
             }
             else if (sender.GetType() == typeof(System.Windows.Forms.CheckBox)) {
-                bool flag = ((System.Windows.Forms.CheckBox)(sender)).Checked;
+                bool isChecked = ((System.Windows.Forms.CheckBox)(sender)).Checked;
                 if (((System.Windows.Forms.CheckBox)(sender)).Name.Length == 0) {
                     return;
                 }
-                string[] strArray2 = ((System.Windows.Forms.CheckBox)(sender)).Name.Split(new char[] {
+                string[] nameParts = ((System.Windows.Forms.CheckBox)(sender)).Name.Split(new char[] {
                     '-'});
-                System.Xml.XmlNode node2 = (System.Xml.XmlNode)((System.Windows.Forms.CheckBox)(sender)).Tag;
-                if (node2 != null) {
-                    if (flag)
+                System.Xml.XmlNode node = (System.Xml.XmlNode)((System.Windows.Forms.CheckBox)(sender)).Tag;
+                if (node != null) {
+                    if (isChecked)
                     {
-                        node2.Attributes[strArray2[1]].Value = "true";
+                        node.Attributes[nameParts[1]].Value = "true";
                     }
                     else
                     {
-                        node2.Attributes[strArray2[1]].Value = "false";
+                        node.Attributes[nameParts[1]].Value = "false";
                     }
                 }
             }

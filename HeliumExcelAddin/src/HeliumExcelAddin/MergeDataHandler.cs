@@ -49,36 +49,36 @@ namespace HeliumExcelAddin {
          
             // The helper stores key column numbers starting at 1, while matrix indexes start at 0.
             // For example, key column 3 becomes index 2.
-            int sourceKcolIndex = Convert.ToInt32(MergeSheetHelper.KeyColumnNumSourceSheet - 1);
-            int mergeKColIndex = Convert.ToInt32(MergeSheetHelper.KeyColumnNumMergeSheet - 1);
+            int sourceKcolIndex = MergeSheetHelper.KeyColumnNumSourceSheet - 1;
+            int mergeKColIndex = MergeSheetHelper.KeyColumnNumMergeSheet - 1;
             object[,] outputArray = null;
-            object[,] obj1 = MergeSheetHelper.MergeSheetMatrix;
-            object[,] obj2 = MergeSheetHelper.SourceSheetMatrix;
+            object[,] mergeSheetMatrix = MergeSheetHelper.MergeSheetMatrix;
+            object[,] sourceSheetMatrix = MergeSheetHelper.SourceSheetMatrix;
             try {
                 string keyColumnName = "Key Column";
                 // The header cell must not be null, because ToString would throw. The merge
                 // sheet's header wins when both headers are non-empty.
-                if (!String.IsNullOrEmpty(obj2[0, sourceKcolIndex].ToString()))
+                if (!String.IsNullOrEmpty(sourceSheetMatrix[0, sourceKcolIndex].ToString()))
                 {
-                    keyColumnName = obj2[0, sourceKcolIndex].ToString();
+                    keyColumnName = sourceSheetMatrix[0, sourceKcolIndex].ToString();
                 }
-                if (!String.IsNullOrEmpty(obj1[0, mergeKColIndex].ToString()))
+                if (!String.IsNullOrEmpty(mergeSheetMatrix[0, mergeKColIndex].ToString()))
                 {
-                    keyColumnName = obj1[0, mergeKColIndex].ToString();
+                    keyColumnName = mergeSheetMatrix[0, mergeKColIndex].ToString();
                 }
                 // Both tables get the same key column name, so DataTable.Merge lines up their keys
                 // as one primary key. Rows with the same key from the two sheets then fuse into
                 // one row.
-                DataTable dt1 = ConvertToDatatable(obj2, sourceKcolIndex, MergeSheetHelper.SourceWorkSheetName, keyColumnName);
-                DataTable dt2 = ConvertToDatatable(obj1,mergeKColIndex,MergeSheetHelper.MergeWorkSheetName, keyColumnName );
+                DataTable sourceSheetTable = ConvertToDatatable(sourceSheetMatrix, sourceKcolIndex, MergeSheetHelper.SourceWorkSheetName, keyColumnName);
+                DataTable mergeSheetTable = ConvertToDatatable(mergeSheetMatrix,mergeKColIndex,MergeSheetHelper.MergeWorkSheetName, keyColumnName );
                 DataTable mergedTable = new DataTable();
-                mergedTable.Merge(dt1);
-                mergedTable.Merge(dt2);
+                mergedTable.Merge(sourceSheetTable);
+                mergedTable.Merge(mergeSheetTable);
                 DataView dataView = mergedTable.DefaultView;
                 // The sort names the merge sheet's header cell. If that cell is empty,
                 // keyColumnName falls back to the source header or "Key Column", so the sort
                 // string may not match any column.
-                dataView.Sort = obj1[0,mergeKColIndex].ToString();
+                dataView.Sort = mergeSheetMatrix[0,mergeKColIndex].ToString();
                 DataTable outputTable = dataView.ToTable();
                 int columnCounter = 0;
                 // Row 0 holds the column names, so the array has one row more than the table. For
@@ -217,9 +217,9 @@ namespace HeliumExcelAddin {
         /// </summary>
         private void PopulateKeyDataTable()
         {
-            int sourceKcolIndex = Convert.ToInt32(MergeSheetHelper.KeyColumnNumSourceSheet - 1);
-            int mergeKColIndex = Convert.ToInt32(MergeSheetHelper.KeyColumnNumMergeSheet - 1);
-            int sourceColProgresive = 0;
+            int sourceKcolIndex = MergeSheetHelper.KeyColumnNumSourceSheet - 1;
+            int mergeKColIndex = MergeSheetHelper.KeyColumnNumMergeSheet - 1;
+            int columnIdProgr = 0;
             int colSeed = 0;
             int mergeColProgresive = 0;
             MergeSheetHelper.KeyColumnHeader = MergeSheetHelper.SourceSheetMatrix[0, sourceKcolIndex].ToString();        
@@ -242,22 +242,22 @@ namespace HeliumExcelAddin {
                 // Merge sheet columns are numbered after the source sheet's. colSeed equals the
                 // source width at this point, so with 4 source columns the merge sheet starts at
                 // 5.
-                int mergeColumnSeed = Convert.ToInt32(colSeed + 1);
+                int mergeColumnSeed = colSeed + 1;
                 for (int r = 1; r < MergeSheetHelper.MergeSheetMatrix.GetLength(0); r++)
                 {
-                    sourceColProgresive = mergeColumnSeed;
+                    columnIdProgr = mergeColumnSeed;
                     mergeColProgresive = 0;
                     for (; mergeColProgresive < MergeSheetHelper.MergeSheetMatrix.GetLength(1); mergeColProgresive++)
                     {
                         if (mergeColProgresive != mergeKColIndex)
                         {
-                            _keyDataTable.Rows.Add(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex], MergeSheetHelper.MergeWorkSheetName + "." + MergeSheetHelper.MergeSheetMatrix[0, mergeColProgresive], MergeSheetHelper.MergeSheetMatrix[r, mergeColProgresive].ToString(), sourceColProgresive, this.GetKColumnOrderIndex(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex].ToString()));
+                            _keyDataTable.Rows.Add(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex], MergeSheetHelper.MergeWorkSheetName + "." + MergeSheetHelper.MergeSheetMatrix[0, mergeColProgresive], MergeSheetHelper.MergeSheetMatrix[r, mergeColProgresive].ToString(), columnIdProgr, this.GetKColumnOrderIndex(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex].ToString()));
                         }
                         else
                         {
-                            _keyDataTable.Rows.Add(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex], "Temp Column", MergeSheetHelper.MergeSheetMatrix[r, mergeColProgresive].ToString(), sourceColProgresive, this.GetKColumnOrderIndex(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex].ToString()));
+                            _keyDataTable.Rows.Add(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex], "Temp Column", MergeSheetHelper.MergeSheetMatrix[r, mergeColProgresive].ToString(), columnIdProgr, this.GetKColumnOrderIndex(MergeSheetHelper.MergeSheetMatrix[r, mergeKColIndex].ToString()));
                         }
-                        sourceColProgresive += 1;
+                        columnIdProgr += 1;
                     }
                 }
             }

@@ -73,7 +73,6 @@ namespace HeliumExcelAddin
                         // Rows run to the last non-empty cell of the key column. Columns run to
                         // the last column listed in the key combo when the dialog loaded.
                         Range usedRange = MergeSheetHelper.GetRange(_currentWorksheet, 1, 1, MergeSheetHelper.FindLastNotEmptyRow(entireSourceCol), ExcelColumnNameToNumber(this._lastSourceColumn));
-                        string sourceColumnName = ExcelColumnLetter(sourceColIndex);
                        
                         MergeSheetHelper.SourceSheetMatrix = ReadWorksheet(usedRange, sourceColIndex);                        
                         MergeSheetHelper.KeyColumnNumSourceSheet = sourceColIndex;
@@ -98,7 +97,6 @@ namespace HeliumExcelAddin
                         MergeDataHandler mergeDataHlpr = new MergeDataHandler();
                         object[,] mergeMatrix = mergeDataHlpr.MergeMatrix();                        
                         Globals.ThisAddIn.RenderInExcel(mergeMatrix);
-                        int rowCount = mergeMatrix.GetLength(0);                       
                     }
                 }
             }
@@ -345,15 +343,15 @@ namespace HeliumExcelAddin
             int sourceColIndex = ExcelColumnNameToNumber(this._sourceKeyColumnLetter);
 
             Range leftRange = MergeSheetHelper.GetRange(this._currentWorksheet, 1, sourceColIndex, this._currentWorksheet.UsedRange.Rows.Count, sourceColIndex);
-            string datatype1 = this.GuessTypeArray(leftRange)[0].DataType.TypeName;
+            string sourceDatatype = this.GuessTypeArray(leftRange)[0].DataType.TypeName;
             
             //Find MergeWorksheet column index                           
 
             int mergeColIndex = ExcelColumnNameToNumber(this._mergeKeyColumnLetter);
             Range rightRange = MergeSheetHelper.GetRange(this._selectedForMergeWorksheet, 1, mergeColIndex, this._selectedForMergeWorksheet.UsedRange.Rows.Count, mergeColIndex);
-            string datatype2 = this.GuessTypeArray(rightRange)[0].DataType.TypeName;
+            string mergeDatatype = this.GuessTypeArray(rightRange)[0].DataType.TypeName;
 
-            if (datatype1 != datatype2)
+            if (sourceDatatype != mergeDatatype)
             {
                 string strTitle = "Error";
                 MessageBox.Show("The selected Columns DataTypes are not similar. Please try again selecting the correct columns",
@@ -364,7 +362,7 @@ namespace HeliumExcelAddin
             else
             {
                 // The key type is kept only when both sides agree.
-                this._selectedDatatype = datatype1;
+                this._selectedDatatype = sourceDatatype;
             }
             return isValid;
         }
@@ -421,8 +419,7 @@ namespace HeliumExcelAddin
             List <DataDescriptorDto> list = new List<DataDescriptorDto>();
             for (int i = 1; i <= range.Areas.Count; i++)
             {
-                List<DataDescriptorDto> list2 = Globals.ThisAddIn.GuessTypeArrayAcc(range.Areas[i]);
-                list.AddRange(list2);
+                list.AddRange(Globals.ThisAddIn.GuessTypeArrayAcc(range.Areas[i]));
             }
             return list;
         }
