@@ -59,7 +59,7 @@ namespace Lanvinia.Helium.Server
       host = new ServiceHost(service);
       BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.None)
       {
-        MaxReceivedMessageSize = 0x7fffffff,
+        MaxReceivedMessageSize = int.MaxValue,
         ReaderQuotas = XmlDictionaryReaderQuotas.Max
       };
       host.AddServiceEndpoint(typeof(IHeliumService), binding, serviceUri);
