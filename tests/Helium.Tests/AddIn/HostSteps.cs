@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Helium.Tests.AddIn
 {
-    /// <summary>Steps the run and undo tests share, done in the Excel host as a user does them.</summary>
+    /// <summary>Steps the run, undo and placement tests share, done in the Excel host as a user does them.</summary>
     static class HostSteps
     {
         /// <summary>Shows the Helium panel, types the values down column A from A1 and selects them.</summary>
