@@ -172,7 +172,7 @@ namespace Helium.Tests.Client
         }
 
         [Fact]
-        public void FunctionListPutsAPartFunctionAfterTheWorkflowItIsBasedOnInAnyOrderServed()
+        public void FunctionListPutsAPartialFunctionAfterTheWorkflowItIsBasedOnInAnyOrderServed()
         {
             Assert.True(Helper.SaveWorkflow("Roots", "SquareRoot"));
             Assert.True(Helper.SavePartialFunction("Root of 4", "Roots", new[] { Data("Integer", "Values", "4") }));
