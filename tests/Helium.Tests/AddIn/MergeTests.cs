@@ -28,7 +28,7 @@ namespace Helium.Tests.AddIn
             return column > 26 ? Letters((column - 1) / 26) + Letters((column - 1) % 26 + 1) : ((char)('A' + column - 1)).ToString();
         }
 
-        /// <summary>Opens the dialog on the active sheet, picks the sheet and key columns and presses OK.</summary>
+        /// <summary>Opens the dialog on the active sheet and picks the sheet and key columns; the caller presses OK.</summary>
         private static void Merge(HostSession excel, string sheet, string sourceKey, string mergeKey)
         {
             excel.Do("click buttonMerge");
